@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Scisa.eFact.SDK;
 using System.Net.Security;
 using System.Net.Mail;
 using QRCoder;

@@ -17,7 +17,7 @@ namespace ZalreDex
             StrWrite Str = new StrWrite();
             String Ruta = Globales.RVale;
             bool TestMode = ControlVersion.TestMode;
-            int CFDIVersion = Globales.CFDIVersion;
+            string CFDIVersion = Globales.CFDIVersion;
             Globales globales = new Globales();
             Error = "";
 

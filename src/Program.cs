@@ -1,0 +1,44 @@
+using System;
+
+namespace ZalreDex
+{
+    class Program
+    {
+        const string Uso = "Uso: ZalreDex.exe <base[|dsn]> <arg1> <arg2> <arg3> <arg4> <tipo> [arg6] [arg7]";
+
+        static int Main(string[] args)
+        {
+            int Tipo;
+            if (args.Length < 6 || !int.TryParse(args[5], out Tipo))
+            {
+                Console.WriteLine(Uso);
+                return 1;
+            }
+            bool Resultado;
+            string Error;
+            switch (Tipo)
+            {
+                case 600:
+                case 601:
+                    ValeDescuento Vale = new ValeDescuento();
+                    Resultado = Vale.ProcesoVale(args);
+                    Error = Vale.Error;
+                    break;
+                case 700:
+                    EnvioCorreo Correo = new EnvioCorreo();
+                    Resultado = Correo.EnviaCorreo(args);
+                    Error = Correo.Error;
+                    break;
+                default:
+                    Console.WriteLine(Uso);
+                    return 1;
+            }
+            if (!Resultado)
+            {
+                Console.WriteLine(Error);
+                return 1;
+            }
+            return 0;
+        }
+    }
+}
