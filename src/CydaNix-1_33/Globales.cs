@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Data.SqlClient;
 
 namespace ZalreDex
 {
@@ -19,6 +20,26 @@ namespace ZalreDex
         public static string ArchivoDescripcion = Ajuste("ArchivoDescripcion", "Descripcion.txt");
 
         public string Error = "";
+
+        public void LeeVersionBD(SqlConnection Coneccion)
+        {
+            try
+            {
+                SqlDataReader vSQLReader = null;
+                SqlCommand cmdSelect = new SqlCommand("Select Max(VersionFecha) As VersionFecha From SAVVersion", Coneccion);
+                vSQLReader = cmdSelect.ExecuteReader();
+                if (vSQLReader.HasRows == true)
+                {
+                    vSQLReader.Read();
+                    VersionBD = vSQLReader["VersionFecha"].ToString();
+                }
+                vSQLReader.Close();
+            }
+            catch (Exception ex)
+            {
+                this.Error = "Error." + ex.Message;
+            }
+        }
 
         static string Ajuste(string Nombre, string PorOmision)
         {
