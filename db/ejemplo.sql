@@ -13,3 +13,9 @@ VALUES (1, GetDate(), '10:00', 'facturas@example.com', 'cliente@example.com; com
     'Estimado cliente:
 Le enviamos su factura.', 'FACTURACION', '127.0.0.1', '2525', 'archivo@example.com')
 GO
+INSERT INTO SAVWebservice (Nombre, URL, Username, Password, Auxiliar1A)
+VALUES ('VALE DESCUENTO SAC7', 'http://127.0.0.1:8088/WebServiceVale.asmx', 'sav', 'sav123', 'SAV71')
+GO
+INSERT INTO SAVWebservice (Nombre, URL, Username, Password, Auxiliar1A)
+VALUES ('CATALOGOSAT', 'http://127.0.0.1:8088/WebServiceVale.asmx', 'sav', 'sav123', 'SAV71')
+GO

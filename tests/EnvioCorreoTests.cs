@@ -9,13 +9,13 @@ namespace ZalreDex.Tests
     {
         const string Buzon = "/tmp/zalredex/correo/new";
 
-        static Base BaseConCorreo(string Nombre, string Puerto, string Adjunto)
+        static Base BaseConCorreo(string Nombre, string Asunto, string Puerto, string Adjunto)
         {
             Base B = new Base(Nombre);
             B.Ejecuta("INSERT INTO SAVParam (MailEmailNombre, MailTLS) VALUES ('SAV Comercial', 'NO')");
             B.Ejecuta("INSERT INTO SAVTempEmail (Folio, EmailFrom, EmailTo, Subject, Mensaje, Attachment01, MailServerHost, MailServerPort, MailCopia) " +
                 "VALUES (7, 'facturas@sav.example', 'uno@cliente.example; dos@cliente.example', @p0, @p1, @p2, '127.0.0.1', @p3, 'archivo@sav.example')",
-                "Factura " + Nombre, "Estimado cliente:\nSu factura.", Adjunto, Puerto);
+                Asunto, "Estimado cliente:\nSu factura.", Adjunto, Puerto);
             return B;
         }
 
@@ -25,12 +25,13 @@ namespace ZalreDex.Tests
             string Carpeta = Programa.NuevaCarpeta();
             string Adjunto = Path.Combine(Carpeta, "A-1.xml");
             File.WriteAllText(Adjunto, "<cfdi:Comprobante/>");
-            Base B = BaseConCorreo("savcorreo", "2525", Adjunto);
+            string Asunto = "Factura " + Guid.NewGuid();
+            Base B = BaseConCorreo("savcorreo", Asunto, "2525", Adjunto);
 
             string Salida;
             Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "7", "ADMIN", "", "", "700"));
 
-            string Mensaje = Directory.GetFiles(Buzon).Select(File.ReadAllText).Single(m => m.Contains("Subject: Factura savcorreo"));
+            string Mensaje = Directory.GetFiles(Buzon).Select(File.ReadAllText).Single(m => m.Contains("Subject: " + Asunto));
             Assert.Contains("From: \"SAV Comercial\" <facturas@sav.example>", Mensaje);
             Assert.Contains("To: uno@cliente.example, dos@cliente.example", Mensaje);
             Assert.Contains("X-RcptTo: uno@cliente.example, dos@cliente.example, archivo@sav.example", Mensaje);
@@ -45,7 +46,7 @@ namespace ZalreDex.Tests
         public void ServidorInalcanzableGuardaElErrorYTerminaConUno()
         {
             string Carpeta = Programa.NuevaCarpeta();
-            Base B = BaseConCorreo("savcorreoerror", "2599", "");
+            Base B = BaseConCorreo("savcorreoerror", "Factura", "2599", "");
 
             string Salida;
             Assert.Equal(1, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "7", "ADMIN", "", "", "700"));

@@ -69,7 +69,7 @@ namespace SqlServerStandIn
         public static NpgsqlConnection Conecta(string Base, string Usuario, string Clave)
         {
             string Nombre = string.IsNullOrEmpty(Base) || Base.ToLowerInvariant() == "master" ? "postgres" : Base.ToLowerInvariant();
-            var Cadena = new NpgsqlConnectionStringBuilder(Postgres) { Database = Nombre, Username = Usuario, Password = Clave };
+            var Cadena = new NpgsqlConnectionStringBuilder(Postgres) { Database = Nombre, Username = Usuario, Password = Clave, Pooling = false };
             var Cnn = new NpgsqlConnection(Cadena.ConnectionString);
             Cnn.Open();
             return Cnn;
