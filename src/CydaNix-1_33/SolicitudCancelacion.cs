@@ -9,11 +9,9 @@ using Scisa.eFact;
 using Scisa.eFact.SDK;
 
 using Scisa.eFact.SDK3;
-using Scisa.eFact.SDK.eFactoryOld;
 using ZalreDex.dbSAV;
 using System.Drawing.Imaging;
 using Scisa.eFact.SDK.Comun;
-using binario;
 
 namespace ZalreDex
 {

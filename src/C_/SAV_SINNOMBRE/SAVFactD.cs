@@ -3,7 +3,6 @@ using System.IO;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using Scisa.eFact.SDK3.CFDI;
-using Scisa.eFact.SDK3.Extension;
 
 namespace ZalreDex.dbSAV
 {

@@ -60,3 +60,28 @@ public enum RetencionTypeImpuesto
     ISR,
     IVA,
 }
+
+[Serializable]
+[System.CodeDom.Compiler.GeneratedCode("xsd", "2.0.50727.3038")]
+[XmlType(Namespace = "http://www.buzonfiscal.com/ns/addenda/bf/2")]
+[XmlRoot("AddendaBuzonFiscal", Namespace = "http://www.buzonfiscal.com/ns/addenda/bf/2", IsNullable = false)]
+public class AddendaBuzonFiscalType
+{
+    [XmlElement("Extra")]
+    public ExtraType[] Extra;
+
+    [XmlAttribute]
+    public string version = "2.0";
+}
+
+[Serializable]
+[System.CodeDom.Compiler.GeneratedCode("xsd", "2.0.50727.3038")]
+[XmlType(Namespace = "http://www.buzonfiscal.com/ns/addenda/bf/2")]
+public class ExtraType
+{
+    [XmlAttribute]
+    public string atributo;
+
+    [XmlAttribute]
+    public string valor;
+}

@@ -10,6 +10,7 @@ using Scisa.eFact.SDK3;
 using Scisa.eFact.SDK3.CFDI;
 
 using ZalreDex.dbSAV;
+using ZalreDex.Global;
 
 namespace ZalreDex
 {

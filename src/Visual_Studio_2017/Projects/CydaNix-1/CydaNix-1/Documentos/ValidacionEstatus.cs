@@ -2,7 +2,6 @@ namespace ZalreDex
 {
     using ZalreDex.dbSAV;
     using QRCoder;
-    using Scisa.eFact.SDK;
     using Scisa.eFact.SDK.Comun;
     using Scisa.eFact.SDK3;
     using Scisa.eFact.SDK3.CFDI;

@@ -1,14 +1,15 @@
-using ZalreDex.ClasesFE;
-using Scisa.FacturaElectronica.Salesvision.Modelo;
-using Scisa.FacturaElectronica.SDK;
-using Scisa.FacturaElectronica.SDK.Entidades;
-using Scisa.FacturaElectronica.Validacion;
 using System;
 using System.Data.SqlClient;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using QRCoder;
+using System.Xml;
+using System.Xml.Xsl;
+using UglyToad.PdfPig.Content;
+using UglyToad.PdfPig.Core;
+using UglyToad.PdfPig.Fonts.Standard14Fonts;
+using UglyToad.PdfPig.Writer;
 
 namespace ZalreDex.Global
 {
@@ -73,7 +74,47 @@ namespace ZalreDex.Global
 
         public static bool GeneraPDF(string ubicacionArchivoCFD, string ubicacionArchivoXSL, string ubicacionDestinoPDF, string nombrePDF)
         {
-            return false;
+            try
+            {
+                //El XSL convierte el CFDI en las líneas de texto de la representación impresa.
+                XslCompiledTransform xsl = new XslCompiledTransform();
+                xsl.Load(ubicacionArchivoXSL);
+                XmlDocument cfdi = new XmlDocument();
+                cfdi.XmlResolver = null;
+                cfdi.Load(ubicacionArchivoCFD);
+                StringWriter texto = new StringWriter();
+                xsl.Transform(cfdi, null, texto);
+
+                PdfDocumentBuilder pdf = new PdfDocumentBuilder();
+                PdfDocumentBuilder.AddedFont fuente = pdf.AddStandard14Font(Standard14Font.Helvetica);
+                PdfPageBuilder pagina = pdf.AddPage(PageSize.Letter);
+                XmlNode timbre = cfdi.GetElementsByTagName("tfd:TimbreFiscalDigital").Item(0);
+                string qr = timbre == null ? "" : Path.Combine(ubicacionDestinoPDF, timbre.Attributes["UUID"].Value + ".jpg");
+                if (File.Exists(qr))
+                    pagina.AddJpeg(File.ReadAllBytes(qr), new PdfRectangle(470, 650, 580, 760));
+                double y = 760;
+                foreach (string linea in texto.ToString().Split('\n'))
+                {
+                    string l = linea.TrimEnd('\r');
+                    for (int i = 0; i == 0 || i < l.Length; i += 110)
+                    {
+                        if (y < 40)
+                        {
+                            pagina = pdf.AddPage(PageSize.Letter);
+                            y = 760;
+                        }
+                        pagina.AddText(l.Substring(i, Math.Min(110, l.Length - i)), 8, new PdfPoint(30, y), fuente);
+                        y -= 11;
+                    }
+                }
+                File.WriteAllBytes(Path.Combine(ubicacionDestinoPDF, nombrePDF + ".pdf"), pdf.Build());
+                return true;
+            }
+            catch (Exception ex)
+            {
+                new StrWrite().WriteStr("GeneraPDF." + ex.Message, "CFDILog.txt");
+                return false;
+            }
         }
 
         public byte[] imageToByteArray(System.Drawing.Image imageIn)

@@ -1,7 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 
-namespace ZalreDex.Global
+namespace ZalreDex
 {
     class EspaciosBlanco
     {
