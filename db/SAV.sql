@@ -83,3 +83,274 @@ CREATE TABLE SAVValeDescuentoLog (
     Hora varchar(5) NOT NULL DEFAULT ''
 )
 GO
+CREATE TABLE SAVMoneda (
+    Nombre varchar(20) NOT NULL PRIMARY KEY,
+    ClaveSAT varchar(3) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SAVUnidad (
+    Nombre varchar(20) NOT NULL PRIMARY KEY,
+    ClaveSAT varchar(3) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SAVProducto (
+    Codigo varchar(30) NOT NULL PRIMARY KEY,
+    Modelo varchar(30) NOT NULL DEFAULT '',
+    CodigoSAT varchar(8) NOT NULL DEFAULT '',
+    Unidad2Valor varchar(20) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SAVProductoE (
+    Codigo varchar(30) NOT NULL,
+    CodigoEquivalente varchar(30) NOT NULL,
+    Equivalencia int NOT NULL DEFAULT 0
+)
+GO
+CREATE TABLE SAVCliente (
+    Clave varchar(20) NOT NULL PRIMARY KEY,
+    Nombre varchar(150) NOT NULL DEFAULT '',
+    RFC varchar(15) NOT NULL DEFAULT '',
+    Calle varchar(100) NOT NULL DEFAULT '',
+    NumExterior varchar(20) NOT NULL DEFAULT '',
+    NumInterior varchar(20) NOT NULL DEFAULT '',
+    Colonia varchar(60) NOT NULL DEFAULT '',
+    CP varchar(10) NOT NULL DEFAULT '',
+    Ciudad varchar(60) NOT NULL DEFAULT '',
+    Estado varchar(60) NOT NULL DEFAULT '',
+    Pais varchar(60) NOT NULL DEFAULT '',
+    UsoCFDI varchar(3) NOT NULL DEFAULT '',
+    TipoCliente varchar(20) NOT NULL DEFAULT '',
+    ClasificacionCliente varchar(20) NOT NULL DEFAULT '',
+    Addenda varchar(2) NOT NULL DEFAULT '0',
+    Contrato varchar(30) NOT NULL DEFAULT '',
+    CodigoModelo bit NOT NULL DEFAULT 0,
+    IEPSDesglose bit NOT NULL DEFAULT 0,
+    Auxiliar1A varchar(50) NOT NULL DEFAULT '',
+    Auxiliar2A varchar(50) NOT NULL DEFAULT '',
+    Auxiliar3A varchar(50) NOT NULL DEFAULT '',
+    RadioBeep varchar(100) NOT NULL DEFAULT '',
+    CredencialElector varchar(100) NOT NULL DEFAULT '',
+    CURP varchar(20) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SAVFactSerie (
+    Serie varchar(10) NOT NULL PRIMARY KEY,
+    SerieC varchar(10) NOT NULL DEFAULT '',
+    FolioFacturaC int NOT NULL DEFAULT 0,
+    CFDIFoliador int NOT NULL DEFAULT 0,
+    CFDIFormatoPDF int NOT NULL DEFAULT 1,
+    RFC varchar(15) NOT NULL DEFAULT '',
+    Emisor varchar(150) NOT NULL DEFAULT '',
+    RegimenFiscalClave varchar(3) NOT NULL DEFAULT '',
+    Calle varchar(100) NOT NULL DEFAULT '',
+    NumExterior varchar(20) NOT NULL DEFAULT '',
+    NumInterior varchar(20) NOT NULL DEFAULT '',
+    Colonia varchar(60) NOT NULL DEFAULT '',
+    Municipio varchar(60) NOT NULL DEFAULT '',
+    Ciudad varchar(60) NOT NULL DEFAULT '',
+    Estado varchar(60) NOT NULL DEFAULT '',
+    Pais varchar(60) NOT NULL DEFAULT '',
+    CP varchar(10) NOT NULL DEFAULT '',
+    Telefono varchar(30) NOT NULL DEFAULT '',
+    Expedido varchar(100) NOT NULL DEFAULT '',
+    Calle1 varchar(100) NOT NULL DEFAULT '',
+    NumExterior1 varchar(20) NOT NULL DEFAULT '',
+    NumInterior1 varchar(20) NOT NULL DEFAULT '',
+    Colonia1 varchar(60) NOT NULL DEFAULT '',
+    Municipio1 varchar(60) NOT NULL DEFAULT '',
+    Ciudad1 varchar(60) NOT NULL DEFAULT '',
+    Estado1 varchar(60) NOT NULL DEFAULT '',
+    Pais1 varchar(60) NOT NULL DEFAULT '',
+    CP1 varchar(10) NOT NULL DEFAULT '',
+    Telefono1 varchar(30) NOT NULL DEFAULT '',
+    CFDDirectorio varchar(255) NOT NULL DEFAULT '',
+    CFDCertificado varchar(100) NOT NULL DEFAULT '',
+    CFDLlavePrivada varchar(100) NOT NULL DEFAULT '',
+    DirectorioAPI varchar(255) NOT NULL DEFAULT '',
+    UsernameWS varchar(50) NOT NULL DEFAULT '',
+    PasswordWS2 varchar(50) NOT NULL DEFAULT '',
+    ValidaXMLTolerancia decimal(18,2) NOT NULL DEFAULT 0
+)
+GO
+CREATE TABLE SAVFactSerieFolios (
+    Serie varchar(10) NOT NULL,
+    FolioInicial int NOT NULL,
+    FolioFinal int NOT NULL,
+    Llave varchar(255) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SAVFactSerieAddenda (
+    Serie varchar(10) NOT NULL,
+    Addenda varchar(2) NOT NULL,
+    AuxiliarA01 varchar(50) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SAVFactC (
+    Serie varchar(10) NOT NULL,
+    NumFac int NOT NULL,
+    Fecha datetime NOT NULL,
+    FechaAltaHora datetime NOT NULL,
+    Cliente varchar(20) NOT NULL DEFAULT '',
+    Condiciones varchar(50) NOT NULL DEFAULT '',
+    SubTotal1 decimal(18,4) NOT NULL DEFAULT 0,
+    DescuentoIncluido decimal(18,4) NOT NULL DEFAULT 0,
+    Iva decimal(18,4) NOT NULL DEFAULT 0,
+    Ieps decimal(18,4) NOT NULL DEFAULT 0,
+    RetencionIva decimal(18,4) NOT NULL DEFAULT 0,
+    RetencionISR decimal(18,4) NOT NULL DEFAULT 0,
+    ImpMillar decimal(18,4) NOT NULL DEFAULT 0,
+    Total decimal(18,4) NOT NULL DEFAULT 0,
+    Saldo decimal(18,4) NOT NULL DEFAULT 0,
+    TotalLetra varchar(255) NOT NULL DEFAULT '',
+    Moneda varchar(20) NOT NULL DEFAULT 'PESOS',
+    Paridad decimal(18,4) NOT NULL DEFAULT 1,
+    FormaDePago varchar(2) NOT NULL DEFAULT '',
+    MetodoDePago varchar(3) NOT NULL DEFAULT '',
+    UsoCFDI varchar(3) NOT NULL DEFAULT '',
+    NumCtaPago varchar(30) NOT NULL DEFAULT '',
+    Vendedor varchar(50) NOT NULL DEFAULT '',
+    Comentario varchar(255) NOT NULL DEFAULT '',
+    Referencia varchar(100) NOT NULL DEFAULT '',
+    OrdCompra varchar(50) NOT NULL DEFAULT '',
+    Requisicion varchar(50) NOT NULL DEFAULT '',
+    Doctor varchar(100) NOT NULL DEFAULT '',
+    Paciente varchar(100) NOT NULL DEFAULT '',
+    TipoFactura varchar(10) NOT NULL DEFAULT '',
+    SerieSustituye varchar(10) NOT NULL DEFAULT '',
+    NumFacSustituye varchar(10) NOT NULL DEFAULT '',
+    SerieAnticipo varchar(10) NOT NULL DEFAULT '',
+    NumFacAnticipo varchar(10) NOT NULL DEFAULT '',
+    UUID varchar(40) NOT NULL DEFAULT '',
+    NumFacFolio varchar(20) NOT NULL DEFAULT '',
+    SerieCFD varchar(10) NOT NULL DEFAULT '',
+    FacturaCFD varchar(20) NOT NULL DEFAULT '',
+    CFDIVersion varchar(10) NOT NULL DEFAULT '',
+    CFDCancelado bit NOT NULL DEFAULT 0,
+    CFDICanceladoFecha datetime NULL,
+    PRIMARY KEY (Serie, NumFac)
+)
+GO
+CREATE TABLE SAVFactD (
+    Serie varchar(10) NOT NULL,
+    NumFac int NOT NULL,
+    Orden int NOT NULL DEFAULT 0,
+    Producto varchar(30) NOT NULL DEFAULT '',
+    Talla varchar(10) NOT NULL DEFAULT '',
+    Nombre varchar(255) NOT NULL DEFAULT '',
+    Comentario varchar(255) NOT NULL DEFAULT '',
+    Unidad varchar(20) NOT NULL DEFAULT '',
+    Cantidad decimal(18,4) NOT NULL DEFAULT 0,
+    Precio decimal(18,4) NOT NULL DEFAULT 0,
+    PorcDesc decimal(9,4) NOT NULL DEFAULT 0,
+    PorcDesc2 decimal(9,4) NOT NULL DEFAULT 0,
+    IepsPorc decimal(9,4) NOT NULL DEFAULT 0,
+    PorcIva decimal(9,4) NOT NULL DEFAULT 0,
+    TipoIva smallint NOT NULL DEFAULT 0,
+    PorcIvaRetencion decimal(9,4) NOT NULL DEFAULT 0,
+    PorcISRRetencion decimal(9,4) NOT NULL DEFAULT 0,
+    ImpMillar decimal(9,4) NOT NULL DEFAULT 0,
+    Servicio bit NOT NULL DEFAULT 0,
+    Pedimento bit NOT NULL DEFAULT 0,
+    OrdCompra varchar(50) NULL
+)
+GO
+CREATE TABLE SAVFactDPedimento (
+    Serie varchar(10) NOT NULL,
+    NumFac int NOT NULL,
+    Producto varchar(30) NOT NULL,
+    Pedimento varchar(30) NOT NULL DEFAULT '',
+    PedimentoFecha datetime NULL,
+    AgenciaAduanal varchar(100) NOT NULL DEFAULT '',
+    Aduana varchar(100) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SAVFactDR (
+    Serie varchar(10) NOT NULL,
+    NumFac int NOT NULL,
+    Producto varchar(30) NOT NULL DEFAULT '',
+    Nombre varchar(255) NOT NULL DEFAULT '',
+    Cantidad decimal(18,4) NOT NULL DEFAULT 0
+)
+GO
+CREATE TABLE SAVFactCA (
+    Serie varchar(10) NOT NULL,
+    NumFac int NOT NULL,
+    UUID varchar(40) NOT NULL
+)
+GO
+CREATE TABLE SAVFactCLF (
+    Serie varchar(10) NOT NULL,
+    NumFac int NOT NULL,
+    Orden int NOT NULL DEFAULT 0,
+    DisposicionFiscal varchar(100) NOT NULL DEFAULT '',
+    Norma varchar(100) NOT NULL DEFAULT '',
+    TextoLeyenda varchar(1000) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SAVFactCCE (
+    Serie varchar(10) NOT NULL,
+    NumFac int NOT NULL,
+    TipoOperacion varchar(2) NOT NULL DEFAULT '2',
+    ClaveDePedimento varchar(2) NOT NULL DEFAULT 'A1',
+    CertificadoOrigen int NOT NULL DEFAULT 0,
+    NumCertificadoOrigen varchar(40) NOT NULL DEFAULT '',
+    Incoterm varchar(3) NOT NULL DEFAULT '',
+    Subdivision int NOT NULL DEFAULT 0,
+    TotalUSD decimal(18,2) NOT NULL DEFAULT 0,
+    EmisorCalle varchar(100) NOT NULL DEFAULT '',
+    EmisorLocalidad varchar(10) NOT NULL DEFAULT '',
+    EmisorMunicipio varchar(10) NOT NULL DEFAULT '',
+    EmisorEstado varchar(10) NOT NULL DEFAULT '',
+    EmisorPais varchar(3) NOT NULL DEFAULT 'MEX',
+    EmisorCP varchar(10) NOT NULL DEFAULT '',
+    ReceptorCalle varchar(100) NOT NULL DEFAULT '',
+    ReceptorLocalidad varchar(30) NOT NULL DEFAULT '',
+    ReceptorMunicipio varchar(30) NOT NULL DEFAULT '',
+    ReceptorEstado varchar(30) NOT NULL DEFAULT '',
+    ReceptorPais varchar(3) NOT NULL DEFAULT '',
+    ReceptorCP varchar(10) NOT NULL DEFAULT '',
+    NumRegIdTrib varchar(40) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SAVFactDCE (
+    Serie varchar(10) NOT NULL,
+    NumFac int NOT NULL,
+    NoIdentificacion varchar(30) NOT NULL DEFAULT '',
+    FraccionArancelaria varchar(10) NOT NULL DEFAULT '',
+    CantidadAduana decimal(18,3) NOT NULL DEFAULT 0,
+    UnidadAduana varchar(2) NOT NULL DEFAULT '',
+    ValorUnitarioAduana decimal(18,2) NOT NULL DEFAULT 0,
+    ValorDolares decimal(18,2) NOT NULL DEFAULT 0
+)
+GO
+CREATE TABLE SAVFactCFD (
+    Serie varchar(10) NOT NULL,
+    NumFac int NOT NULL,
+    SerieCFD varchar(10) NOT NULL DEFAULT '',
+    FacturaCFD int NOT NULL DEFAULT 0,
+    NombreCFD varchar(255) NOT NULL DEFAULT '',
+    CFDCancelado bit NOT NULL DEFAULT 0,
+    CFDSelloDigital varchar(max) NOT NULL DEFAULT '',
+    CFDXML varchar(max) NOT NULL DEFAULT '',
+    CFDCadenaOriginal varchar(max) NOT NULL DEFAULT '',
+    CFDCertificado varchar(max) NOT NULL DEFAULT '',
+    AprobacionNumero int NOT NULL DEFAULT 0,
+    AprobacionAge int NOT NULL DEFAULT 0,
+    Capturo varchar(100) NOT NULL DEFAULT '',
+    FechaAlta datetime NULL,
+    FechaAltaHora datetime NULL,
+    FacturaTotal decimal(18,4) NOT NULL DEFAULT 0,
+    FacturaSubTotal decimal(18,4) NOT NULL DEFAULT 0,
+    FacturaIva decimal(18,4) NOT NULL DEFAULT 0,
+    FacturaIEPS decimal(18,4) NOT NULL DEFAULT 0,
+    FacturaIvaRetencion decimal(18,4) NOT NULL DEFAULT 0,
+    FacturaISRRetencion decimal(18,4) NOT NULL DEFAULT 0,
+    TotalLetra varchar(255) NOT NULL DEFAULT '',
+    TimbradoFolioFiscal varchar(40) NOT NULL DEFAULT '',
+    TimbradoFechaHora varchar(30) NOT NULL DEFAULT '',
+    CFDCertificadoSAT varchar(30) NOT NULL DEFAULT '',
+    CFDSelloDigitalSAT varchar(max) NOT NULL DEFAULT '',
+    TimbradoCodigoQR image NULL,
+    CFDIVersion varchar(10) NOT NULL DEFAULT ''
+)
+GO

@@ -18,6 +18,15 @@ namespace ZalreDex
             string Error;
             switch (Tipo)
             {
+                case 1:
+                case 2:
+                case 3:
+                case 4:
+                case 5:
+                    Facturacion Factura = new Facturacion();
+                    Resultado = Factura.GeneraFactura(args);
+                    Error = Factura.Error;
+                    break;
                 case 600:
                 case 601:
                     ValeDescuento Vale = new ValeDescuento();

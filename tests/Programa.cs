@@ -15,6 +15,9 @@ namespace ZalreDex.Tests
         {
             string Carpeta = Path.Combine(Path.GetTempPath(), "zalredex-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Carpeta);
+            // El programa corre en la carpeta de su instalación, donde están sus plantillas.
+            foreach (string Xsl in Directory.GetFiles(Path.GetDirectoryName(Exe), "*.xsl"))
+                File.Copy(Xsl, Path.Combine(Carpeta, Path.GetFileName(Xsl)));
             return Carpeta;
         }
 

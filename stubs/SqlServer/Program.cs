@@ -10,6 +10,7 @@
 //                       through the same translation the server uses.
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Globalization;
 using System.IO;
 using System.Net;
@@ -122,8 +123,9 @@ namespace SqlServerStandIn
                     }
                 }
             }
-            catch (Exception ex) when (ex is IOException || ex is InvalidDataException || ex is SocketException)
+            catch (Exception ex)
             {
+                if (!(ex is IOException || ex is SocketException)) Console.Error.WriteLine(ex);
             }
             finally
             {
@@ -304,6 +306,9 @@ namespace SqlServerStandIn
             {
                 using (var Cmd = new NpgsqlCommand(Traduccion.ATexto(Sql), Pg))
                 {
+                    // Every value comes as PostgreSQL's text, read here by its type: a numeric may
+                    // hold more digits than a Decimal.
+                    Cmd.AllResultTypesAreUnknown = true;
                     foreach (var p in Parametros) Cmd.Parameters.Add(p);
                     using (var R = Cmd.ExecuteReader())
                     {
@@ -316,7 +321,8 @@ namespace SqlServerStandIn
                                 while (R.Read())
                                 {
                                     var v = new object[R.FieldCount];
-                                    R.GetValues(v);
+                                    for (int i = 0; i < v.Length; i++)
+                                        v[i] = R.IsDBNull(i) ? DBNull.Value : Valor(Tipo(R, i), R.GetString(i));
                                     Renglones.Add(v);
                                 }
                                 Resultado(R, Renglones, T);
@@ -329,11 +335,41 @@ namespace SqlServerStandIn
                 }
                 T.Done(Fin, 0, 0);
             }
-            catch (Exception ex) when (ex is PostgresException || ex is NpgsqlException || ex is InvalidOperationException || ex is FormatException)
+            catch (Exception ex) when (ex is DbException || ex is InvalidOperationException || ex is FormatException || ex is OverflowException)
             {
                 T.Error(50000, ex.Message);
                 T.Done(Fin, 0x02, 0);
             }
+        }
+
+        static Type Tipo(NpgsqlDataReader R, int i)
+        {
+            string Nombre = R.GetPostgresType(i).Name;
+            if (Nombre == "boolean") return typeof(bool);
+            if (Nombre == "smallint") return typeof(short);
+            if (Nombre == "integer" || Nombre == "bigint") return typeof(int);
+            if (Nombre == "numeric") return typeof(decimal);
+            if (Nombre == "double precision" || Nombre == "real") return typeof(double);
+            if (Nombre == "bytea") return typeof(byte[]);
+            if (Nombre == "date" || Nombre.StartsWith("timestamp")) return typeof(DateTime);
+            return typeof(string);
+        }
+
+        // A numeric comes back with 12 decimals at most, as SQL Server bounds the scale.
+        static object Valor(Type t, string s)
+        {
+            var I = CultureInfo.InvariantCulture;
+            if (t == typeof(bool)) return s == "t";
+            if (t == typeof(short)) return short.Parse(s, I);
+            if (t == typeof(int)) return (int)long.Parse(s, I);
+            if (t == typeof(double)) return double.Parse(s, I);
+            if (t == typeof(DateTime)) return DateTime.Parse(s, I);
+            if (t == typeof(byte[])) return Convert.FromHexString(s.Substring(2));
+            if (t != typeof(decimal)) return s;
+            int Punto = s.IndexOf('.');
+            if (Punto >= 0 && s.Length - Punto - 1 > 12)
+                return Math.Round(decimal.Parse(s.Substring(0, Punto + 14), I), 12, MidpointRounding.AwayFromZero);
+            return decimal.Parse(s, I);
         }
 
         static void Resultado(NpgsqlDataReader R, List<object[]> Renglones, Tokens T)
@@ -344,7 +380,7 @@ namespace SqlServerStandIn
             T.Byte(0x81); T.UShort(n);
             for (int i = 0; i < n; i++)
             {
-                Tipos[i] = R.GetFieldType(i);
+                Tipos[i] = Tipo(R, i);
                 T.Int(0); T.UShort(0x0001 | 0x0008);
                 Type t = Tipos[i];
                 if (t == typeof(bool)) { T.Byte(0x68); T.Byte(1); }

@@ -34,7 +34,7 @@ namespace Scisa.eFact.SDK3.CFDI
         public ComprobanteEmisor Emisor;
         public ComprobanteReceptor Receptor;
         [Elemento("Concepto")] public List<ComprobanteConcepto> Conceptos = new List<ComprobanteConcepto>();
-        public ComprobanteImpuestos Impuestos;
+        public ComprobanteImpuestos Impuestos = new ComprobanteImpuestos();
         public ComprobanteComplemento Complemento;
         public ComprobanteAddenda Addenda;
 

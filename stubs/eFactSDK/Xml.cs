@@ -110,8 +110,24 @@ namespace Scisa.eFact.SDK3.CFDI
                     foreach (object i in Lista) Elemento(w, Envoltura != null ? Envoltura.Nombre : f.Name, i);
                     if (Envoltura != null) w.WriteEndElement();
                 }
-                else Elemento(w, f.Name, v);
+                else if (!Vacio(v)) Elemento(w, f.Name, v);
             }
+        }
+
+        // An element with no value and no child is left out (a payment's empty Impuestos).
+        static bool Vacio(object o)
+        {
+            if (o is ComprobanteComplemento) return ((ComprobanteComplemento)o).Items.Count == 0;
+            if (o is ComprobanteAddenda) return ((ComprobanteAddenda)o).Any.Count == 0;
+            foreach (FieldInfo f in Campos(o.GetType()).Where(f => f.FieldType != typeof(bool)))
+            {
+                object v = f.GetValue(o);
+                if (v == null) continue;
+                if (EsValor(f.FieldType)) { if (Valor(o, f) != null) return false; }
+                else if (v is IList) { if (((IList)v).Count > 0) return false; }
+                else if (!Vacio(v)) return false;
+            }
+            return true;
         }
 
         static readonly Type[] Complementos = { typeof(TimbreFiscalDigital), typeof(Pagos), typeof(ComercioExterior), typeof(LeyendasFiscales), typeof(ImpuestosLocales) };

@@ -29,7 +29,7 @@ namespace ZalreDex.dbSAV
             try
             {
                 SqlDataReader vSQLReader = null;
-                SqlCommand cmdSelect = new SqlCommand("Select * From SAVCliente Where Cliente = @Cliente", Coneccion);
+                SqlCommand cmdSelect = new SqlCommand("Select * From SAVCliente Where Clave = @Cliente", Coneccion);
                 cmdSelect.Parameters.Add("@Cliente", SqlDbType.VarChar).Value = Cliente ?? "";
                 vSQLReader = cmdSelect.ExecuteReader();
                 if (vSQLReader.HasRows == true)
@@ -79,7 +79,7 @@ namespace ZalreDex.dbSAV
             try
             {
                 SqlDataReader vSQLReader = null;
-                SqlCommand cmdSelect = new SqlCommand("Select " + Columna + " From SAVCliente Where Cliente = @Cliente", Coneccion);
+                SqlCommand cmdSelect = new SqlCommand("Select " + Columna + " From SAVCliente Where Clave = @Cliente", Coneccion);
                 cmdSelect.Parameters.Add("@Cliente", SqlDbType.VarChar).Value = Cliente ?? "";
                 vSQLReader = cmdSelect.ExecuteReader();
                 if (vSQLReader.HasRows == true)

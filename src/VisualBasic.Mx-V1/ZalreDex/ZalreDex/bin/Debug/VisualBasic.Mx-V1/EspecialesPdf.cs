@@ -95,7 +95,10 @@ namespace ZalreDex.Global
                 double y = 760;
                 foreach (string linea in texto.ToString().Split('\n'))
                 {
-                    string l = linea.TrimEnd('\r');
+                    //La fuente estándar del PDF no tiene acentos: se escriben sin ellos.
+                    string l = new string(linea.TrimEnd('\r').Normalize(System.Text.NormalizationForm.FormD)
+                        .Where(c => System.Globalization.CharUnicodeInfo.GetUnicodeCategory(c) != System.Globalization.UnicodeCategory.NonSpacingMark)
+                        .Select(c => c < 127 ? c : '?').ToArray());
                     for (int i = 0; i == 0 || i < l.Length; i += 110)
                     {
                         if (y < 40)

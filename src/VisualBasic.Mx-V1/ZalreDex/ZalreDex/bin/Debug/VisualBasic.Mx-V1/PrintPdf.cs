@@ -22,7 +22,7 @@ namespace ZalreDex.Global
                 if (!EspecialesPdf.ActualizaXsl(Directorio, UUID, Tipo, NombreXsl, TipoDocumento, TotalLetra, Vendedor, Referencia, Comentario,
                     Telefono, Telefono1, CFDDirectorioAPI, Regalos, Cliente, FolioDocumento, Descuento, OrdCompra, TipoCliente, ClasificacionCliente))
                     Error = "No se pudo llenar la plantilla " + NombreXsl + ".";
-                else if (!Especiales.GeneraCBBJPEGv2(RFCEmisor, RFCReceptor, (double)Total, UUID, Path.Combine(Directorio, UUID + ".jpg"), Sello))
+                else if (!Especiales.GeneraCBBJPEGv2(RFCEmisor, RFCReceptor, (double)Total, UUID, Path.Combine(Directorio, UUID + ".jpg").Replace('\\', Path.DirectorySeparatorChar), Sello))
                     Error = "No se pudo generar el código QR.";
                 else if (!EspecialesPdf.GeneraPDF(File.Exists(ArchivoXml) ? ArchivoXml : Directorio + NombreArchivo + ".xml", "Temp" + NombreXsl, Directorio, NombreArchivo))
                     Error = "No se pudo generar el PDF " + NombreArchivo + ".pdf.";

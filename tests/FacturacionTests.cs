@@ -1,0 +1,90 @@
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Xunit;
+
+namespace ZalreDex.Tests
+{
+    public class FacturacionTests
+    {
+        const string Nombre = "EKU9003173C9_FAC_A000001_20261201";
+
+        [Fact]
+        public void TimbraUnaFacturaYLaRegistra()
+        {
+            string Carpeta = Programa.NuevaCarpeta(), Salida;
+            Base B = Factura.Nueva("savfactura", Carpeta);
+
+            Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
+
+            XmlDocument Xml = new XmlDocument();
+            Xml.Load(Path.Combine(Carpeta, Nombre + ".xml"));
+            XmlNamespaceManager Ns = new XmlNamespaceManager(Xml.NameTable);
+            Ns.AddNamespace("cfdi", "http://www.sat.gob.mx/cfd/3");
+            Ns.AddNamespace("tfd", "http://www.sat.gob.mx/TimbreFiscalDigital");
+            XmlElement Comprobante = Xml.DocumentElement;
+            Assert.Equal("1360.00", Comprobante.GetAttribute("Total"));
+            Assert.Equal("30001000000500003416", Comprobante.GetAttribute("NoCertificado"));
+            Assert.Equal(new[] { "0.160000", "0.000000" }, Xml.SelectNodes("//cfdi:Concepto/cfdi:Impuestos/cfdi:Traslados/cfdi:Traslado/@TasaOCuota", Ns).Cast<XmlNode>().Select(n => n.Value));
+            Assert.Null(Xml.SelectSingleNode("//cfdi:Addenda", Ns));
+            string Uuid = Xml.SelectSingleNode("//tfd:TimbreFiscalDigital/@UUID", Ns).Value;
+            Assert.True(File.Exists(Path.Combine(Carpeta, Nombre + ".pdf")));
+            Assert.True(File.Exists(Path.Combine(Carpeta, Uuid + ".jpg")));
+
+            object[] Cfd = B.Consulta("SELECT TimbradoFolioFiscal, CFDSelloDigital, CFDCadenaOriginal, TimbradoCodigoQR, FacturaTotal FROM SAVFactCFD WHERE Serie = 'A' AND NumFac = 1")[0];
+            Assert.Equal(Uuid, Cfd[0]);
+            Assert.Equal(Comprobante.GetAttribute("Sello"), Cfd[1]);
+            Assert.StartsWith("||1.1|" + Uuid + "|", (string)Cfd[2]);
+            Assert.NotEmpty((byte[])Cfd[3]);
+            Assert.Equal(1360m, Cfd[4]);
+            Assert.Equal(new object[] { Uuid, "A", "1" }, B.Consulta("SELECT UUID, SerieCFD, FacturaCFD FROM SAVFactC")[0]);
+            Assert.Equal(1, B.Consulta("SELECT FolioFacturaC FROM SAVFactSerie")[0][0]);
+        }
+
+        [Fact]
+        public void ClaveDelCertificadoEquivocada()
+        {
+            string Carpeta = Programa.NuevaCarpeta(), Salida;
+            Base B = Factura.Nueva("savfacturaclave", Carpeta);
+
+            Assert.Equal(1, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", "otraclave", "1"));
+
+            Assert.StartsWith("Error al Leer el Certificado.", Salida);
+            Assert.Empty(B.Consulta("SELECT * FROM SAVFactCFD"));
+        }
+
+        [Fact]
+        public void RechazoDelPacSeExplicaConElCatalogoDeErrores()
+        {
+            string Carpeta = Programa.NuevaCarpeta(), Salida;
+            Base B = Factura.Nueva("savfacturarechazo", Carpeta, "AAA010101AAA");
+            B.Ejecuta("INSERT INTO SAVWebservice (Nombre, URL, Username, Password, Auxiliar1A) VALUES ('CATALOGOSAT', 'http://127.0.0.1:8088/WebServiceVale.asmx', 'sav', 'sav123', 'SAV71')");
+
+            Assert.Equal(1, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
+
+            Assert.Contains("303: Sello no corresponde a emisor.", Salida);
+            Assert.Contains("Codigo=303", File.ReadAllText(Path.Combine(Carpeta, "ZalreDex.log")));
+            Assert.Equal(0, B.Consulta("SELECT FolioFacturaC FROM SAVFactSerie")[0][0]);
+        }
+
+        [Fact]
+        public void FacturaTimbradaSinRegistrarSeRecuperaDelPac()
+        {
+            string Carpeta = Programa.NuevaCarpeta(), Salida;
+            Base B = Factura.Nueva("savfacturarecupera", Carpeta);
+            Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
+            string Uuid = (string)B.Consulta("SELECT UUID FROM SAVFactC")[0][0];
+            // Se pierde el registro del timbre: la serie no avanzó.
+            B.Ejecuta("DELETE FROM SAVFactCFD");
+            B.Ejecuta("UPDATE SAVFactC SET UUID = ''");
+            B.Ejecuta("UPDATE SAVFactSerie SET FolioFacturaC = 0");
+
+            Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
+
+            Assert.Contains("Documento repetido ya timbrado.", File.ReadAllText(Path.Combine(Carpeta, "ZalreDex.log")));
+            Assert.Equal(Uuid, B.Consulta("SELECT TimbradoFolioFiscal FROM SAVFactCFD")[0][0]);
+            Assert.Equal(Uuid, B.Consulta("SELECT UUID FROM SAVFactC")[0][0]);
+            Assert.Equal(1, B.Consulta("SELECT FolioFacturaC FROM SAVFactSerie")[0][0]);
+        }
+    }
+}
