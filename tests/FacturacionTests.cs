@@ -42,6 +42,22 @@ namespace ZalreDex.Tests
         }
 
         [Fact]
+        public void ClienteConAddendaWhirlpool()
+        {
+            string Carpeta = Programa.NuevaCarpeta(), Salida;
+            Base B = Factura.Nueva("savfacturaaddenda", Carpeta);
+            B.Ejecuta("UPDATE SAVCliente SET Addenda = '5', Auxiliar1A = '7504000000001'");
+            B.Ejecuta("UPDATE SAVFactC SET OrdCompra = 'OC-555'");
+
+            Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
+
+            string Xml = File.ReadAllText(Path.Combine(Carpeta, Nombre + ".xml"));
+            Assert.Contains("<detallista:detallista", Xml);
+            Assert.Contains(">OC-555</detallista:referenceIdentification>", Xml);
+            Assert.Equal(Xml, B.Consulta("SELECT CFDXML FROM SAVFactCFD")[0][0]);
+        }
+
+        [Fact]
         public void ClaveDelCertificadoEquivocada()
         {
             string Carpeta = Programa.NuevaCarpeta(), Salida;
