@@ -31,6 +31,31 @@ namespace ZalreDex.Tests
             return B;
         }
 
+        // La venta 1-2-3-4-10, la factura diaria 50 (con desglose), la nota de crédito A-7 y la devolución 1-2-3-4-20,
+        // de dos partidas cada una.
+        public static void Documentos(Base B)
+        {
+            B.Ejecuta("UPDATE SAVParam SET FacturaDiariaDesglose = 1");
+            B.Ejecuta("INSERT INTO SAVVtaC (Sucursal, Caja, CorteD, CorteT, Venta, NumFac, FacturadoFecha, FacturadoFechaHora, Cliente, Total, IvaIncluido, Moneda, FormaDePago, UsoCFDI) " +
+                "VALUES (1, 2, 3, 4, 10, 10, '2026-12-02', '2026-12-02 11:00:00', 'C001', 1360, 160, 'PESOS', '01', 'G03')");
+            foreach (string Partida in new[] { "'LAP-100', 'COMPUTADORA PORTATIL', 'PIEZA', 2, 500, 16", "'LIB-200', 'LIBRO DE TEXTO', 'PIEZA', 1, 200, 0" })
+            {
+                B.Ejecuta("INSERT INTO SAVVtaD (Sucursal, Caja, CorteD, CorteT, Venta, Producto, ProductoNombre, Unidad, Cantidad, Precio, PorcIva) VALUES (1, 2, 3, 4, 10, " + Partida + ")");
+                B.Ejecuta("INSERT INTO SAVDevD (Sucursal, Caja, CorteD, CorteT, Devolucion, Producto, Nombre, Unidad, Cantidad, Precio, PorcIva) VALUES (1, 2, 3, 4, 20, " + Partida.Replace(", 2, 500,", ", 1, 100,") + ")");
+                B.Ejecuta("INSERT INTO SAVNCredDet (Serie, NCredito, Producto, Nombre, Unidad, Cantidad, Precio, PorcIva) VALUES ('A', 7, " + Partida.Replace(", 2, 500,", ", 1, 100,") + ")");
+            }
+            B.Ejecuta("INSERT INTO SAVFactC1 (NumFac, Fecha, FechaAltaHora, Cliente, Concepto, SubTotal, Iva, Total, Moneda, FormaDePago, UsoCFDI) " +
+                "VALUES (50, '2026-12-03', '2026-12-03 20:00:00', 'C001', 'VENTA DEL DIA', 1200, 160, 1360, 'PESOS', '01', 'P01')");
+            B.Ejecuta("INSERT INTO SAVFactC1D (NumFac, Producto, Nombre, Unidad, Cantidad, Precio, PorcIva, SubTotalIva16) VALUES (50, 'LAP-100', 'VENTA 16%', 'PIEZA', 1, 1000, 16, 1000)");
+            B.Ejecuta("INSERT INTO SAVFactC1D (NumFac, Producto, Nombre, Unidad, Cantidad, Precio, PorcIva, SubTotalIva0) VALUES (50, 'LIB-200', 'VENTA TASA 0', 'PIEZA', 1, 200, 0, 200)");
+            B.Ejecuta("INSERT INTO SAVNCredTipo (Nombre, TipoRelacion) VALUES ('DEVOLUCION', '03')");
+            B.Ejecuta("INSERT INTO SAVNCred (Serie, NCredito, Fecha, FechaAltaHora, Cliente, SubTotal, Iva, Total, Moneda, FormaDePago, MetododePago, UsoCFDI, TipoNCredito) " +
+                "VALUES ('A', 7, '2026-12-04', '2026-12-04 09:00:00', 'C001', 300, 16, 316, 'PESOS', '01', 'PUE', 'G02', 'DEVOLUCION')");
+            B.Ejecuta("INSERT INTO SAVNCredFac (Serie, NCredito, FacUUID) VALUES ('A', 7, '11111111-2222-3333-4444-555555555555')");
+            B.Ejecuta("INSERT INTO SAVDevC (Sucursal, Caja, CorteD, CorteT, Devolucion, Fecha, Hora, Cliente, Total, IvaIncluido, Moneda, FormaDePago, MetodoDePago, UsoCFDI, VentaUUID) " +
+                "VALUES (1, 2, 3, 4, 20, '2026-12-05', '2026-12-05 12:00:00', 'C001', 316, 16, 'PESOS', '01', 'PUE', 'G02', 'AAAAAAAA-BBBB-CCCC-DDDD-EEEEEEEEEEEE')");
+        }
+
         // Deja en Carpeta el certificado <Archivo>.cer y su llave <Archivo>.key, emitidos al RFC dado.
         public static void Csd(string Carpeta, string RfcCertificado, string Archivo)
         {

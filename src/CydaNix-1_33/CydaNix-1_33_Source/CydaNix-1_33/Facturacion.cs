@@ -1578,7 +1578,7 @@ namespace ZalreDex
                         mSAVFactCFD.LeeNCredCFD(Serie, TipNC, MiConeccion);
                         break;
                     case 5:
-                        mSAVFactCFD.LeeDevCFD(Cia, Suc, SIAT, cCA, TipDev, MiConeccion);
+                        mSAVFactCFD.LeeDevCFD(Cia, Suc, SIAT, cCA, cDEV, MiConeccion);
                         break;
                 }
 
@@ -1674,7 +1674,7 @@ namespace ZalreDex
                                 mSAVNCredDet.ReemplazaDescripcion(Serie, TipNC, DirectorioFactElectronica + cNombreArchivo + "Temp.xml", MiConeccion);
                                 break;
                             case 5:
-                                mSAVDevD.ReemplazaDescripcion(Cia, Suc, SIAT, cCA, TipDev, DirectorioFactElectronica + cNombreArchivo + "Temp.xml", MiConeccion);
+                                mSAVDevD.ReemplazaDescripcion(Cia, Suc, SIAT, cCA, cDEV, DirectorioFactElectronica + cNombreArchivo + "Temp.xml", MiConeccion);
                                 break;
                         }
 
