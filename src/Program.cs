@@ -27,6 +27,26 @@ namespace ZalreDex
                     Resultado = Factura.GeneraFactura(args);
                     Error = Factura.Error;
                     break;
+                case 401:
+                case 402:
+                case 403:
+                case 404:
+                case 405:
+                case 203:
+                    SolicitudCancelacion Cancelacion = new SolicitudCancelacion();
+                    Resultado = Cancelacion.GeneraSolicitudCancelacion(args);
+                    Error = Cancelacion.Error;
+                    break;
+                case 501:
+                case 502:
+                case 503:
+                case 504:
+                case 505:
+                case 204:
+                    ValidacionEstatus Estatus = new ValidacionEstatus();
+                    Resultado = Estatus.ValidaEstatusDocumento(args);
+                    Error = Estatus.Error;
+                    break;
                 case 600:
                 case 601:
                     ValeDescuento Vale = new ValeDescuento();

@@ -197,6 +197,8 @@ namespace ZalreDex
                             fc.LeeNCredCFD(Serie, NotaCredito, connection);
                             break;
                         case 405://Devolucion
+                            string[] dev = Devolucion.Split('-');
+                            Sucursal = dev[0]; Caja = dev[1]; CorteD = dev[2]; CorteT = dev[3]; Devolucion = dev[4];
                             fc.LeeDevCFD(Sucursal, Caja, CorteD, CorteT, Devolucion, connection);
                             break;
                         case 203://Cobro CFD

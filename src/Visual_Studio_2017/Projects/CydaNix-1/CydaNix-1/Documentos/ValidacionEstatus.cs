@@ -220,10 +220,10 @@ namespace ZalreDex
                 {
                     switch (Tipo)
                     {
-                        case 401:
+                        case 501:
                             FactC.LeeFactCFD(Serie, Factura, Cnn);
                             break;
-                        case 402:
+                        case 502:
                             String[] id = Factura.Split('-');
                             Sucursal = id[0].ToString();
                             Caja = id[1].ToString();
@@ -232,16 +232,18 @@ namespace ZalreDex
                             Venta = id[4].ToString();
                             FactC.LeeVtaCFD(Sucursal, Caja, CorteD, CorteT, Venta, Cnn);
                             break;
-                        case 403:
+                        case 503:
                             FactC.LeeFactC1CFD(Factura, Cnn);
                             break;
-                        case 404:
+                        case 504:
                             FactC.LeeNCredCFD(Serie, NotaCredito, Cnn);
                             break;
-                        case 405:
+                        case 505:
+                            String[] dev = Devolucion.Split('-');
+                            Sucursal = dev[0]; Caja = dev[1]; CorteD = dev[2]; CorteT = dev[3]; Devolucion = dev[4];
                             FactC.LeeDevCFD(Sucursal, Caja, CorteD, CorteT, Devolucion, Cnn);
                             break;
-                        case 203:
+                        case 204:
                             FactC.LeeCobroCFD(Serie, CobroMultiple, Cnn);
                             RutaArchivo = l_Param.RutaArchivosCobro + "\\";
                             break;
@@ -257,7 +259,7 @@ namespace ZalreDex
 
                     switch (Tipo)
                     {
-                        case 203:
+                        case 204:
                             if (l_Param.DirectorioCobroElectronicoAgeM)
                             {
                                 NombreArchivo = y.ToString() + "-" + m.ToString() + "\\" + FactC.NombreCFD.Replace(".pdf", ".xml");
@@ -267,11 +269,11 @@ namespace ZalreDex
                                 NombreArchivo = FactC.NombreCFD.Replace(".pdf", ".xml");
                             }
                             break;
-                        case 401:
-                        case 402:
-                        case 403:
-                        case 404:
-                        case 405:
+                        case 501:
+                        case 502:
+                        case 503:
+                        case 504:
+                        case 505:
                             if (l_Param.DirectorioFacElectronicaAgeMes)
                             {
                                 NombreArchivo = y.ToString() + "-" + m.ToString() + "\\" + FactC.NombreCFD.Replace(".pdf", ".xml");
@@ -342,7 +344,7 @@ namespace ZalreDex
                     Comprobante CFDComprobante = Comprobante.CargarArchivo(Path.Combine(RutaArchivo, NombreArchivo));
 
                     //Consulta de Estatus SAT
-                    eFact.ConsultaQRSAT(licencia, CFDComprobante, (System.Net.WebProxy)null);
+                    Str.WriteStr("Valida CFDI. Tipo:" + Tipo.ToString() + ".Estatus SAT: " + eFact.ConsultaQRSAT(licencia, CFDComprobante, (System.Net.WebProxy)null), R);
                     return true;
                     
                 }
