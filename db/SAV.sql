@@ -20,7 +20,11 @@ CREATE TABLE SAVParam (
     MailPassword varchar(100) NOT NULL DEFAULT '',
     MailServerPort varchar(10) NOT NULL DEFAULT '',
     MailCopia varchar(255) NOT NULL DEFAULT '',
-    MailTLS varchar(10) NOT NULL DEFAULT ''
+    MailTLS varchar(10) NOT NULL DEFAULT '',
+    FTPHost varchar(100) NOT NULL DEFAULT '',
+    FTPUsername varchar(50) NOT NULL DEFAULT '',
+    FTPPassword varchar(50) NOT NULL DEFAULT '',
+    FTPDirectorioEnviados varchar(255) NOT NULL DEFAULT ''
 )
 GO
 CREATE TABLE SAVUsuario (
@@ -710,5 +714,75 @@ CREATE TABLE SAVDevCFD (
     SolicitudCancelacionSATFechaH datetime NULL,
     EstatusCancelacionSAT varchar(50) NOT NULL DEFAULT '',
     EstatusCancelacionSATFechaH datetime NULL
+)
+GO
+CREATE TABLE SAVFactCobM (
+    Serie varchar(10) NOT NULL DEFAULT '',
+    CobroMultiple int NOT NULL PRIMARY KEY,
+    Cliente varchar(20) NOT NULL DEFAULT '',
+    Fecha datetime NOT NULL,
+    FechaAlta datetime NOT NULL,
+    Hora datetime NOT NULL,
+    Capturo varchar(100) NOT NULL DEFAULT '',
+    FormadePago varchar(2) NOT NULL DEFAULT '',
+    Moneda varchar(20) NOT NULL DEFAULT 'PESOS',
+    TipoCambio decimal(18,4) NOT NULL DEFAULT 1,
+    Monto decimal(18,4) NOT NULL DEFAULT 0,
+    IVA decimal(18,4) NOT NULL DEFAULT 0,
+    Compensacion decimal(18,4) NOT NULL DEFAULT 0,
+    UsoCFDI varchar(3) NOT NULL DEFAULT 'P01',
+    NumOperacion varchar(100) NOT NULL DEFAULT '',
+    RfcEmisorCtaOrd varchar(15) NOT NULL DEFAULT '',
+    NomBancoOrdExt varchar(100) NOT NULL DEFAULT '',
+    RfcEmisorCtaBen varchar(15) NOT NULL DEFAULT '',
+    CtaBeneficiario varchar(50) NOT NULL DEFAULT '',
+    CobroMultipleSustituye varchar(20) NOT NULL DEFAULT '',
+    RFC2 varchar(15) NOT NULL DEFAULT '',
+    RFC2Nombre varchar(150) NOT NULL DEFAULT '',
+    UUID varchar(40) NOT NULL DEFAULT '',
+    SerieCFD varchar(10) NOT NULL DEFAULT '',
+    CobroCFD varchar(20) NOT NULL DEFAULT '',
+    CFDIVersion varchar(10) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SAVFactCob (
+    Serie varchar(10) NOT NULL,
+    NumFac int NOT NULL,
+    Cobro int NOT NULL,
+    CobroMultiple int NOT NULL,
+    Cliente varchar(20) NOT NULL DEFAULT '',
+    Fecha datetime NULL,
+    Monto decimal(18,4) NOT NULL DEFAULT 0,
+    Parcialidad int NOT NULL DEFAULT 1,
+    Moneda varchar(20) NOT NULL DEFAULT 'PESOS',
+    Paridad decimal(18,4) NOT NULL DEFAULT 1,
+    SaldoAnterior decimal(18,4) NULL,
+    SaldoPendiente decimal(18,4) NULL
+)
+GO
+CREATE TABLE SAVFactCobMCFD (
+    Serie varchar(10) NOT NULL,
+    CobroMultiple int NOT NULL,
+    SerieCFD varchar(10) NOT NULL DEFAULT '',
+    CobroCFD int NOT NULL DEFAULT 0,
+    NombreCFD varchar(255) NOT NULL DEFAULT '',
+    CFDCancelado bit NOT NULL DEFAULT 0,
+    CFDSelloDigital varchar(max) NOT NULL DEFAULT '',
+    CFDXML varchar(max) NOT NULL DEFAULT '',
+    CFDCadenaOriginal varchar(max) NOT NULL DEFAULT '',
+    CFDCertificado varchar(max) NOT NULL DEFAULT '',
+    AprobacionNumero int NOT NULL DEFAULT 0,
+    AprobacionAge int NOT NULL DEFAULT 0,
+    Capturo varchar(100) NOT NULL DEFAULT '',
+    FechaAlta datetime NULL,
+    FechaAltaHora datetime NULL,
+    CobroTotal decimal(18,4) NOT NULL DEFAULT 0,
+    CobroIva decimal(18,4) NOT NULL DEFAULT 0,
+    TimbradoFolioFiscal varchar(40) NOT NULL DEFAULT '',
+    TimbradoFechaHora varchar(30) NOT NULL DEFAULT '',
+    CFDCertificadoSAT varchar(30) NOT NULL DEFAULT '',
+    CFDSelloDigitalSAT varchar(max) NOT NULL DEFAULT '',
+    TimbradoCodigoQR image NULL,
+    CFDIVersion varchar(10) NOT NULL DEFAULT ''
 )
 GO

@@ -27,6 +27,11 @@ namespace ZalreDex
                     Resultado = Factura.GeneraFactura(args);
                     Error = Factura.Error;
                     break;
+                case 201:
+                    RegistroCobro Cobro = new RegistroCobro();
+                    Resultado = Cobro.GeneraCobro(args);
+                    Error = Cobro.Error;
+                    break;
                 case 401:
                 case 402:
                 case 403:

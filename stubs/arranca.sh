@@ -2,7 +2,8 @@
 # Starts what ZalreDex talks to on this machine, each on 127.0.0.1, if not yet running:
 # PostgreSQL (Debian's), the SQL Server stand-in (stubs/SqlServer) on 1433 and the SMTP
 # server (Debian's python3-aiosmtpd) on 2525, which keeps every message in /tmp/zalredex/correo,
-# and the company's web service stand-in (stubs/WebServiceVale) on 8088.
+# the company's web service stand-in (stubs/WebServiceVale) on 8088, and the FTP server
+# (Debian's python3-pyftpdlib) on 2121, user sav, password sav123, serving /tmp/zalredex/ftp.
 set -e
 cd "$(dirname "$0")/.."
 mkdir -p /tmp/zalredex
@@ -26,4 +27,9 @@ fi
 if ! (echo > /dev/tcp/127.0.0.1/8088) 2>/dev/null; then
   nohup dotnet stubs/WebServiceVale/bin/out/WebServiceVale.dll > /tmp/zalredex/webservicevale.log 2>&1 &
   espera 8088
+fi
+if ! (echo > /dev/tcp/127.0.0.1/2121) 2>/dev/null; then
+  mkdir -p /tmp/zalredex/ftp/enviados
+  nohup /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -w -d /tmp/zalredex/ftp -u sav -P sav123 > /tmp/zalredex/ftp.log 2>&1 &
+  espera 2121
 fi

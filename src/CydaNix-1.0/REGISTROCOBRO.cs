@@ -8,6 +8,7 @@ using Scisa.eFact.SDK3;
 using Scisa.eFact.SDK3.CFDI;
 using Scisa.eFact.SDK.Comun;
 using ZalreDex.dbSAV;
+using ZalreDex.Global;
 
 
 
@@ -243,7 +244,7 @@ namespace ZalreDex
                     if (MySerie.Error == "")
                     {
 
-                        xFacturaCliente = MySerie.CFDIFormatoPDF;
+                        xFacturaCliente = MySerie.CFDIFormatoPDF.ToString();
                         MiEmisor.Rfc = MySerie.RFC;
                         MiEmisor.Nombre = MyEspacio.QuitaEspaciosBlanco(MySerie.Emisor);
                         MiComprobante.LugarExpedicion = MyEspacio.QuitaEspaciosBlanco(MySerie.LugarExpedicion);
@@ -552,7 +553,7 @@ namespace ZalreDex
                     MiNodoPago.DoctoRelacionado = new System.Collections.Generic.List<PagosPagoDoctoRelacionado>();
 
                     SqlDataReader PRCobroM = null;
-                    SqlCommand cmd = new SqlCommand("Select Sum(A.Monto) As MontoTotal From SAVFactCob A , SAVFactC B    Where A.Serie = B.Serie      And A.NumFac = B.NumFac      And A.CobroMultiple = @CobroMultiple      And A.Cliente = @Cliente", ConeccionTr);
+                    SqlCommand cmd = new SqlCommand("Select IsNull(Sum(A.Monto),0) As MontoTotal From SAVFactCob A , SAVFactC B    Where A.Serie = B.Serie      And A.NumFac = B.NumFac      And A.CobroMultiple = @CobroMultiple      And A.Cliente = @Cliente", ConeccionTr);
                     cmd.Parameters.AddWithValue("@CobroMultiple", xCobroMultiple);
                     cmd.Parameters.AddWithValue("@Cliente", xCliente ?? "");
                     PRCobroM = cmd.ExecuteReader();

@@ -14,7 +14,8 @@ namespace SqlServerStandIn
             Sql = Regex.Replace(Sql, @"DATEADD\s*\(\s*dd\s*,\s*0\s*,\s*DATEDIFF\s*\(\s*dd\s*,\s*0\s*,\s*GETDATE\s*\(\s*\)\s*\)\s*\)", "CURRENT_DATE::timestamp", I);
             // CONVERT(VARCHAR(n), x, 6|108|111) and CONVERT(CHAR(n), x, 108).
             Sql = Regex.Replace(Sql, @"CONVERT\s*\(\s*(?:VAR)?CHAR\s*\(\s*(\d+)\s*\)\s*,\s*(.+?)\s*,\s*(6|108|111)\s*\)",
-                m => "left(to_char((" + m.Groups[2].Value + ")::timestamp, '" + Formato(m.Groups[3].Value) + "'), " + m.Groups[1].Value + ")", I);
+                m => m.Groups[2].Value.StartsWith("'") ? "left(" + m.Groups[2].Value + ", " + m.Groups[1].Value + ")"
+                    : "left(to_char((" + m.Groups[2].Value + ")::timestamp, '" + Formato(m.Groups[3].Value) + "'), " + m.Groups[1].Value + ")", I);
             // Convert(decimal(p,s), x).
             Sql = Regex.Replace(Sql, @"CONVERT\s*\(\s*(decimal\s*\(\s*\d+\s*,\s*\d+\s*\))\s*,\s*(.+?)\s*\)", "CAST($2 AS $1)", I);
             Sql = Regex.Replace(Sql, @"\bIsNull\s*\(", "COALESCE(", I);

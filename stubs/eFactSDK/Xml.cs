@@ -61,31 +61,42 @@ namespace Scisa.eFact.SDK3.CFDI
                     foreach (object o in c.Complemento.Items.Where(i => !(i is TimbreFiscalDigital)))
                         Esquemas += " " + Espacio(o.GetType())[2] + " " + Espacio(o.GetType())[3];
                 w.WriteAttributeString("xsi", "schemaLocation", Xsi, Esquemas);
+                if (c.Complemento != null)
+                    foreach (object o in c.Complemento.Items.Where(i => !(i is TimbreFiscalDigital)))
+                        w.WriteAttributeString("xmlns", Espacio(o.GetType())[1], null, Espacio(o.GetType())[2]);
                 Contenido(w, c);
                 w.WriteEndElement();
             }
             return Encoding.UTF8.GetString(m.ToArray());
         }
 
-        static void Elemento(XmlWriter w, string Nombre, object o)
+        // A complement declares its namespace after its own attributes, as the PAC's XML does.
+        static void Elemento(XmlWriter w, string Nombre, object o, bool Complemento = false)
         {
             string[] e = Espacio(o.GetType());
             w.WriteStartElement(e[1], Nombre, e[2]);
             if (o is TimbreFiscalDigital) w.WriteAttributeString("xsi", "schemaLocation", Xsi, e[2] + " " + e[3]);
+            Atributos(w, o);
+            if (Complemento) w.WriteAttributeString("xmlns", e[1], null, e[2]);
             Contenido(w, o);
             w.WriteEndElement();
         }
 
-        static void Contenido(XmlWriter w, object o)
+        static void Atributos(XmlWriter w, object o)
         {
             foreach (FieldInfo f in Campos(o.GetType()).Where(f => EsValor(f.FieldType)))
             {
                 string v = Valor(o, f);
                 if (v != null) w.WriteAttributeString(f.Name, v);
             }
+        }
+
+        static void Contenido(XmlWriter w, object o)
+        {
+            if (o is Comprobante) Atributos(w, o);
             if (o is ComprobanteComplemento)
             {
-                foreach (object i in ((ComprobanteComplemento)o).Items) Elemento(w, i.GetType().Name, i);
+                foreach (object i in ((ComprobanteComplemento)o).Items) Elemento(w, i.GetType().Name, i, true);
                 return;
             }
             if (o is ComprobanteAddenda)

@@ -194,6 +194,8 @@ namespace ZalreDex.Global
                         byte[] bitmapBytes = memory.ToArray();
                         img = resizeImage(Image.FromStream(memory), new Size(275, 275));
                     }
+                    using (FileStream archivo = File.Create(generationDirectory))
+                        img.Save(archivo, System.Drawing.Imaging.ImageFormat.Jpeg);
                     return img;
                 }
                 catch (Exception ex)
