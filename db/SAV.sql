@@ -786,3 +786,63 @@ CREATE TABLE SAVFactCobMCFD (
     CFDIVersion varchar(10) NOT NULL DEFAULT ''
 )
 GO
+CREATE TABLE SAVSucursal (
+    Sucursal varchar(10) NOT NULL PRIMARY KEY,
+    RFC varchar(15) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SAVProveedor (
+    Clave varchar(20) NOT NULL PRIMARY KEY,
+    RecepOCAjustes bit NOT NULL DEFAULT 0,
+    NCDescuentosAut bit NOT NULL DEFAULT 0
+)
+GO
+CREATE TABLE SAVRecC (
+    Serie varchar(10) NOT NULL,
+    NumRec int NOT NULL,
+    Proveedor varchar(20) NOT NULL DEFAULT '',
+    RFC varchar(15) NOT NULL DEFAULT '',
+    Sucursal varchar(10) NOT NULL DEFAULT '',
+    Total decimal(18,4) NOT NULL DEFAULT 0,
+    NCredito decimal(18,4) NOT NULL DEFAULT 0,
+    DescuentoIncluidoCImp decimal(18,4) NOT NULL DEFAULT 0,
+    FacturaElectronica varchar(255) NOT NULL DEFAULT '',
+    FacturaElectronicaValida int NOT NULL DEFAULT 0,
+    FacturaElectronicaEstatus varchar(50) NOT NULL DEFAULT '',
+    FacturaElectronicaEstatusFecha datetime NULL,
+    TimbradoFolioFiscal varchar(40) NOT NULL DEFAULT '',
+    FacturaElectronicaTotal float NOT NULL DEFAULT 0,
+    PRIMARY KEY (Serie, NumRec)
+)
+GO
+CREATE TABLE SAVNCredP (
+    Serie varchar(10) NOT NULL,
+    NCredito int NOT NULL,
+    Proveedor varchar(20) NOT NULL DEFAULT '',
+    RFC varchar(15) NOT NULL DEFAULT '',
+    Total decimal(18,4) NOT NULL DEFAULT 0,
+    NCreditoElectronica varchar(255) NOT NULL DEFAULT '',
+    NCreditoElectronicaValida int NOT NULL DEFAULT 0,
+    NCreditoElectronicaEstatus varchar(50) NOT NULL DEFAULT '',
+    NCreditoElectronicaEstatusFech datetime NULL,
+    TimbradoFolioFiscal varchar(40) NOT NULL DEFAULT '',
+    PRIMARY KEY (Serie, NCredito)
+)
+GO
+CREATE TABLE SAVCheqPM (
+    Proveedor varchar(20) NOT NULL,
+    Banco varchar(10) NOT NULL,
+    Chequera varchar(20) NOT NULL,
+    CCH varchar(20) NOT NULL,
+    Fecha datetime NOT NULL,
+    RFC varchar(15) NOT NULL DEFAULT '',
+    Total decimal(18,4) NOT NULL DEFAULT 0,
+    FacturaElectronica varchar(255) NOT NULL DEFAULT '',
+    FacturaElectronicaValida int NOT NULL DEFAULT 0,
+    FacturaElectronicaEstatus varchar(50) NOT NULL DEFAULT '',
+    FacturaElectronicaEstatusFecha datetime NULL,
+    TimbradoFolioFiscal varchar(40) NOT NULL DEFAULT '',
+    FacturaElectronicaTotal float NOT NULL DEFAULT 0,
+    PRIMARY KEY (Proveedor, Banco, Chequera, CCH)
+)
+GO

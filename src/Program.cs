@@ -32,6 +32,13 @@ namespace ZalreDex
                     Resultado = Cobro.GeneraCobro(args);
                     Error = Cobro.Error;
                     break;
+                case 100:
+                case 101:
+                case 102:
+                    ValidacionSAT Validacion = new ValidacionSAT();
+                    Resultado = Validacion.ValidaDocumento(args, Tipo);
+                    Error = Validacion.Error;
+                    break;
                 case 401:
                 case 402:
                 case 403:

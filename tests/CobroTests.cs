@@ -7,23 +7,11 @@ namespace ZalreDex.Tests
 {
     public class CobroTests
     {
-        // El cobro múltiple 1 de A-1 y A-2, ya timbradas como pago en parcialidades.
         static Base BaseConCobro(string Nombre, string Carpeta, bool ConCobros)
         {
-            string Salida;
             Base B = Factura.Nueva(Nombre, Carpeta);
-            B.Ejecuta("UPDATE SAVFactC SET MetodoDePago = 'PPD', FormaDePago = '99'");
-            B.Ejecuta("INSERT INTO SAVFactC (Serie, NumFac, Fecha, FechaAltaHora, Cliente, SubTotal1, Iva, Total, FormaDePago, MetodoDePago, UsoCFDI) " +
-                "VALUES ('A', 2, '2026-12-01', '2026-12-01 12:00:00', 'C001', 500, 80, 580, '99', 'PPD', 'G03')");
-            B.Ejecuta("INSERT INTO SAVFactD (Serie, NumFac, Orden, Producto, Nombre, Unidad, Cantidad, Precio, PorcIva) VALUES ('A', 2, 1, 'LAP-100', 'COMPUTADORA', 'PIEZA', 1, 500, 16)");
             B.Ejecuta("UPDATE SAVParam SET FTPHost = '127.0.0.1', FTPUsername = 'sav', FTPPassword = 'sav123', FTPDirectorioEnviados = 'ftp://127.0.0.1:2121/enviados'");
-            B.Ejecuta("INSERT INTO SAVFactCobM (Serie, CobroMultiple, Cliente, Fecha, FechaAlta, Hora, Capturo, FormadePago, Monto, Compensacion, NumOperacion) " +
-                "VALUES ('A', 1, 'C001', '2026-12-06', '2026-12-06', '2026-12-06 13:00:00', 'ADMIN', '03', 1500, 100, 'TRF-001')");
-            if (!ConCobros) return B;
-            foreach (string NumFac in new[] { "1", "2" })
-                Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", NumFac, "ADMIN", Factura.Clave, "1"));
-            B.Ejecuta("INSERT INTO SAVFactCob (Serie, NumFac, Cobro, CobroMultiple, Cliente, Fecha, Monto, SaldoAnterior, SaldoPendiente) VALUES ('A', 1, 1, 1, 'C001', '2026-12-06', 1000, 1360, 360)");
-            B.Ejecuta("INSERT INTO SAVFactCob (Serie, NumFac, Cobro, CobroMultiple, Cliente, Fecha, Monto, SaldoAnterior, SaldoPendiente) VALUES ('A', 2, 2, 1, 'C001', '2026-12-06', 500, 580, 80)");
+            Factura.Cobro(B, Carpeta, ConCobros);
             return B;
         }
 

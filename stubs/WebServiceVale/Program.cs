@@ -3,7 +3,8 @@
 // ConsultaErrorSAT, ConsultaClaveProdServ) and nothing else. Vouchers are one JSON file each in
 // the folder that ajustes.json names (the file's name is the voucher); the catalogs are small
 // JSON files beside it. Every operation checks the user and the password, which the program
-// sends encrypted with StringCipher under the key of ajustes.json.
+// sends encrypted with StringCipher under the key of ajustes.json. It also answers the SAT's
+// ConsultaCFDIService (Consulta) from the PAC stand-in's registry.
 //
 //   WebServiceVale [ajustes.json]
 using System;
@@ -53,9 +54,14 @@ namespace WebServiceValeStandIn
                     XElement Operacion = XDocument.Load(c.Request.InputStream).Root.Elements().First(e => e.Name.LocalName == "Body").Elements().First();
                     var p = Operacion.Elements().ToDictionary(e => e.Name.LocalName, e => e.Value);
                     string Resultado;
-                    lock (Candado) Resultado = Atiende(Operacion.Name.LocalName, p);
-                    Respuesta = Sobre("<" + Operacion.Name.LocalName + "Response xmlns=\"http://tempuri.org/\"><" + Operacion.Name.LocalName + "Result>"
+                    if (Operacion.Name.LocalName == "Consulta")
+                        Respuesta = Sobre(ConsultaSat(p["expresionImpresa"]));
+                    else
+                    {
+                        lock (Candado) Resultado = Atiende(Operacion.Name.LocalName, p);
+                        Respuesta = Sobre("<" + Operacion.Name.LocalName + "Response xmlns=\"http://tempuri.org/\"><" + Operacion.Name.LocalName + "Result>"
                         + SecurityElement.Escape(Resultado) + "</" + Operacion.Name.LocalName + "Result></" + Operacion.Name.LocalName + "Response>");
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -133,6 +139,37 @@ namespace WebServiceValeStandIn
                 default:
                     throw new InvalidOperationException("Operation " + Operacion + " not served");
             }
+        }
+
+        // The SAT's ConsultaCFDIService: "?re=…&rr=…&tt=…&id=…" answered from the PAC stand-in's
+        // registry of stamped documents (one <UUID>.xml each, <UUID>.cancelado once cancelled).
+        static string ConsultaSat(string Expresion)
+        {
+            var q = Expresion.TrimStart('?').Split('&').Select(a => a.Split('=')).Where(a => a.Length == 2).ToDictionary(a => a[0], a => a[1]);
+            string Id = q.ContainsKey("id") ? q["id"].ToUpper() : "";
+            string Archivo = Path.Combine(Ruta("RegistroPAC"), Path.GetFileName(Id) + ".xml");
+            string Estado = "No Encontrado", Codigo = "N - 602: Comprobante no encontrado.", Cancelable = "", Cancelacion = "";
+            if (Id != "" && File.Exists(Archivo))
+            {
+                XElement c = XDocument.Load(Archivo).Root;
+                XNamespace cfdi = "http://www.sat.gob.mx/cfd/3";
+                decimal Total;
+                bool Coincide = (string)c.Element(cfdi + "Emisor").Attribute("Rfc") == q.GetValueOrDefault("re")
+                    && (string)c.Element(cfdi + "Receptor").Attribute("Rfc") == q.GetValueOrDefault("rr")
+                    && decimal.TryParse(q.GetValueOrDefault("tt"), NumberStyles.Number, CultureInfo.InvariantCulture, out Total)
+                    && Total == decimal.Parse((string)c.Attribute("Total"), CultureInfo.InvariantCulture);
+                if (Coincide)
+                {
+                    bool Cancelado = File.Exists(Path.Combine(Ruta("RegistroPAC"), Path.GetFileName(Id) + ".cancelado"));
+                    Estado = Cancelado ? "Cancelado" : "Vigente";
+                    Codigo = "S - Comprobante obtenido satisfactoriamente.";
+                    Cancelable = "Cancelable sin aceptación";
+                    Cancelacion = Cancelado ? "Cancelado sin aceptación" : "";
+                }
+            }
+            return "<ConsultaResponse xmlns=\"http://tempuri.org/\"><ConsultaResult xmlns:a=\"http://schemas.datacontract.org/2004/07/Sat.Cfdi.Negocio.ConsultaCfdi.Servicio\">"
+                + "<a:CodigoEstatus>" + Codigo + "</a:CodigoEstatus><a:EsCancelable>" + Cancelable + "</a:EsCancelable><a:Estado>" + Estado
+                + "</a:Estado><a:EstatusCancelacion>" + Cancelacion + "</a:EstatusCancelacion></ConsultaResult></ConsultaResponse>";
         }
 
         static JsonNode LeeVale(string Vale)

@@ -82,7 +82,7 @@ namespace ZalreDex.dbSAV
             try
             {
                 SqlDataReader vSQLReader = null;
-                SqlCommand cmdSelect = new SqlCommand("Select * From SAVRecC Where Clave = @Clave ", Coneccion);
+                SqlCommand cmdSelect = new SqlCommand("Select * From SAVProveedor Where Clave = @Clave ", Coneccion);
                 cmdSelect.Parameters.Add("@Clave", SqlDbType.VarChar).Value = Proveedor ?? "";
                 vSQLReader = cmdSelect.ExecuteReader();
                 if (vSQLReader.HasRows == true)
