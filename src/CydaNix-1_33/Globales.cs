@@ -89,70 +89,57 @@ namespace ZalreDex
             }
         }
 
-        //Lee la serie del documento: emisor, certificado y el folio que le toca (CFDIFoliador 1: el del documento con la serie
-        //del documento; 2: el del documento con la serie CFD; otro: el consecutivo de la serie).
+        //Lee la serie del documento con SAVFactSerie: emisor, certificado y el folio que le toca (CFDIFoliador 1: el
+        //del documento con la serie del documento; 2: el del documento con la serie CFD; otro: el consecutivo de la serie).
         public void LeeSeries(string Serie, int Tipo, string Factura, string NotaCredito, int OrdenCompra, string CobroMultiple, SqlConnection Coneccion)
         {
             Error = "";
-            try
+            string Documento = Tipo % 100 == 4 ? NotaCredito : CobroMultiple != "" ? CobroMultiple : Tipo % 100 == 2 ? OrdenCompra.ToString() : Factura;
+            dbSAV.SAVFactSerie Datos = new dbSAV.SAVFactSerie();
+            Datos.LeeSerieRegistroCobro(Serie, Coneccion);
+            if (Datos.Error == "")
+                Datos.LeeSerieRegistroCobroFolio(Serie, Documento.Split('-')[Documento.Split('-').Length - 1], Coneccion);
+            if (Datos.Error != "")
             {
-                SqlDataReader vSQLReader = null;
-                SqlCommand cmdSelect = new SqlCommand("Select * From SAVFactSerie Where Serie = @Serie", Coneccion);
-                cmdSelect.Parameters.Add("@Serie", SqlDbType.VarChar).Value = Serie ?? "";
-                vSQLReader = cmdSelect.ExecuteReader();
-                if (vSQLReader.HasRows == true)
-                {
-                    vSQLReader.Read();
-                    SerieC = vSQLReader["SerieC"].ToString();
-                    SerieL = vSQLReader["SerieC"].ToString();
-                    FolioFacturaB = (int)vSQLReader["FolioFacturaC"] + 1;
-                    FolioFacturaC = (int)vSQLReader["FolioFacturaC"] + 1;
-                    CFDIFoliador = (int)vSQLReader["CFDIFoliador"];
-                    string Documento = Tipo % 100 == 4 ? NotaCredito : CobroMultiple != "" ? CobroMultiple : Tipo % 100 == 2 ? OrdenCompra.ToString() : Factura;
-                    if (CFDIFoliador == 1) SerieC = Serie;
-                    if (CFDIFoliador == 1 || CFDIFoliador == 2) FolioFacturaC = int.Parse(Documento.Split('-')[Documento.Split('-').Length - 1]);
-                    RFC = vSQLReader["RFC"].ToString().Replace("-", "").Replace(" ", "");
-                    Emisor = vSQLReader["Emisor"].ToString();
-                    Calle = vSQLReader["Calle"].ToString();
-                    NumExterior = vSQLReader["NumExterior"].ToString();
-                    NumInterior = vSQLReader["NumInterior"].ToString();
-                    Colonia = vSQLReader["Colonia"].ToString();
-                    Municipio = vSQLReader["Municipio"].ToString();
-                    Ciudad = vSQLReader["Ciudad"].ToString();
-                    Estado = vSQLReader["Estado"].ToString();
-                    Pais = vSQLReader["Pais"].ToString();
-                    CP = vSQLReader["CP"].ToString();
-                    Telefono = vSQLReader["Telefono"].ToString();
-                    Calle1 = vSQLReader["Calle1"].ToString();
-                    NumExterior1 = vSQLReader["NumExterior1"].ToString();
-                    NumInterior1 = vSQLReader["NumInterior1"].ToString();
-                    Colonia1 = vSQLReader["Colonia1"].ToString();
-                    Municipio1 = vSQLReader["Municipio1"].ToString();
-                    Ciudad1 = vSQLReader["Ciudad1"].ToString();
-                    Estado1 = vSQLReader["Estado1"].ToString();
-                    Pais1 = vSQLReader["Pais1"].ToString();
-                    CP1 = vSQLReader["CP1"].ToString();
-                    Telefono1 = vSQLReader["Telefono1"].ToString();
-                    LugarExpedicion = vSQLReader["CP1"].ToString();
-                    RegimenFiscal = vSQLReader["RegimenFiscalClave"].ToString();
-                    CFDDirectorio = vSQLReader["CFDDirectorio"].ToString();
-                    CFDDirectorioAPI = vSQLReader["DirectorioAPI"].ToString();
-                    CFDCertificado = vSQLReader["CFDCertificado"].ToString();
-                    CFDLlavePrivada = vSQLReader["CFDLlavePrivada"].ToString();
-                    CFDIFormatoPDF = (int)vSQLReader["CFDIFormatoPDF"];
-                    PACUsuario = vSQLReader["UsernameWS"].ToString();
-                    PACContraseña = vSQLReader["PasswordWS2"].ToString();
-                }
-                else
-                {
-                    Error = "Serie: '" + Serie + "' no encontrada. Verificar";
-                }
-                vSQLReader.Close();
+                Error = Datos.Error;
+                return;
             }
-            catch (Exception ex)
-            {
-                Error = "Error.LeeSeries." + ex.Message;
-            }
+            SerieC = Datos.SerieC;
+            SerieL = Datos.SerieL;
+            FolioFacturaC = Datos.FolioC;
+            FolioFacturaB = Datos.FolioB;
+            CFDIFoliador = Datos.CFDIFoliador;
+            CFDIFormatoPDF = Datos.CFDIFormatoPDF;
+            RFC = Datos.RFC;
+            Emisor = Datos.Emisor;
+            Calle = Datos.Calle;
+            NumExterior = Datos.NumExterior;
+            NumInterior = Datos.NumInterior;
+            Colonia = Datos.Colonia;
+            Municipio = Datos.Municipio;
+            Ciudad = Datos.Ciudad;
+            Estado = Datos.Estado;
+            Pais = Datos.Pais;
+            CP = Datos.CP;
+            Telefono = Datos.Telefono;
+            Calle1 = Datos.Calle1;
+            NumExterior1 = Datos.NumExterior1;
+            NumInterior1 = Datos.NumInterior1;
+            Colonia1 = Datos.Colonia1;
+            Municipio1 = Datos.Municipio1;
+            Ciudad1 = Datos.Ciudad1;
+            Estado1 = Datos.Estado1;
+            Pais1 = Datos.Pais1;
+            CP1 = Datos.CP1;
+            Telefono1 = Datos.Telefono1;
+            LugarExpedicion = Datos.LugarExpedicion;
+            RegimenFiscal = Datos.RegimenFiscal;
+            CFDDirectorio = Datos.CFDDirectorio;
+            CFDDirectorioAPI = Datos.CFDDirectorioAPI;
+            CFDCertificado = Datos.CFDCertificado;
+            CFDLlavePrivada = Datos.CFDLlavePrivada;
+            PACUsuario = Datos.PACUsuario;
+            PACContraseña = Datos.PACContraseña;
         }
 
         //Lee el rango de folios de la licencia que contiene el folio.
