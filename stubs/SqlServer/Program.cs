@@ -116,7 +116,7 @@ namespace SqlServerStandIn
                     {
                         case 0x12: Prelogin(); break;
                         case 0x10: Login(Mensaje); break;
-                        case 0x01: Lote(Encoding.Unicode.GetString(Mensaje, SaltaEncabezados(Mensaje), Mensaje.Length - SaltaEncabezados(Mensaje))); break;
+                        case 0x01: Lote(Mensaje); break;
                         case 0x03: Rpc(Mensaje); break;
                         case 0x06: { var T = new Tokens(); T.Done(0xFD, 0x20, 0); Envia(T); break; }
                         default: throw new InvalidDataException("TDS packet type " + Tipo + " not served");
@@ -249,10 +249,11 @@ namespace SqlServerStandIn
             return BitConverter.ToInt32(m, 0);
         }
 
-        void Lote(string Sql)
+        void Lote(byte[] m)
         {
             var T = new Tokens();
-            Ejecuta(Sql, new List<NpgsqlParameter>(), T, 0xFD);
+            int Inicio = SaltaEncabezados(m);
+            Ejecuta(Encoding.Unicode.GetString(m, Inicio, m.Length - Inicio), new List<NpgsqlParameter>(), T, 0xFD);
             Envia(T);
         }
 

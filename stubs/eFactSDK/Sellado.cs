@@ -102,14 +102,13 @@ namespace Scisa.eFact.SDK3
         public static bool TestMode;
         const string RfcPac = "SPR190613I52";
 
-        static string Registro
+        static readonly string Registro = CreaRegistro();
+
+        static string CreaRegistro()
         {
-            get
-            {
-                string r = ConfigurationManager.AppSettings["RegistroPAC"] ?? Path.Combine(Path.GetTempPath(), "registro-pac");
-                Directory.CreateDirectory(Path.Combine(r, "sellos"));
-                return r;
-            }
+            string r = ConfigurationManager.AppSettings["RegistroPAC"] ?? Path.Combine(Path.GetTempPath(), "registro-pac");
+            Directory.CreateDirectory(Path.Combine(r, "sellos"));
+            return r;
         }
 
         static Comprobante Copia(Comprobante c) { return Comprobante.Deserialize(c.Serialize(false)); }
