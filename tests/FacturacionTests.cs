@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Xml;
+using UglyToad.PdfPig;
 using Xunit;
 
 namespace ZalreDex.Tests
@@ -14,6 +15,7 @@ namespace ZalreDex.Tests
         {
             string Carpeta = Programa.NuevaCarpeta(), Salida;
             Base B = Factura.Nueva("savfactura", Carpeta);
+            B.Ejecuta("UPDATE SAVCliente SET TipoCliente = 'MAYORISTA', ClasificacionCliente = 'ORO'");
 
             Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
 
@@ -28,7 +30,8 @@ namespace ZalreDex.Tests
             Assert.Equal(new[] { "0.160000", "0.000000" }, Xml.SelectNodes("//cfdi:Concepto/cfdi:Impuestos/cfdi:Traslados/cfdi:Traslado/@TasaOCuota", Ns).Cast<XmlNode>().Select(n => n.Value));
             Assert.Null(Xml.SelectSingleNode("//cfdi:Addenda", Ns));
             string Uuid = Xml.SelectSingleNode("//tfd:TimbreFiscalDigital/@UUID", Ns).Value;
-            Assert.True(File.Exists(Path.Combine(Carpeta, Nombre + ".pdf")));
+            using (PdfDocument Pdf = PdfDocument.Open(Path.Combine(Carpeta, Nombre + ".pdf")))
+                Assert.Matches("Receptor: C001 .*Cliente: MAYORISTA ORO", Pdf.GetPage(1).Text);
             Assert.True(File.Exists(Path.Combine(Carpeta, Uuid + ".jpg")));
 
             object[] Cfd = B.Consulta("SELECT TimbradoFolioFiscal, CFDSelloDigital, CFDCadenaOriginal, TimbradoCodigoQR, FacturaTotal FROM SAVFactCFD WHERE Serie = 'A' AND NumFac = 1")[0];

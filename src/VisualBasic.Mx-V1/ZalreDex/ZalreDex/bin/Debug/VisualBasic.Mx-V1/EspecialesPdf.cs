@@ -52,13 +52,13 @@ namespace ZalreDex.Global
                     lineaLeida = lineaLeida.Replace("TELEFONO_REPLACE", Telefono);
                     lineaLeida = lineaLeida.Replace("TELEFONO1_REPLACE", Telefono1);
                     lineaLeida = lineaLeida.Replace("LOGO_PATH_REPLACE", CFDDirectorioAPI);
+                    lineaLeida = lineaLeida.Replace("TIPOCLIENTE_REPLACE", TipoCliente);
+                    lineaLeida = lineaLeida.Replace("CLASIFICACIONCLIENTE_REPLACE", ClasificacionCliente);
                     lineaLeida = lineaLeida.Replace("CLIENTE_REPLACE", Cliente);
                     lineaLeida = lineaLeida.Replace("FOLIO_REPLACE", FolioDocumento);
                     lineaLeida = lineaLeida.Replace("DESCUENTO_REPLACE", Descuento);
                     lineaLeida = lineaLeida.Replace("REGALOS_REPLACE", Regalos);
                     lineaLeida = lineaLeida.Replace("OCC_REPLACE", OrdCompra);
-                    lineaLeida = lineaLeida.Replace("TIPOCLIENTE_REPLACE", TipoCliente);
-                    lineaLeida = lineaLeida.Replace("CLASIFICACIONCLIENTE_REPLACE", ClasificacionCliente);
 
                     tempFile.WriteLine(lineaLeida);
                 }
