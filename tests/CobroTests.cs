@@ -20,6 +20,8 @@ namespace ZalreDex.Tests
         {
             string Carpeta = Programa.NuevaCarpeta(), Salida;
             Base B = BaseConCobro("savcobro", Carpeta, true);
+            // El cobro 1 de otra serie, ya timbrado.
+            B.Ejecuta("INSERT INTO SAVFactCobMCFD (Serie, CobroMultiple, CobroCFD, NombreCFD, FechaAlta) VALUES ('B', 1, 9, 'EKU9003173C9_COB_B000009_20261205', '2026-12-05')");
             File.WriteAllText(Path.Combine(Carpeta, "EnvioFTP.txt"), "FTP");
             File.WriteAllText(Path.Combine(Carpeta, "ReemplazoPago10.txt"), "");
 
@@ -38,10 +40,13 @@ namespace ZalreDex.Tests
                 .Select(d => d.GetAttribute("ImpSaldoAnt") + "|" + d.GetAttribute("ImpPagado") + "|" + d.GetAttribute("ImpSaldoInsoluto")));
             string Uuid = ((XmlElement)Xml.GetElementsByTagName("tfd:TimbreFiscalDigital")[0]).GetAttribute("UUID");
             Assert.True(File.Exists(Path.Combine(Carpeta, Uuid + ".jpg")));
-            Assert.Equal(Uuid, B.Consulta("SELECT TimbradoFolioFiscal FROM SAVFactCobMCFD WHERE CobroMultiple = 1")[0][0]);
+            Assert.Equal(Uuid, B.Consulta("SELECT TimbradoFolioFiscal FROM SAVFactCobMCFD WHERE Serie = 'A' AND CobroMultiple = 1")[0][0]);
             Assert.Equal(new object[] { Uuid, "A", "3" }, B.Consulta("SELECT UUID, SerieCFD, CobroCFD FROM SAVFactCobM")[0]);
             Assert.Equal(3, B.Consulta("SELECT FolioFacturaC FROM SAVFactSerie")[0][0]);
             Assert.Contains(Uuid, File.ReadAllText("/tmp/zalredex/ftp/enviados/" + Nombre));
+
+            Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "204"));
+            Assert.Contains("Tipo:204.Estatus SAT: Vigente", File.ReadAllText(Path.Combine(Carpeta, "ZalreDex.log")));
         }
 
         [Fact]

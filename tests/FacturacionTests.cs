@@ -15,7 +15,8 @@ namespace ZalreDex.Tests
         {
             string Carpeta = Programa.NuevaCarpeta(), Salida;
             Base B = Factura.Nueva("savfactura", Carpeta);
-            B.Ejecuta("UPDATE SAVCliente SET TipoCliente = 'MAYORISTA', ClasificacionCliente = 'ORO'");
+            B.Ejecuta("UPDATE SAVCliente SET TipoCliente = 'MAYORISTA', ClasificacionCliente = 'ORO', CodigoModelo = 1");
+            B.Ejecuta("UPDATE SAVProducto SET Modelo = 'MOD-LAP' WHERE Codigo = 'LAP-100'");
 
             Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
 
@@ -28,6 +29,7 @@ namespace ZalreDex.Tests
             Assert.Equal("1360.00", Comprobante.GetAttribute("Total"));
             Assert.Equal("30001000000500003416", Comprobante.GetAttribute("NoCertificado"));
             Assert.Equal(new[] { "0.160000", "0.000000" }, Xml.SelectNodes("//cfdi:Concepto/cfdi:Impuestos/cfdi:Traslados/cfdi:Traslado/@TasaOCuota", Ns).Cast<XmlNode>().Select(n => n.Value));
+            Assert.Equal(new[] { "MOD-LAP|43211503", "LIB-200|55101500" }, Xml.SelectNodes("//cfdi:Concepto", Ns).Cast<XmlElement>().Select(c => c.GetAttribute("NoIdentificacion") + "|" + c.GetAttribute("ClaveProdServ")));
             Assert.Null(Xml.SelectSingleNode("//cfdi:Addenda", Ns));
             string Uuid = Xml.SelectSingleNode("//tfd:TimbreFiscalDigital/@UUID", Ns).Value;
             using (PdfDocument Pdf = PdfDocument.Open(Path.Combine(Carpeta, Nombre + ".pdf")))
@@ -38,6 +40,7 @@ namespace ZalreDex.Tests
             Assert.Equal(Uuid, Cfd[0]);
             Assert.Equal(Comprobante.GetAttribute("Sello"), Cfd[1]);
             Assert.StartsWith("||1.1|" + Uuid + "|", (string)Cfd[2]);
+            Assert.EndsWith("|SPR190613I52|" + Comprobante.GetAttribute("Sello") + "|" + Xml.SelectSingleNode("//tfd:TimbreFiscalDigital/@NoCertificadoSAT", Ns).Value + "||", (string)Cfd[2]);
             Assert.NotEmpty((byte[])Cfd[3]);
             Assert.Equal(1360m, Cfd[4]);
             Assert.Equal(new object[] { Uuid, "A", "1" }, B.Consulta("SELECT UUID, SerieCFD, FacturaCFD FROM SAVFactC")[0]);
@@ -49,7 +52,7 @@ namespace ZalreDex.Tests
         {
             string Carpeta = Programa.NuevaCarpeta(), Salida;
             Base B = Factura.Nueva("savfacturaaddenda", Carpeta);
-            B.Ejecuta("UPDATE SAVCliente SET Addenda = '5', Auxiliar1A = '7504000000001'");
+            B.Ejecuta("UPDATE SAVCliente SET Addenda = '5', Auxiliar1A = '7504000000001', Nombre = 'CAMPAÑA ÁGUILA SA DE CV'");
             B.Ejecuta("UPDATE SAVFactC SET OrdCompra = 'OC-555'");
 
             Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
@@ -57,7 +60,21 @@ namespace ZalreDex.Tests
             string Xml = File.ReadAllText(Path.Combine(Carpeta, Nombre + ".xml"));
             Assert.Contains("<detallista:detallista", Xml);
             Assert.Contains(">OC-555</detallista:referenceIdentification>", Xml);
+            Assert.Contains("Nombre=\"CAMPAÑA ÁGUILA SA DE CV\"", Xml);
             Assert.Equal(Xml, B.Consulta("SELECT CFDXML FROM SAVFactCFD")[0][0]);
+        }
+
+        [Fact]
+        public void IepsSinDesgloseEntraEnElValorUnitario()
+        {
+            string Carpeta = Programa.NuevaCarpeta(), Salida;
+            Base B = Factura.Nueva("savfacturaieps", Carpeta);
+            B.Ejecuta("UPDATE SAVFactD SET IepsPorc = 8 WHERE Orden = 1");
+
+            Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
+
+            XmlElement Concepto = (XmlElement)new XmlDocument { InnerXml = File.ReadAllText(Path.Combine(Carpeta, Nombre + ".xml")) }.GetElementsByTagName("cfdi:Concepto")[0];
+            Assert.Equal(new[] { "2.0000", "540.0000", "1080.0000" }, new[] { "Cantidad", "ValorUnitario", "Importe" }.Select(a => Concepto.GetAttribute(a)));
         }
 
         [Fact]
@@ -91,6 +108,8 @@ namespace ZalreDex.Tests
         {
             string Carpeta = Programa.NuevaCarpeta(), Salida;
             Base B = Factura.Nueva("savfacturarecupera", Carpeta);
+            B.Ejecuta("UPDATE SAVFactSerie SET SerieC = ''");
+            B.Ejecuta("UPDATE SAVFactD SET PorcDesc = 10 WHERE Orden = 1");
             Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
             string Uuid = (string)B.Consulta("SELECT UUID FROM SAVFactC")[0][0];
             // Se pierde el registro del timbre: la serie no avanzó.
@@ -101,7 +120,7 @@ namespace ZalreDex.Tests
             Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
 
             Assert.Contains("Documento repetido ya timbrado.", File.ReadAllText(Path.Combine(Carpeta, "ZalreDex.log")));
-            Assert.Equal(Uuid, B.Consulta("SELECT TimbradoFolioFiscal FROM SAVFactCFD")[0][0]);
+            Assert.Equal(new object[] { Uuid, "", 1, 1100m }, B.Consulta("SELECT TimbradoFolioFiscal, SerieCFD, FacturaCFD, FacturaSubTotal FROM SAVFactCFD")[0]);
             Assert.Equal(Uuid, B.Consulta("SELECT UUID FROM SAVFactC")[0][0]);
             Assert.Equal(1, B.Consulta("SELECT FolioFacturaC FROM SAVFactSerie")[0][0]);
         }

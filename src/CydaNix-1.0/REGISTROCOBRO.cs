@@ -906,13 +906,13 @@ namespace ZalreDex
 
 
                     MyFacturaCFD.InsertaCfdi(xSerie, xCobroMultiple, xSerieCobroM, xFolioInterno.ToString(), xSelloCFD, XmlC, xCadenaOriginal, xNoCertificado, xCapturo, MiComprobante.Fecha, MiComprobante.Total, MyCobroM.IVA, xUUID, xFechaTimbrado, xNoCertificadoSAT, xSelloSAT, "", xAnio, xMes, xDia, xFacturaCliente, xImagenBMP,0, Coneccion);
-                    if (MyFacturaCFD.Error != "") { MiStr.WriteStr("CM:" + xCobroMultiple + ".Error al insertar información en SAVFactCobMCFD." + MyFacturaCFD.Error, xArchivoLog); }
+                    if (MyFacturaCFD.Error != "") { Error = "CM:" + xCobroMultiple + ".Error al insertar información en SAVFactCobMCFD." + MyFacturaCFD.Error; MiStr.WriteStr(Error, xArchivoLog); }
 
                     MyCobroM.ActualizaCobroM(xCobroMultiple, xSerieCobroM, xFolioInterno.ToString(), xVersionCFDI, xUUID, Coneccion);
-                    if (MyCobroM.Error != "") { MiStr.WriteStr("CM:" + xCobroMultiple + ".Error al actualizar el Cobro Múltiple." + MyCobroM.Error, xArchivoLog); }
+                    if (MyCobroM.Error != "") { Error = "CM:" + xCobroMultiple + ".Error al actualizar el Cobro Múltiple." + MyCobroM.Error; MiStr.WriteStr(Error, xArchivoLog); }
 
                     MySerie.ActualizaFactSerie(xSerie, xFolioB.ToString(), RegistroModificado, Coneccion);
-                    if (MySerie.Error != "") { MiStr.WriteStr("CM:" + xCobroMultiple + ".Error al actualizar las Series." + MySerie.Error, xArchivoLog); }
+                    if (MySerie.Error != "") { Error = "CM:" + xCobroMultiple + ".Error al actualizar las Series." + MySerie.Error; MiStr.WriteStr(Error, xArchivoLog); }
 
 
 
@@ -967,13 +967,13 @@ namespace ZalreDex
                             MiStr.WriteStr("CM:" + xCobroMultiple + ".Cobro Multiple generado: " + xSerieCobroM + "-" + xCobroMultiple, xArchivoLog);
 
                             MyFacturaCFD.InsertaCfdi(xSerie, xCobroMultiple, xSerieCobroM, xFolioInterno.ToString(), xSelloCFD, XmlC, xCadenaOriginal, xNoCertificado, xCapturo, MiComprobante.Fecha, MiComprobante.Total, MyCobroM.IVA, xUUID, xFechaTimbrado, xNoCertificadoSAT, xSelloSAT, "", xAnio, xMes, xDia, xFacturaCliente, xImagenBMP,0, Coneccion);
-                            if (MyFacturaCFD.Error != "") { MiStr.WriteStr("CM:" + xCobroMultiple + ".Error al insertar información en SAVFactCobMCFD." + MyFacturaCFD.Error, xArchivoLog); }
+                            if (MyFacturaCFD.Error != "") { Error = "CM:" + xCobroMultiple + ".Error al insertar información en SAVFactCobMCFD." + MyFacturaCFD.Error; MiStr.WriteStr(Error, xArchivoLog); }
 
                             MyCobroM.ActualizaCobroM(xCobroMultiple, xSerieCobroM, xFolioInterno.ToString(), xVersionCFDI, xUUID, Coneccion);
-                            if (MyCobroM.Error != "") { MiStr.WriteStr("CM:" + xCobroMultiple + ".Error al actualizar el Cobro Múltiple." + MyCobroM.Error, xArchivoLog); }
+                            if (MyCobroM.Error != "") { Error = "CM:" + xCobroMultiple + ".Error al actualizar el Cobro Múltiple." + MyCobroM.Error; MiStr.WriteStr(Error, xArchivoLog); }
 
                             MySerie.ActualizaFactSerie(xSerie, xFolioB.ToString(), RegistroModificado, Coneccion);
-                            if (MySerie.Error != "") { MiStr.WriteStr("CM:" + xCobroMultiple + ".Error al actualizar las Series." + MySerie.Error, xArchivoLog); }
+                            if (MySerie.Error != "") { Error = "CM:" + xCobroMultiple + ".Error al actualizar las Series." + MySerie.Error; MiStr.WriteStr(Error, xArchivoLog); }
 
                             MiStr.WriteStr("CM:" + xCobroMultiple + ".Se ha generado el Sello repetido de forma correcta", xArchivoLog);
                             MiStr.WriteStr("---------------------------------------------------------------------------", xArchivoLog);
@@ -983,7 +983,7 @@ namespace ZalreDex
                             ConeccionDatos.Close();
                             ConeccionDatos.Dispose();
                             
-                            return true;
+                            return Error == "";
                         }
                         catch (Exception xError2)
                         {
@@ -1036,7 +1036,7 @@ namespace ZalreDex
                 ConeccionDatos.Close();
                 ConeccionDatos.Dispose();
 
-                return true;
+                return Error == "";
 
             }
             catch (Exception xError)

@@ -45,7 +45,7 @@ namespace ZalreDex
             }
             catch (Exception ex)
             {
-                return "";
+                throw;
             }
         }
 

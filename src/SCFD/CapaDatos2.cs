@@ -125,7 +125,8 @@ namespace ZalreDex.dbSAV
                 System.Data.SqlClient.SqlCommand cmd0 = null;
 
                 cmd0 = new System.Data.SqlClient.SqlCommand("Select * From SAVFactCobMCFD " +
-                    " Where CobroMultiple = @CobroMultiple ", Coneccion);
+                    " Where Serie = @Serie And CobroMultiple = @CobroMultiple ", Coneccion);
+                cmd0.Parameters.Add("@Serie", System.Data.SqlDbType.VarChar).Value = serie ?? "";
                 cmd0.Parameters.Add("@CobroMultiple", System.Data.SqlDbType.VarChar).Value = CobroMultiple ?? "";
 
                 rs = cmd0.ExecuteReader();

@@ -573,7 +573,8 @@ namespace ZalreDex.dbSAV
                 Error = "";
                 SqlDataReader Qry = null;
                 SqlCommand Consulta = new SqlCommand("Select * From SAVFactCobMCFD" +
-                    " Where CobroMultiple = @CobroMultiple ", Coneccion);
+                    " Where Serie = @Serie And CobroMultiple = @CobroMultiple ", Coneccion);
+                Consulta.Parameters.Add("@Serie", SqlDbType.VarChar).Value = serie ?? "";
                 Consulta.Parameters.Add("@CobroMultiple", SqlDbType.VarChar).Value = CobroMultiple ?? "";
                 Qry = Consulta.ExecuteReader();
                 if (Qry.HasRows)

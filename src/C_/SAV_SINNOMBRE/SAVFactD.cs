@@ -267,7 +267,7 @@ namespace ZalreDex.dbSAV
                             }
 
                             Conceptos.ClaveUnidad = espaciosblanco.QuitaEspaciosBlanco(ObtieneClaveUnidad(Conceptos.Unidad, Coneccion1));
-                            Conceptos.ClaveProdServ = espaciosblanco.QuitaEspaciosBlanco(ObtieneClaveProdServ(Conceptos.NoIdentificacion, Coneccion1));
+                            Conceptos.ClaveProdServ = espaciosblanco.QuitaEspaciosBlanco(ObtieneClaveProdServ(espaciosblanco.QuitaEspaciosBlanco(SqlReader["Producto"].ToString()), Coneccion1));
 
                             TotalImporteConceptos = TotalImporteConceptos + Conceptos.Importe;
                             TotalSubtotal = TotalSubtotal + Conceptos.Importe;
@@ -326,7 +326,7 @@ namespace ZalreDex.dbSAV
                                     TotalImporteConceptos = TotalImporteConceptos - Conceptos.Importe;
                                     TotalSubtotal = TotalSubtotal - Conceptos.Importe;
                                     Conceptos.Importe = Conceptos.Importe + IEPSR;
-                                    Conceptos.ValorUnitario = Conceptos.ValorUnitario + IEPSR;
+                                    Conceptos.ValorUnitario = Conceptos.ValorUnitario + (Conceptos.Cantidad != 0 ? Math.Round(IEPSR / Conceptos.Cantidad, 4, MidpointRounding.AwayFromZero) : 0);
                                     TotalImporteConceptos = TotalImporteConceptos + Conceptos.Importe;
                                     TotalSubtotal = TotalSubtotal + Conceptos.Importe;
                                 }
@@ -384,7 +384,7 @@ namespace ZalreDex.dbSAV
                                     Base = Math.Round(RETR / ((decimal)SqlReader["PorcIvaRetencion"] / 100), 4, MidpointRounding.AwayFromZero),
                                     Impuesto = "002",
                                     TipoFactor = "Tasa",
-                                    TasaOCuota = Decimal.Parse(PorcIvaRetencionStr),
+                                    TasaOCuota = Decimal.Parse(PorcIvaRetencionStr, System.Globalization.CultureInfo.InvariantCulture),
                                     Importe = RETR
                                 });
                             }

@@ -471,7 +471,7 @@ namespace ZalreDex.dbSAV
                     this.Aplicado =(Boolean)vSQLReader["Aplicado"];
                     this.AplicadoSucursal = vSQLReader["AplicadoSucursal"].ToString();
                     this.Mensaje = vSQLReader["Mensaje"].ToString();
-                    this.ErrorVale = (Boolean)vSQLReader["ErrorVale"];
+                    this.ErrorVale = (Boolean)vSQLReader["Error"];
                 }
                 else
                 {
@@ -609,7 +609,7 @@ namespace ZalreDex.dbSAV
                 if (vSQLReader.HasRows == true)
                 {
                     vSQLReader.Read();
-                    this.SubTotal =Math.Round((decimal)vSQLReader["Total"] , 2)- Math.Round((decimal)vSQLReader["IvaIncluido"],2);
+                    this.SubTotal =Math.Round((decimal)vSQLReader["Total"] , 2)- Math.Round((decimal)vSQLReader["IvaIncluido"],2) - Math.Round((decimal)vSQLReader["IepsIncluido"], 2);
                     this.Descuento = Math.Round(((decimal)vSQLReader["DescuentoIncluido"]),2);
                     this.DescuentoSpecified = ((decimal)vSQLReader["DescuentoIncluido"]) > 0;
                     this.SubTotal = this.SubTotal + this.Descuento;

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Data.SqlClient;
 using System.IO;
 using System.Xml;
+using System.Globalization;
+using System.Security;
 
 namespace ZalreDex
 {
@@ -368,7 +370,7 @@ namespace ZalreDex
                                         Partidas += "</tradeItemIdentification>\r\n";
                                         Partidas += "<alternateTradeItemIdentification type=\"BUYER_ASSIGNED\">" + CodigoEquivalente + "</alternateTradeItemIdentification>\r\n";
                                         Partidas += "<tradeItemDescriptionInformation language=\"ES\">\r\n";
-                                        Partidas += "<longText>" + Descripcion + "</longText>\r\n";
+                                        Partidas += "<longText>" + SecurityElement.Escape(Descripcion) + "</longText>\r\n";
                                         Partidas += "</tradeItemDescriptionInformation>\r\n";
                                         Partidas += "<invoicedQuantity unitOfMeasure=\"" + Unidad + "\">" + Cantidad + "</invoicedQuantity>\r\n";
                                         Partidas += "<aditionalQuantity QuantityType=\"NUM_CONSUMER_UNITS\">" + UnidadxCaja + "</aditionalQuantity>\r\n";
@@ -395,8 +397,8 @@ namespace ZalreDex
             {
                 Error = ex.Message;
             }
-            Error = "";
-            NivelError = "";
+            if (Error == "")
+                NivelError = "";
         }
         public string GeneraAddendaQualelio(String Addenda, String Serie, String Factura, String Xml, String NoProveedor, String RFCCliente, String TotalLetra, SqlConnection Coneccion, SqlConnection Coneccion1)
         {
@@ -439,7 +441,7 @@ namespace ZalreDex
                 NodoAddenda += "</seller>\r\n";
                 NodoAddenda += "<shipTo>\r\n";
                 NodoAddenda += "<gln>" + GlnshipTo.PadLeft(13, '0') + "</gln>\r\n" +
-                                "<nameAndAddress>\r\n<name>" + Name + "</name>\r\n<streetAddressOne>" + StreetAddress + "</streetAddressOne>\r\n<city>" + Ciudad + "</city>\r\n<postalCode>" + CP + "</postalCode>\r\n</nameAndAddress>\r\n";
+                                "<nameAndAddress>\r\n<name>" + SecurityElement.Escape(Name) + "</name>\r\n<streetAddressOne>" + SecurityElement.Escape(StreetAddress) + "</streetAddressOne>\r\n<city>" + SecurityElement.Escape(Ciudad) + "</city>\r\n<postalCode>" + CP + "</postalCode>\r\n</nameAndAddress>\r\n";
                 NodoAddenda += "</shipTo>\r\n";
                 NodoAddenda += "<currency currencyISOCode=\"" + Moneda + "\">\r\n"; // Moneda de la factura.
                 NodoAddenda += "<currencyFunction>BILLING_CURRENCY</currencyFunction>\r\n";
@@ -673,7 +675,7 @@ namespace ZalreDex
                                 Partidas += "<taxTypeDescription>VAT</taxTypeDescription>";
                                 Partidas += "<tradeItemTaxAmount>";
                                 Partidas += "<taxPercentage>" + PorcIva + "</taxPercentage>";
-                                Partidas += "<taxAmount>" + (Int32.Parse(ValorUnitario) * (Int32.Parse(PorcIva) / 100)).ToString() + "</taxAmount>";
+                                Partidas += "<taxAmount>" + (decimal.Parse(ValorUnitario, CultureInfo.InvariantCulture) * (decimal.Parse(PorcIva, CultureInfo.InvariantCulture) / 100)).ToString(CultureInfo.InvariantCulture) + "</taxAmount>";
                                 Partidas += "</tradeItemTaxAmount>";
                                 Partidas += "<taxCategory>TRANSFERIDO</taxCategory>";
                                 Partidas += "</tradeItemTaxInformation>";
@@ -682,7 +684,7 @@ namespace ZalreDex
                                 Partidas += "<Amount>" + Importe + "</Amount>";
                                 Partidas += "</grossAmount>";
                                 Partidas += "<netAmount>";
-                                Partidas += "<Amount>" + (Int32.Parse(Importe) * ((Int32.Parse(PorcIva) / 100) +1)).ToString() + "</Amount>";
+                                Partidas += "<Amount>" + (decimal.Parse(Importe, CultureInfo.InvariantCulture) * ((decimal.Parse(PorcIva, CultureInfo.InvariantCulture) / 100) +1)).ToString(CultureInfo.InvariantCulture) + "</Amount>";
                                 Partidas += "</netAmount>";
                                 Partidas += "</totalLineAmount>";
                                 Partidas += "</lineItem>\r\n";
@@ -706,6 +708,7 @@ namespace ZalreDex
                 LeeXml(RutaDocumentoXml, NombreDocumentoXml);
                 LeeFacturaFactC(Serie, Factura, Coneccion);
                 LeePartidas(RutaDocumentoXml, NombreDocumentoXml, Serie, Factura, Coneccion);
+                if (Error != "") return false;
                 NodoAddenda += "<cfdi:Addenda>\r\n";
                 NodoAddenda += "<requestForPayment documentStatus=\"" + TipoAddenda + "\" documentStructureVersion=\"AMC7.1\" contentVersion=\"1.3.1\" type=\"SimpleInvoiceType\">\r\n";
                 NodoAddenda += "<requestForPaymentIdentification>\r\n";

@@ -237,14 +237,14 @@ namespace ZalreDex.dbSAV
                         decimal prueba = ((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"]);
                         Com.Importe = Decimal.Round((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"], 2, MidpointRounding.AwayFromZero);
                         decimal prueba1 = ((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"]) - ((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"] * ((decimal)1 - ((decimal)Rs["PorcDesc"] / 100)));
-                        Com.Descuento = Decimal.Round(((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"]) - ((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"] * ((decimal)1 - ((decimal)Rs["PorcDesc"] / 100))),2,MidpointRounding.AwayFromZero);
+                        Com.Descuento = Decimal.Round(((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"]) - ((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"] * ((decimal)1 - ((decimal)Rs["PorcDesc"] / 100)) * ((decimal)1 - ((decimal)Rs["PorcDesc2"] / 100))),2,MidpointRounding.AwayFromZero);
                         if (Com.Descuento > 0)
                         {
                             Com.DescuentoSpecified = true;
                         }
 
                         Com.ClaveUnidad = espaciosblanco.QuitaEspaciosBlanco(ObtieneClaveUnidad(Com.Unidad, Coneccion1));
-                        Com.ClaveProdServ= espaciosblanco.QuitaEspaciosBlanco(ObtieneClaveProdServ(Com.NoIdentificacion, Coneccion1));
+                        Com.ClaveProdServ= espaciosblanco.QuitaEspaciosBlanco(ObtieneClaveProdServ(espaciosblanco.QuitaEspaciosBlanco(Rs["Producto"].ToString()), Coneccion1));
 
                         TotalImporteConceptos = TotalImporteConceptos + Com.Importe;
                         TotalSubtotal = TotalSubtotal + Com.Importe;

@@ -53,8 +53,8 @@ namespace ZalreDex
                     SubTotal = nodeLst[i].Attributes["SubTotal"].Value;
                     Moneda = nodeLst[i].Attributes["Moneda"].Value;
                     Total = nodeLst[i].Attributes["Total"].Value;
-                    Folio = nodeLst[i].Attributes["Folio"].Value;
-                    Serie = nodeLst[i].Attributes["Serie"].Value;
+                    Folio = nodeLst[i].Attributes["Folio"]?.Value ?? "";
+                    Serie = nodeLst[i].Attributes["Serie"]?.Value ?? "";
                 }
                 catch (Exception)
                 {

@@ -20,6 +20,7 @@ namespace ZalreDex
         public string selloCFD = "";
         public string noCertificadoSAT = "";
         public string versionTimbre;
+        public string RfcProvCertif = "";
         public string selloSAT = "";
         public string CadenaOriginal = "";
         public string Version = "";
@@ -62,7 +63,7 @@ namespace ZalreDex
                         noCertificado = nodeLst[i].Attributes["noCertificado"].Value;
                         certificado = nodeLst[i].Attributes["certificado"].Value;
                         Total = nodeLst[i].Attributes["total"].Value;
-                        Serie = nodeLst[i].Attributes["serie"].Value;
+                        Serie = nodeLst[i].Attributes["serie"]?.Value ?? "";
                         Factura = nodeLst[i].Attributes["folio"].Value;
                     }
                     else
@@ -72,7 +73,7 @@ namespace ZalreDex
                         noCertificado = nodeLst[i].Attributes["NoCertificado"].Value;
                         certificado = nodeLst[i].Attributes["Certificado"].Value;
                         Total = nodeLst[i].Attributes["Total"].Value;
-                        Serie = nodeLst[i].Attributes["Serie"].Value;
+                        Serie = nodeLst[i].Attributes["Serie"]?.Value ?? "";
                         Factura = nodeLst[i].Attributes["Folio"].Value;
                     }
                 }
@@ -148,6 +149,7 @@ namespace ZalreDex
                         selloSAT = nodeLst[i].Attributes["SelloSAT"].Value;
                         selloCFD = nodeLst[i].Attributes["SelloCFD"].Value;
                         versionTimbre = nodeLst[i].Attributes["Version"].Value;
+                        RfcProvCertif = nodeLst[i].Attributes["RfcProvCertif"].Value;
                     }
                 }
                 catch (Exception)
@@ -170,7 +172,7 @@ namespace ZalreDex
 
             if (CadenaOriginal == "")
             {
-                CadenaOriginal = "||" + versionTimbre + "|" + UUID + "|" + FechaTimbrado + "|" + selloCFD + "|" + noCertificadoSAT + "||";
+                CadenaOriginal = "||" + versionTimbre + "|" + UUID + "|" + FechaTimbrado + "|" + (versionTimbre == "1.1" ? RfcProvCertif + "|" : "") + selloCFD + "|" + noCertificadoSAT + "||";
             }
         }
 

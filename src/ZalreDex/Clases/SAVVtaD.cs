@@ -230,7 +230,7 @@ namespace ZalreDex.dbSAV
                             Arenglon.DescuentoSpecified = true;
                         }
                         Arenglon.ClaveUnidad = espaciosblanco.QuitaEspaciosBlanco(ObtieneClaveUnidad(Arenglon.Unidad, Coneccion1));
-                        Arenglon.ClaveProdServ = espaciosblanco.QuitaEspaciosBlanco(ObtieneClaveProdServ(Arenglon.NoIdentificacion, Coneccion1));
+                        Arenglon.ClaveProdServ = espaciosblanco.QuitaEspaciosBlanco(ObtieneClaveProdServ(DataSetConsulta["Producto"].ToString(), Coneccion1));
 
                         TotalImporteConceptos = TotalImporteConceptos + Arenglon.Importe;
                         TotalSubtotal = TotalSubtotal + Arenglon.Importe;

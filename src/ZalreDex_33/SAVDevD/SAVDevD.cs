@@ -225,7 +225,7 @@ namespace ZalreDex.dbSAV
                             Conceptos.DescuentoSpecified = true;
                         }
                         Conceptos.ClaveUnidad = espaciosblanco.QuitaEspaciosBlanco(ObtieneClaveUnidad(Conceptos.Unidad, Coneccion1));
-                        Conceptos.ClaveProdServ = espaciosblanco.QuitaEspaciosBlanco(ObtieneClaveProdServ(Conceptos.NoIdentificacion, Coneccion1));
+                        Conceptos.ClaveProdServ = espaciosblanco.QuitaEspaciosBlanco(ObtieneClaveProdServ(espaciosblanco.QuitaEspaciosBlanco(DtsVenta["Producto"].ToString()), Coneccion1));
                         TipoIva = Convert.ToInt16(DtsVenta["TipoIva"]);
                         if ((decimal)DtsVenta["IVA"] > 0 || (decimal)DtsVenta["IEPS"] > 0 || ((decimal)DtsVenta["IVA"] == 0 & TipoIva == 0) || (TipoIva == 1))
                         {

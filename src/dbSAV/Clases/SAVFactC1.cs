@@ -180,7 +180,7 @@ namespace ZalreDex.dbSAV
 
                     if ((decimal)Row["IEPS"] > 0)
                     {
-                        PorcIeps = Math.Round((decimal)Row["IEPS"] / SubTotal, 2, MidpointRounding.AwayFromZero) * 100;
+                        PorcIeps = Math.Round((decimal)Row["IEPS"] / SubTotal * 100, 2, MidpointRounding.AwayFromZero);
                         IEPS = Math.Round((decimal)Row["IEPS"], 2, MidpointRounding.AwayFromZero);
                     }
 

@@ -1857,7 +1857,7 @@ namespace ZalreDex
                                         mSAVFactCFD.InsertaCfdi(Serie, TipFac, dXml.Serie, dXml.Factura, cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                             cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
-                                            dFirmasDoctoImpRet, dFirmasDoctoImpVol, UUIDIEPSTrasladado, (mComprobante.SubTotal),
+                                            dFirmasDoctoImpRet, dFirmasDoctoImpVol, UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                             cTotalLetra, MiConeccion);
                                         if (mSAVFactCFD.Error != "")
                                             wr.WriteStr(Base + ".Error al insertar información en repetido SAVFactCFD." + mSAVFactCFD.Error, MiRuta);
@@ -1869,7 +1869,7 @@ namespace ZalreDex
                                         mSAVFactCFD.InsertaCfdi2(Cia, Suc, SIAT, cCA, cVTA, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                             cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
-                                            UUIDIEPSTrasladado, (mComprobante.SubTotal),
+                                            UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                             cTotalLetra, MiConeccion);
                                         if (mSAVFactCFD.Error != "")
                                             wr.WriteStr(Base + ".Error al insertar información en repetido SAVVtaCFD." + mSAVFactCFD.Error, MiRuta);
@@ -1881,7 +1881,7 @@ namespace ZalreDex
                                         mSAVFactCFD.InsertaCfdi3(TipFac, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                             cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
-                                            UUIDIEPSTrasladado, (mComprobante.SubTotal),
+                                            UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                             cTotalLetra, MiConeccion);
                                         if (mSAVFactCFD.Error != "")
                                             wr.WriteStr(Base + ".Error al insertar información en repetido SAVFactC1CFD." + mSAVFactCFD.Error, MiRuta);
@@ -1893,7 +1893,7 @@ namespace ZalreDex
                                         mSAVFactCFD.InsertaCfdi4(Serie, TipNC, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                             cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
-                                            dFirmasDoctoImpRet, dFirmasDoctoImpVol, UUIDIEPSTrasladado, (mComprobante.SubTotal),
+                                            dFirmasDoctoImpRet, dFirmasDoctoImpVol, UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                             MiConeccion);
                                         if (mSAVFactCFD.Error != "")
                                             wr.WriteStr(Base + ".Error al insertar información en repetido SAVNCredCFD." + mSAVFactCFD.Error, MiRuta);
@@ -1906,7 +1906,7 @@ namespace ZalreDex
                                         mSAVFactCFD.InsertaCfdi5(Cia, Suc, SIAT, cCA, cDEV, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                             cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
-                                            UUIDIEPSTrasladado, (mComprobante.SubTotal),
+                                            UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                             MiConeccion);
                                         if (mSAVFactCFD.Error != "")
                                             wr.WriteStr(Base + ".Error al insertar información en repetido SAVDevCFD." + mSAVFactCFD.Error, MiRuta);
@@ -1995,7 +1995,7 @@ namespace ZalreDex
 
                     cXml = cXml.Remove(posAddenda, posComprobante - posAddenda);
 
-                    File.WriteAllText(DirectorioFactElectronica + cNombreArchivo + ".xml", cXml, Encoding.ASCII);
+                    File.WriteAllText(DirectorioFactElectronica + cNombreArchivo + ".xml", cXml, new UTF8Encoding(false));
 
                     var q = from x in File.ReadAllLines(DirectorioFactElectronica + cNombreArchivo + ".xml")
                             where !string.IsNullOrWhiteSpace(x)
@@ -2020,7 +2020,7 @@ namespace ZalreDex
                             {
                                 //--Se elimina el archivo .xml y se genera uno nuevo que incluye la Addenda
                                 File.Delete(DirectorioFactElectronica + cNombreArchivo + ".xml");
-                                File.WriteAllText(DirectorioFactElectronica + cNombreArchivo + ".xml", GenAdd.xmlString, Encoding.ASCII);
+                                File.WriteAllText(DirectorioFactElectronica + cNombreArchivo + ".xml", GenAdd.xmlString, new UTF8Encoding(false));
 
                                 mSAVFactCFD.ActualizaXml(Serie, TipFac, GenAdd.xmlString, MiConeccion);
                                 if (mSAVFactCFD.Error == "")
@@ -2045,12 +2045,12 @@ namespace ZalreDex
                             {
                                 //--Se elimina el archivo .xml y se genera uno nuevo que incluye la Addenda
                                 File.Delete(DirectorioFactElectronica + cNombreArchivo + ".xml");
-                                File.WriteAllText(DirectorioFactElectronica + cNombreArchivo + ".xml", GenAdd.xmlString, Encoding.ASCII);
+                                File.WriteAllText(DirectorioFactElectronica + cNombreArchivo + ".xml", GenAdd.xmlString, new UTF8Encoding(false));
 
                                 mSAVFactCFD.ActualizaXml(Serie, TipFac, GenAdd.xmlString, MiConeccion);
                                 if (mSAVFactCFD.Error == "")
                                 {
-                                    File.WriteAllText(DirectorioFactElectronica + cNombreArchivo + ".xml", GenAdd.xmlString, Encoding.ASCII);
+                                    File.WriteAllText(DirectorioFactElectronica + cNombreArchivo + ".xml", GenAdd.xmlString, new UTF8Encoding(false));
                                     wr.WriteStr("Se ha generado la Addenda de forma correcta.", MiRuta);
                                 }
                                 else

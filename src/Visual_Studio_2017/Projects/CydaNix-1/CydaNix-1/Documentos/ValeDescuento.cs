@@ -175,7 +175,7 @@ namespace ZalreDex
                                 {
                                     APLICADOSUCURSAL = node["AplicadoSucursal"].InnerText;
                                 }
-                                if (node["ErrorUsuario"] != null && node["ErrorUsuarioMsj"].InnerText != "")
+                                if (node["ErrorUsuario"] != null && node["ErrorUsuario"].InnerText != "")
                                 {
                                     Error_Usuario = (node["ErrorUsuario"].InnerText == "true");
                                 }
@@ -301,7 +301,7 @@ namespace ZalreDex
                                 {
                                     OBSERVACIONES = "1";
                                 }
-                                if (node["ErrorUsuario"] != null && node["ErrorUsuarioMsj"].InnerText != "")
+                                if (node["ErrorUsuario"] != null && node["ErrorUsuario"].InnerText != "")
                                 {
                                     Error_Usuario = (node["ErrorUsuario"].InnerText == "true");
                                 }

@@ -59,14 +59,14 @@ namespace ZalreDex.Global
             //Identifica si es un error de la clase ClaveProdServ. Lee el Xml por los conceptos de la factura y luego Valida cada uno de las ClaveProdServ.
             //Solo se agrega el error si no es valida en el SAT.
             if (MessageError.Contains("c_ClaveProdServ")){
-                ReqStream = WS.ConsultaErrorSAT(Auxiliar1A,"c_ClaveProdServ",Username,PasswordEncriptado);
-                if (!ReqStream.Contains("<ErrorUsuario>true</ErrorUsuario>"))
-                {
-                    ErrorSAT = ReqStream;
-                }
-                Xml LeeXml = new Xml();
                 try
                 {
+                    ReqStream = WS.ConsultaErrorSAT(Auxiliar1A,"c_ClaveProdServ",Username,PasswordEncriptado);
+                    if (!ReqStream.Contains("<ErrorUsuario>true</ErrorUsuario>"))
+                    {
+                        ErrorSAT = ReqStream;
+                    }
+                    Xml LeeXml = new Xml();
                     List<ClassConceptos> BuscarClaveProdServ = LeeXml.LeeXmlClaveProdServ(archivoXml);
                     if(LeeXml.Error != "")
                     {
