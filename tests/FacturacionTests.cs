@@ -65,6 +65,22 @@ namespace ZalreDex.Tests
         }
 
         [Fact]
+        public void ClienteConAddendaQualelio()
+        {
+            string Carpeta = Programa.NuevaCarpeta(), Salida;
+            Base B = Factura.Nueva("savfacturaqualelio", Carpeta);
+            B.Ejecuta("UPDATE SAVCliente SET Addenda = '1', RadioBeep = 'TIENDA A&B', CredencialElector = 'CALLE <1>'");
+            B.Ejecuta("UPDATE SAVFactD SET Nombre = 'LIBROS & CUADERNOS' WHERE Orden = 2");
+
+            Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
+
+            XmlDocument Xml = new XmlDocument();
+            Xml.Load(Path.Combine(Carpeta, Nombre + ".xml"));
+            Assert.Equal(new[] { "TIENDA A&B", "CALLE <1>" }, new[] { "name", "streetAddressOne" }.Select(e => Xml.GetElementsByTagName(e)[0].InnerText));
+            Assert.Contains("LIBROS & CUADERNOS", Xml.GetElementsByTagName("longText").Cast<XmlNode>().Select(n => n.InnerText));
+        }
+
+        [Fact]
         public void IepsSinDesgloseEntraEnElValorUnitario()
         {
             string Carpeta = Programa.NuevaCarpeta(), Salida;

@@ -238,6 +238,7 @@ namespace ZalreDex
             String CodigoEquivalente = "";
             Int32 I = 0;
             String[] Valor = new String[2];
+            Boolean Falla = false;
 
             Error = "";
             NivelError = "0";
@@ -289,6 +290,7 @@ namespace ZalreDex
             catch (Exception ex)
             {
                 Error = ex.Message;
+                Falla = true;
             }
             // Busca la partida
             try
@@ -396,9 +398,13 @@ namespace ZalreDex
             catch (Exception ex)
             {
                 Error = ex.Message;
+                Falla = true;
             }
-            if (Error == "")
+            if (!Falla)
+            {
+                Error = "";
                 NivelError = "";
+            }
         }
         public string GeneraAddendaQualelio(String Addenda, String Serie, String Factura, String Xml, String NoProveedor, String RFCCliente, String TotalLetra, SqlConnection Coneccion, SqlConnection Coneccion1)
         {
@@ -584,6 +590,7 @@ namespace ZalreDex
         {
             String OrdCompra = "";
             Int32 I = 0;
+            Boolean Falla = false;
             XmlDocument LecturaXml = new XmlDocument();
             LecturaXml.Load(RutaDocumentoXml + NombreDocumentoXml);
             XmlNodeList nodoComprobante = LecturaXml.GetElementsByTagName("cfdi:Comprobante");
@@ -629,6 +636,7 @@ namespace ZalreDex
             catch (Exception ex)
             {
                 Error = ex.Message;
+                Falla = true;
             }
 
             // Busca la partida
@@ -696,7 +704,10 @@ namespace ZalreDex
             catch (Exception ex)
             {
                 Error = ex.Message;
+                Falla = true;
             }
+            if (!Falla)
+                Error = "";
         }
         public Boolean GeneraAddenda(Addendas EntAddendas, String RutaDocumentoXml, String NombreDocumentoXml, String Serie, String Factura, String Xml, SqlConnection Coneccion)
         {
