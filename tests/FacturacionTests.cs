@@ -94,6 +94,20 @@ namespace ZalreDex.Tests
         }
 
         [Fact]
+        public void RetencionConComaDecimalEnLaCultura()
+        {
+            string Carpeta = Programa.NuevaCarpeta(), Salida;
+            Base B = Factura.Nueva("savfacturaretencion", Carpeta);
+            B.Ejecuta("UPDATE SAVFactD SET PorcIvaRetencion = 4");
+
+            Assert.Equal(0, Programa.Ejecuta("es_ES.UTF-8", Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
+
+            XmlDocument Xml = new XmlDocument();
+            Xml.Load(Path.Combine(Carpeta, Nombre + ".xml"));
+            Assert.Equal(new[] { "0.040000", "0.040000" }, Xml.GetElementsByTagName("cfdi:Retencion").Cast<XmlElement>().Select(r => r.GetAttribute("TasaOCuota")));
+        }
+
+        [Fact]
         public void ClaveDelCertificadoEquivocada()
         {
             string Carpeta = Programa.NuevaCarpeta(), Salida;

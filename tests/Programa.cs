@@ -23,11 +23,18 @@ namespace ZalreDex.Tests
 
         public static int Ejecuta(string Carpeta, out string Salida, params string[] Args)
         {
+            return Ejecuta(null, Carpeta, out Salida, Args);
+        }
+
+        // Con Lang, el proceso corre con esa cultura (LANG).
+        public static int Ejecuta(string Lang, string Carpeta, out string Salida, params string[] Args)
+        {
             ProcessStartInfo Info = new ProcessStartInfo("mono", "\"" + Exe + "\" " + string.Join(" ", Array.ConvertAll(Args, a => "\"" + a + "\"")));
             Info.WorkingDirectory = Carpeta;
             Info.UseShellExecute = false;
             Info.RedirectStandardOutput = true;
             Info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (Lang != null) Info.EnvironmentVariables["LANG"] = Lang;
             using (Process P = Process.Start(Info))
             {
                 Salida = P.StandardOutput.ReadToEnd();
