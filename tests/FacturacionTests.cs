@@ -10,6 +10,18 @@ namespace ZalreDex.Tests
     {
         const string Nombre = "EKU9003173C9_FAC_A000001_20261201";
 
+        // Timbra la factura A-1 de una base nueva, tras los cambios dados, con la cultura Lang si no es null, y devuelve su XML.
+        static XmlDocument Timbra(string Lang, string Base, params string[] Antes)
+        {
+            string Carpeta = Programa.NuevaCarpeta(), Salida;
+            Base B = Factura.Nueva(Base, Carpeta);
+            foreach (string Sql in Antes) B.Ejecuta(Sql);
+            Assert.Equal(0, Programa.Ejecuta(Lang, Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
+            XmlDocument Xml = new XmlDocument();
+            Xml.Load(Path.Combine(Carpeta, Nombre + ".xml"));
+            return Xml;
+        }
+
         [Fact]
         public void TimbraUnaFacturaYLaRegistra()
         {
@@ -67,15 +79,10 @@ namespace ZalreDex.Tests
         [Fact]
         public void ClienteConAddendaQualelio()
         {
-            string Carpeta = Programa.NuevaCarpeta(), Salida;
-            Base B = Factura.Nueva("savfacturaqualelio", Carpeta);
-            B.Ejecuta("UPDATE SAVCliente SET Addenda = '1', RadioBeep = 'TIENDA A&B', CredencialElector = 'CALLE <1>'");
-            B.Ejecuta("UPDATE SAVFactD SET Nombre = 'LIBROS & CUADERNOS' WHERE Orden = 2");
+            XmlDocument Xml = Timbra(null, "savfacturaqualelio",
+                "UPDATE SAVCliente SET Addenda = '1', RadioBeep = 'TIENDA A&B', CredencialElector = 'CALLE <1>'",
+                "UPDATE SAVFactD SET Nombre = 'LIBROS & CUADERNOS' WHERE Orden = 2");
 
-            Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
-
-            XmlDocument Xml = new XmlDocument();
-            Xml.Load(Path.Combine(Carpeta, Nombre + ".xml"));
             Assert.Equal(new[] { "TIENDA A&B", "CALLE <1>" }, new[] { "name", "streetAddressOne" }.Select(e => Xml.GetElementsByTagName(e)[0].InnerText));
             Assert.Contains("LIBROS & CUADERNOS", Xml.GetElementsByTagName("longText").Cast<XmlNode>().Select(n => n.InnerText));
         }
@@ -83,27 +90,17 @@ namespace ZalreDex.Tests
         [Fact]
         public void IepsSinDesgloseEntraEnElValorUnitario()
         {
-            string Carpeta = Programa.NuevaCarpeta(), Salida;
-            Base B = Factura.Nueva("savfacturaieps", Carpeta);
-            B.Ejecuta("UPDATE SAVFactD SET IepsPorc = 8 WHERE Orden = 1");
+            XmlDocument Xml = Timbra(null, "savfacturaieps", "UPDATE SAVFactD SET IepsPorc = 8 WHERE Orden = 1");
 
-            Assert.Equal(0, Programa.Ejecuta(Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
-
-            XmlElement Concepto = (XmlElement)new XmlDocument { InnerXml = File.ReadAllText(Path.Combine(Carpeta, Nombre + ".xml")) }.GetElementsByTagName("cfdi:Concepto")[0];
+            XmlElement Concepto = (XmlElement)Xml.GetElementsByTagName("cfdi:Concepto")[0];
             Assert.Equal(new[] { "2.0000", "540.0000", "1080.0000" }, new[] { "Cantidad", "ValorUnitario", "Importe" }.Select(a => Concepto.GetAttribute(a)));
         }
 
         [Fact]
         public void RetencionConComaDecimalEnLaCultura()
         {
-            string Carpeta = Programa.NuevaCarpeta(), Salida;
-            Base B = Factura.Nueva("savfacturaretencion", Carpeta);
-            B.Ejecuta("UPDATE SAVFactD SET PorcIvaRetencion = 4");
+            XmlDocument Xml = Timbra("es_ES.UTF-8", "savfacturaretencion", "UPDATE SAVFactD SET PorcIvaRetencion = 4");
 
-            Assert.Equal(0, Programa.Ejecuta("es_ES.UTF-8", Carpeta, out Salida, B.Nombre, "A", "1", "ADMIN", Factura.Clave, "1"));
-
-            XmlDocument Xml = new XmlDocument();
-            Xml.Load(Path.Combine(Carpeta, Nombre + ".xml"));
             Assert.Equal(new[] { "0.040000", "0.040000" }, Xml.GetElementsByTagName("cfdi:Retencion").Cast<XmlElement>().Select(r => r.GetAttribute("TasaOCuota")));
         }
 
