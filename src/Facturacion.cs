@@ -1108,7 +1108,7 @@ namespace ZalreDex
                                 //--CFDI relacionados de la Nota de Crédito
                                 try
                                 {
-                                    if (mSAVNCredFac.LeeUUIDRelacionado1(Serie, TipNC, MiConeccion))
+                                    if (mSAVNCredFac.ExisteUUIDRelacionado(Serie, TipNC, MiConeccion))
                                     {
                                         SAVNCredTipo mSAVNCredTipo = new SAVNCredTipo();
                                         mComprobante.CfdiRelacionados = new Scisa.eFact.SDK3.CFDI.ComprobanteCfdiRelacionados()
@@ -1728,7 +1728,7 @@ namespace ZalreDex
                         switch (p)
                         {
                             case 1:
-                                mSAVFactCFD.InsertaCfdi(Serie, TipFac, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
+                                mSAVFactCFD.InsertaFactCFD(Serie, TipFac, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                     mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                     cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
                                     UUIDIvaRetenido, UUIDISRRetenido, UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
@@ -1741,7 +1741,7 @@ namespace ZalreDex
 
                                 break;
                             case 2:
-                                mSAVFactCFD.InsertaCfdi2(Cia, Suc, SIAT, cCA, cVTA, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
+                                mSAVFactCFD.InsertaVtaCFD(Cia, Suc, SIAT, cCA, cVTA, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                     mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                     cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
                                     UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
@@ -1753,7 +1753,7 @@ namespace ZalreDex
                                     wr.WriteStr(Base + ".Error al actualizar la Factura." + mSAVVtaC.Error, MiRuta);
                                 break;
                             case 3:
-                                mSAVFactCFD.InsertaCfdi3(TipFac, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
+                                mSAVFactCFD.InsertaFactC1CFD(TipFac, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                     mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                     cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
                                     UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
@@ -1766,7 +1766,7 @@ namespace ZalreDex
 
                                 break;
                             case 4:
-                                mSAVFactCFD.InsertaCfdi4(Serie, TipNC, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
+                                mSAVFactCFD.InsertaNCredCFD(Serie, TipNC, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                     mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                     cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
                                     dFirmasDoctoImpRet, dFirmasDoctoImpVol, UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
@@ -1780,7 +1780,7 @@ namespace ZalreDex
 
                                 break;
                             case 5:
-                                mSAVFactCFD.InsertaCfdi5(Cia, Suc, SIAT, cCA, cDEV, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
+                                mSAVFactCFD.InsertaDevCFD(Cia, Suc, SIAT, cCA, cDEV, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                     mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                     cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
                                     UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
@@ -1854,7 +1854,7 @@ namespace ZalreDex
                                 switch (p)
                                 {
                                     case 1:
-                                        mSAVFactCFD.InsertaCfdi(Serie, TipFac, dXml.Serie, dXml.Factura, cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
+                                        mSAVFactCFD.InsertaFactCFD(Serie, TipFac, dXml.Serie, dXml.Factura, cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                             cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
                                             dFirmasDoctoImpRet, dFirmasDoctoImpVol, UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
@@ -1866,7 +1866,7 @@ namespace ZalreDex
                                             wr.WriteStr(Base + ".Error al actualizar la Factura repetido." + mSAVFactC.Error, MiRuta);
                                         break;
                                     case 2:
-                                        mSAVFactCFD.InsertaCfdi2(Cia, Suc, SIAT, cCA, cVTA, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
+                                        mSAVFactCFD.InsertaVtaCFD(Cia, Suc, SIAT, cCA, cVTA, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                             cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
                                             UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
@@ -1878,7 +1878,7 @@ namespace ZalreDex
                                             wr.WriteStr(Base + ".Error al actualizar la Factura repetido." + mSAVVtaC.Error, MiRuta);
                                         break;
                                     case 3:
-                                        mSAVFactCFD.InsertaCfdi3(TipFac, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
+                                        mSAVFactCFD.InsertaFactC1CFD(TipFac, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                             cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
                                             UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
@@ -1890,7 +1890,7 @@ namespace ZalreDex
                                             wr.WriteStr(Base + ".Error al actualizar la Factura repetido." + mSAVFactC1.Error, MiRuta);
                                         break;
                                     case 4:
-                                        mSAVFactCFD.InsertaCfdi4(Serie, TipNC, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
+                                        mSAVFactCFD.InsertaNCredCFD(Serie, TipNC, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                             cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
                                             dFirmasDoctoImpRet, dFirmasDoctoImpVol, UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
@@ -1903,7 +1903,7 @@ namespace ZalreDex
                                             wr.WriteStr(Base + ".Error al actualizar la Nota de Crédito repetido." + mSAVNCred.Error, MiRuta);
                                         break;
                                     case 5:
-                                        mSAVFactCFD.InsertaCfdi5(Cia, Suc, SIAT, cCA, cDEV, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
+                                        mSAVFactCFD.InsertaDevCFD(Cia, Suc, SIAT, cCA, cDEV, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                             cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
                                             UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),

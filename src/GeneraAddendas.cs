@@ -91,7 +91,7 @@ namespace ZalreDex
             String OrdCompra = "";
             try
             {
-                SqlDataReader LeeqlDtReadr = null;
+                SqlDataReader vSQLReader = null;
                 SqlCommand sqlCmd = new SqlCommand("Select * From SAVFactD " +
                                                     " Where Serie = @Serie " +
                                                     "   And NumFac = @NumFac " +
@@ -99,17 +99,17 @@ namespace ZalreDex
                 sqlCmd.Parameters.AddWithValue("@Serie", Serie_O ?? "");
                 sqlCmd.Parameters.AddWithValue("@NumFac", Factura_O ?? "");
                 sqlCmd.Parameters.AddWithValue("@Producto", noIdentificacion_O ?? "");
-                LeeqlDtReadr = sqlCmd.ExecuteReader();
-                if (LeeqlDtReadr.HasRows)
+                vSQLReader = sqlCmd.ExecuteReader();
+                if (vSQLReader.HasRows)
                 {
-                    LeeqlDtReadr.Read(); 
-                    OrdCompra = LeeqlDtReadr["OrdCompra"].ToString();
+                    vSQLReader.Read(); 
+                    OrdCompra = vSQLReader["OrdCompra"].ToString();
                 }
                 else
                 {
                     Error = "Error.No se encontró la factura: " + Serie_O + "-" + Factura_O;
                 }
-                LeeqlDtReadr.Close();
+                vSQLReader.Close();
                 if (OrdCompra == "") { OrdCompra = OrdCompra_O; }
                 return OrdCompra;
             }
@@ -124,19 +124,19 @@ namespace ZalreDex
             String OrdCompra = "";
             try
             {
-                SqlDataReader LeeqlDtReadr = null;
+                SqlDataReader vSQLReader = null;
                 SqlCommand sqlCmd = new SqlCommand("Select distinct OrdCompra From SAVFactD " +
                                                     " Where Serie = @Serie " +
                                                     "   And NumFac = @NumFac " +
                                                     "   And OrdCompra Is Not Null", Coneccion_O);
                 sqlCmd.Parameters.AddWithValue("@Serie", Serie_O ?? "");
                 sqlCmd.Parameters.AddWithValue("@NumFac", Factura_O ?? "");
-                LeeqlDtReadr = sqlCmd.ExecuteReader();
-                if (LeeqlDtReadr.HasRows)
+                vSQLReader = sqlCmd.ExecuteReader();
+                if (vSQLReader.HasRows)
                 {
-                    while (LeeqlDtReadr.Read())
+                    while (vSQLReader.Read())
                     {
-                        OrdCompra = OrdCompra + "," + LeeqlDtReadr["OrdCompra"].ToString();
+                        OrdCompra = OrdCompra + "," + vSQLReader["OrdCompra"].ToString();
                     }
                     OrdCompra = OrdCompra.Substring(1, OrdCompra.Length - 1);
                     OrdCompra = OrdCompra.Replace(",", ">'ON'>");
@@ -145,7 +145,7 @@ namespace ZalreDex
                 {
                     OrdCompra = OrdCompra_O;
                 }
-                LeeqlDtReadr.Close();
+                vSQLReader.Close();
                 return OrdCompra;
             }
             catch (Exception ex)
@@ -160,17 +160,17 @@ namespace ZalreDex
             String Unidad2Valor = "";
             try
             {
-                SqlDataReader LeeqlDtReadr = null;
+                SqlDataReader vSQLReader = null;
                 SqlCommand sqlCmd = new SqlCommand("Select Unidad2Valor From SAVProducto " +
                                                     " Where Codigo = @Codigo", Coneccion);
                 sqlCmd.Parameters.AddWithValue("@Codigo", Codigo ?? "");
-                LeeqlDtReadr = sqlCmd.ExecuteReader();
-                if (LeeqlDtReadr.HasRows)
+                vSQLReader = sqlCmd.ExecuteReader();
+                if (vSQLReader.HasRows)
                 {
-                    LeeqlDtReadr.Read();
-                    Unidad2Valor = LeeqlDtReadr["Unidad2Valor"].ToString();
+                    vSQLReader.Read();
+                    Unidad2Valor = vSQLReader["Unidad2Valor"].ToString();
                 }
-                LeeqlDtReadr.Close();
+                vSQLReader.Close();
                 return Unidad2Valor;
             }
             catch (Exception ex)
@@ -184,19 +184,19 @@ namespace ZalreDex
             String CodigoEquivalente = "";
             try
             {
-                SqlDataReader LeeqlDtReadr = null;
+                SqlDataReader vSQLReader = null;
                 SqlCommand sqlCmd = new SqlCommand("Select CodigoEquivalente From SAVProductoE " +
                                                     " Where Codigo = @Codigo " +
                                                     "   And CodigoEquivalente like 'AH%' " +
                                                     "   And Equivalencia = 1", Coneccion);
                 sqlCmd.Parameters.AddWithValue("@Codigo", Codigo ?? "");
-                LeeqlDtReadr = sqlCmd.ExecuteReader();
-                if (LeeqlDtReadr.HasRows)
+                vSQLReader = sqlCmd.ExecuteReader();
+                if (vSQLReader.HasRows)
                 {
-                    LeeqlDtReadr.Read();
-                    CodigoEquivalente = LeeqlDtReadr["CodigoEquivalente"].ToString().Replace("AH","");
+                    vSQLReader.Read();
+                    CodigoEquivalente = vSQLReader["CodigoEquivalente"].ToString().Replace("AH","");
                 }
-                LeeqlDtReadr.Close();
+                vSQLReader.Close();
                 return CodigoEquivalente;
             }
             catch (Exception ex)
@@ -209,23 +209,23 @@ namespace ZalreDex
         {
             try
             {
-                SqlDataReader LeeqlDtReadr = null;
+                SqlDataReader vSQLReader = null;
                 SqlCommand sqlCmd = new SqlCommand("Select * From SAVCliente " +
                                                     " Where Clave = @Clave ", Coneccion);
                 sqlCmd.Parameters.AddWithValue("@Clave", Cliente ?? "");
-                LeeqlDtReadr = sqlCmd.ExecuteReader();
-                if (LeeqlDtReadr.HasRows)
+                vSQLReader = sqlCmd.ExecuteReader();
+                if (vSQLReader.HasRows)
                 {
-                    LeeqlDtReadr.Read();
-                    this.Glnbuyer = LeeqlDtReadr["Auxiliar1A"].ToString();
-                    this.Glnseller = LeeqlDtReadr["Auxiliar3A"].ToString();
-                    this.GlnshipTo = LeeqlDtReadr["Auxiliar2A"].ToString();
-                    this.Name = LeeqlDtReadr["RadioBeep"].ToString();
-                    this.StreetAddress = LeeqlDtReadr["CredencialElector"].ToString();
-                    this.Ciudad = LeeqlDtReadr["Ciudad"].ToString();
-                    this.CP = LeeqlDtReadr["CURP"].ToString();                    
+                    vSQLReader.Read();
+                    this.Glnbuyer = vSQLReader["Auxiliar1A"].ToString();
+                    this.Glnseller = vSQLReader["Auxiliar3A"].ToString();
+                    this.GlnshipTo = vSQLReader["Auxiliar2A"].ToString();
+                    this.Name = vSQLReader["RadioBeep"].ToString();
+                    this.StreetAddress = vSQLReader["CredencialElector"].ToString();
+                    this.Ciudad = vSQLReader["Ciudad"].ToString();
+                    this.CP = vSQLReader["CURP"].ToString();                    
                 }
-                LeeqlDtReadr.Close();
+                vSQLReader.Close();
             }
             catch (Exception ex)
             {
@@ -529,27 +529,27 @@ namespace ZalreDex
         {
             try
             {
-                SqlDataReader LeeqlDtReadr = null;
+                SqlDataReader vSQLReader = null;
                 SqlCommand sqlCmd = new SqlCommand("Select * From SAVFactC " +
                                                     " Where Serie = @Serie " +
                                                     "   And NumFac = @NumFac", Coneccion);
                 sqlCmd.Parameters.AddWithValue("@Serie", Serie ?? "");
                 sqlCmd.Parameters.AddWithValue("@NumFac", Factura ?? "");
-                LeeqlDtReadr = sqlCmd.ExecuteReader();
-                if (LeeqlDtReadr.HasRows)
+                vSQLReader = sqlCmd.ExecuteReader();
+                if (vSQLReader.HasRows)
                 {
-                    LeeqlDtReadr.Read();
-                    OrdCompraC = LeeqlDtReadr["OrdCompra"].ToString();
-                    NumfacSustituye = StrToIntDef(LeeqlDtReadr["NumfacSustituye"].ToString(), 0);
-                    SerieSustituye = LeeqlDtReadr["SerieSustituye"].ToString();
-                    Cliente = LeeqlDtReadr["Cliente"].ToString();
-                    Requisicion = LeeqlDtReadr["Requisicion"].ToString();
+                    vSQLReader.Read();
+                    OrdCompraC = vSQLReader["OrdCompra"].ToString();
+                    NumfacSustituye = StrToIntDef(vSQLReader["NumfacSustituye"].ToString(), 0);
+                    SerieSustituye = vSQLReader["SerieSustituye"].ToString();
+                    Cliente = vSQLReader["Cliente"].ToString();
+                    Requisicion = vSQLReader["Requisicion"].ToString();
                 }
                 else
                 {
                     Error = "Error.No se encontró la factura: " + Serie + "-" + Factura;
                 }
-                LeeqlDtReadr.Close();                
+                vSQLReader.Close();                
             }
             catch (Exception ex)
             {
@@ -563,23 +563,23 @@ namespace ZalreDex
         {
             try
             {
-                SqlDataReader LeeqlDtReadr = null;
+                SqlDataReader vSQLReader = null;
                 SqlCommand sqlCmd = new SqlCommand("Select * From SAVFactSerieAddenda " +
                                                     " Where Serie = @Serie " +
                                                     "   And Addenda = @Addenda", Coneccion);
                 sqlCmd.Parameters.AddWithValue("@Serie", Serie ?? "");
                 sqlCmd.Parameters.AddWithValue("@Addenda", Addenda ?? "");
-                LeeqlDtReadr = sqlCmd.ExecuteReader();
-                if (LeeqlDtReadr.HasRows)
+                vSQLReader = sqlCmd.ExecuteReader();
+                if (vSQLReader.HasRows)
                 {
-                    LeeqlDtReadr.Read();
-                    NoProveedor = LeeqlDtReadr["AuxiliarA01"].ToString();
+                    vSQLReader.Read();
+                    NoProveedor = vSQLReader["AuxiliarA01"].ToString();
                 }
                 else
                 {
                     Error = "Error.No se encontró la factura: " + Serie + ", Addenda:" + Addenda;
                 }
-                LeeqlDtReadr.Close();
+                vSQLReader.Close();
             }
             catch (Exception ex)
             {

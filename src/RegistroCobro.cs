@@ -24,7 +24,7 @@ namespace ZalreDex
             StrWrite MiStr = new StrWrite();
             string xArchivoLog = Globales.R;
 
-            bool Modo33 = ControlVersion.TestMode;
+            bool PACModoPrueba = ControlVersion.TestMode;
             Globales MyGlobales = new Globales();
             string xVersionCFDI = Globales.CFDIVersion;
 
@@ -846,7 +846,7 @@ namespace ZalreDex
                 {
                     MiStr.WriteStr("CM:" + xCobroMultiple + ".Firmado del Comprobante", xArchivoLog);
 
-                    if (Modo33 == true)
+                    if (PACModoPrueba == true)
                     {
                         Scisa.eFact.SDK3.eFact.TestMode = true; //Parámetro solo visible para la versión 3.3 el API   
                         xVersionCFDI = "3300";

@@ -458,7 +458,7 @@ namespace ZalreDex.dbSAV
                 ErrorR = "";
                 string Nombre = "";
                 string NombreSE = "";
-                Globales Car = new Globales();
+                Globales Glo = new Globales();
                 SqlDataReader DtsVentaD = null;
                 SqlCommand CdgVentaD = new SqlCommand("Select * From SAVDevD "
                                                    + " Where Sucursal = @Sucursal "
@@ -483,7 +483,7 @@ namespace ZalreDex.dbSAV
                         NombreSE = NombreSE.Replace("\"", "&quot;");
                         Nombre = Nombre.Replace("\"", "&quot;");
                         Nombre = Nombre.Replace("\n", "|");
-                        Car.ReemplazaCaracter(NombreSE, ArchivoXml, Nombre);
+                        Glo.ReemplazaCaracter(NombreSE, ArchivoXml, Nombre);
                     }
                 }
                 else

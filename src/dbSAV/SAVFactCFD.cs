@@ -35,7 +35,7 @@ namespace ZalreDex.dbSAV
         }
 
         public string FactCUpdateStr = "";
-        public void InsertaCfdi(string Serie, string Factura, string SerieC, string FolioC, string SelloDigital,
+        public void InsertaFactCFD(string Serie, string Factura, string SerieC, string FolioC, string SelloDigital,
                                 string Xml, string CadenaOriginal, string Certificado, string Capturo, DateTime FechaEmision, Decimal Total,
                                 Decimal FacturaIva, string UUID, string FechaTimbrado, string NoCertificadoSAT, string SelloSAT, string RFC,
                                 string Anio, string Mes, string Dia, string NombreArchivoPdf, byte[] CodigoQR, int UUIDCancelado,
@@ -55,53 +55,53 @@ namespace ZalreDex.dbSAV
                     " @CFDCertificadoSAT, @CFDSelloDigitalSAT, @TimbradoCodigoQR,33, @FacturaIvaRetencion,@FacturaISRRetencion, @FacturaIEPS,@FacturaSubTotal,@TotalLetra)";
 
                 FactCUpdateStr = sSQL;
-                SqlCommand QryFactGREd = new SqlCommand(sSQL, Coneccion);
-                QryFactGREd.Parameters.Add("@Serie", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@Serie"].Value = Serie;
-                QryFactGREd.Parameters.Add("@NumFac", SqlDbType.Int);
-                QryFactGREd.Parameters["@NumFac"].Value = Factura;
+                SqlCommand QryFactCFD = new SqlCommand(sSQL, Coneccion);
+                QryFactCFD.Parameters.Add("@Serie", SqlDbType.VarChar);
+                QryFactCFD.Parameters["@Serie"].Value = Serie;
+                QryFactCFD.Parameters.Add("@NumFac", SqlDbType.Int);
+                QryFactCFD.Parameters["@NumFac"].Value = Factura;
 
-                QryFactGREd.Parameters.Add("@CFDSerie", SqlDbType.VarChar).Value = SerieC;
-                QryFactGREd.Parameters.Add("@CFDFactura", SqlDbType.Int).Value = FolioC;
-                QryFactGREd.Parameters.Add("@NombreCFD", SqlDbType.VarChar).Value = NombreArchivoPdf + ".pdf";
-                QryFactGREd.Parameters.Add("@CFDCancelado", SqlDbType.Bit).Value = UUIDCancelado;
-                QryFactGREd.Parameters.Add("@CFDSelloDigital", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDSelloDigital"].Value = SelloDigital;
+                QryFactCFD.Parameters.Add("@CFDSerie", SqlDbType.VarChar).Value = SerieC;
+                QryFactCFD.Parameters.Add("@CFDFactura", SqlDbType.Int).Value = FolioC;
+                QryFactCFD.Parameters.Add("@NombreCFD", SqlDbType.VarChar).Value = NombreArchivoPdf + ".pdf";
+                QryFactCFD.Parameters.Add("@CFDCancelado", SqlDbType.Bit).Value = UUIDCancelado;
+                QryFactCFD.Parameters.Add("@CFDSelloDigital", SqlDbType.VarChar);
+                QryFactCFD.Parameters["@CFDSelloDigital"].Value = SelloDigital;
 
-                QryFactGREd.Parameters.Add("@Xml", SqlDbType.Text);
-                QryFactGREd.Parameters["@Xml"].Value = Xml;
+                QryFactCFD.Parameters.Add("@Xml", SqlDbType.Text);
+                QryFactCFD.Parameters["@Xml"].Value = Xml;
 
-                QryFactGREd.Parameters.Add("@CFDCadenaOriginal", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCadenaOriginal"].Value = CadenaOriginal;
-                QryFactGREd.Parameters.Add("@CFDCertificado", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCertificado"].Value = Certificado;
-                QryFactGREd.Parameters.Add("@Capturo", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@Capturo"].Value = Capturo;
-                QryFactGREd.Parameters.Add("@Fecha", SqlDbType.DateTime);
-                QryFactGREd.Parameters["@Fecha"].Value = FechaEmision;
-                QryFactGREd.Parameters.Add("@Hora", SqlDbType.DateTime);
-                QryFactGREd.Parameters["@Hora"].Value = FechaEmision;
-                QryFactGREd.Parameters.Add("@FacturaTotal", SqlDbType.Decimal).Value = Total;
+                QryFactCFD.Parameters.Add("@CFDCadenaOriginal", SqlDbType.VarChar);
+                QryFactCFD.Parameters["@CFDCadenaOriginal"].Value = CadenaOriginal;
+                QryFactCFD.Parameters.Add("@CFDCertificado", SqlDbType.VarChar);
+                QryFactCFD.Parameters["@CFDCertificado"].Value = Certificado;
+                QryFactCFD.Parameters.Add("@Capturo", SqlDbType.VarChar);
+                QryFactCFD.Parameters["@Capturo"].Value = Capturo;
+                QryFactCFD.Parameters.Add("@Fecha", SqlDbType.DateTime);
+                QryFactCFD.Parameters["@Fecha"].Value = FechaEmision;
+                QryFactCFD.Parameters.Add("@Hora", SqlDbType.DateTime);
+                QryFactCFD.Parameters["@Hora"].Value = FechaEmision;
+                QryFactCFD.Parameters.Add("@FacturaTotal", SqlDbType.Decimal).Value = Total;
 
-                QryFactGREd.Parameters.Add("@FacturaIva", SqlDbType.Decimal).Value = FacturaIva;
-                QryFactGREd.Parameters.Add("@TimbradoFolioFiscal", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@TimbradoFolioFiscal"].Value = UUID;
-                QryFactGREd.Parameters.Add("@TimbradoFechaHora", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@TimbradoFechaHora"].Value = FechaTimbrado;
+                QryFactCFD.Parameters.Add("@FacturaIva", SqlDbType.Decimal).Value = FacturaIva;
+                QryFactCFD.Parameters.Add("@TimbradoFolioFiscal", SqlDbType.VarChar);
+                QryFactCFD.Parameters["@TimbradoFolioFiscal"].Value = UUID;
+                QryFactCFD.Parameters.Add("@TimbradoFechaHora", SqlDbType.VarChar);
+                QryFactCFD.Parameters["@TimbradoFechaHora"].Value = FechaTimbrado;
 
-                QryFactGREd.Parameters.Add("@CFDCertificadoSAT", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCertificadoSAT"].Value = NoCertificadoSAT;
-                QryFactGREd.Parameters.Add("@CFDSelloDigitalSAT", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDSelloDigitalSAT"].Value = SelloSAT;
-                QryFactGREd.Parameters.Add("@TimbradoCodigoQR", SqlDbType.Image, CodigoQR.Length).Value = CodigoQR;
+                QryFactCFD.Parameters.Add("@CFDCertificadoSAT", SqlDbType.VarChar);
+                QryFactCFD.Parameters["@CFDCertificadoSAT"].Value = NoCertificadoSAT;
+                QryFactCFD.Parameters.Add("@CFDSelloDigitalSAT", SqlDbType.VarChar);
+                QryFactCFD.Parameters["@CFDSelloDigitalSAT"].Value = SelloSAT;
+                QryFactCFD.Parameters.Add("@TimbradoCodigoQR", SqlDbType.Image, CodigoQR.Length).Value = CodigoQR;
 
-                QryFactGREd.Parameters.Add("@FacturaIvaRetencion", SqlDbType.Decimal).Value = FacturaIvaRetencion;
-                QryFactGREd.Parameters.Add("@FacturaISRRetencion", SqlDbType.Decimal).Value = FacturaISRRetencion;
-                QryFactGREd.Parameters.Add("@FacturaIEPS", SqlDbType.Decimal).Value = FacturaIEPS;
-                QryFactGREd.Parameters.Add("@FacturaSubTotal", SqlDbType.Decimal).Value = FacturaSubTotal;
-                QryFactGREd.Parameters.Add("@TotalLetra", SqlDbType.VarChar).Value = TotalLetra;
+                QryFactCFD.Parameters.Add("@FacturaIvaRetencion", SqlDbType.Decimal).Value = FacturaIvaRetencion;
+                QryFactCFD.Parameters.Add("@FacturaISRRetencion", SqlDbType.Decimal).Value = FacturaISRRetencion;
+                QryFactCFD.Parameters.Add("@FacturaIEPS", SqlDbType.Decimal).Value = FacturaIEPS;
+                QryFactCFD.Parameters.Add("@FacturaSubTotal", SqlDbType.Decimal).Value = FacturaSubTotal;
+                QryFactCFD.Parameters.Add("@TotalLetra", SqlDbType.VarChar).Value = TotalLetra;
 
-                QryFactGREd.ExecuteNonQuery();
+                QryFactCFD.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -110,7 +110,7 @@ namespace ZalreDex.dbSAV
         }
 
 
-        public void InsertaCfdi2(string Sucursal, string Caja, string CorteD, string CorteT, string Venta, string SerieC,
+        public void InsertaVtaCFD(string Sucursal, string Caja, string CorteD, string CorteT, string Venta, string SerieC,
                                   string FolioC, string SelloDigital, string Xml, string CadenaOriginal, string Certificado, string Capturo,
                                   DateTime FechaEmision, Decimal Total, Decimal FacturaIva, string UUID, string FechaTimbrado, string NoCertificadoSAT,
                                   string SelloSAT, string RFC, string Anio, string Mes, string Dia, string NombreArchivoPdf, byte[] CodigoQR,
@@ -120,66 +120,66 @@ namespace ZalreDex.dbSAV
             try
             {
                 FolioC.ToString().PadLeft(6, Convert.ToChar("0"));
-                SqlCommand QryFactGREd = new SqlCommand("Insert Into SAVVtaCFD (Sucursal, Caja, CorteD, CorteT, Venta, SerieCFD, FacturaCFD, NombreCFD,"
+                SqlCommand QryVtaCFD = new SqlCommand("Insert Into SAVVtaCFD (Sucursal, Caja, CorteD, CorteT, Venta, SerieCFD, FacturaCFD, NombreCFD,"
                 + " CFDCancelado, CFDSelloDigital,CFDXML,CFDCadenaOriginal,CFDCertificado, AprobacionNumero,AprobacionAge, Capturo,FechaAlta,FechaAltaHora,"
                 + "FacturaTotal, FacturaIva, TimbradoFolioFiscal, TimbradoFechaHora, CFDCertificadoSAT, CFDSelloDigitalSAT, TimbradoCodigoQR,CFDIVersion,"
                 + " FacturaIEPS, FacturaSubTotal, TotalLetra)Values(@Sucursal, @Caja, @CorteD, @CorteT, @Venta, @CFDSerie,  @CFDFactura,  @NombreCFD,  @UUIDCancelado, @CFDSelloDigital,  @CFDXml,"
                 + "  @CFDCadenaOriginal,  @CFDCertificado, 0, 0, @Capturo, @Fecha,@Hora,@FacturaTotal, @FacturaIva, @TimbradoFolioFiscal, @TimbradoFechaHora, @CFDCertificadoSAT, @CFDSelloDigitalSAT,"
                 + "@TimbradoCodigoQR,33,@FacturaIEPS, @FacturaSubTotal,@TotalLetra)", Coneccion);
-                QryFactGREd.Parameters.Add("@Sucursal", SqlDbType.Int);
-                QryFactGREd.Parameters["@Sucursal"].Value = Sucursal;
-                QryFactGREd.Parameters.Add("@Caja", SqlDbType.Int);
-                QryFactGREd.Parameters["@Caja"].Value = Caja;
-                QryFactGREd.Parameters.Add("@CorteD", SqlDbType.Int);
-                QryFactGREd.Parameters["@CorteD"].Value = CorteD;
-                QryFactGREd.Parameters.Add("@CorteT", SqlDbType.Int);
-                QryFactGREd.Parameters["@CorteT"].Value = CorteT;
-                QryFactGREd.Parameters.Add("@Venta", SqlDbType.Int);
-                QryFactGREd.Parameters["@Venta"].Value = Venta;
+                QryVtaCFD.Parameters.Add("@Sucursal", SqlDbType.Int);
+                QryVtaCFD.Parameters["@Sucursal"].Value = Sucursal;
+                QryVtaCFD.Parameters.Add("@Caja", SqlDbType.Int);
+                QryVtaCFD.Parameters["@Caja"].Value = Caja;
+                QryVtaCFD.Parameters.Add("@CorteD", SqlDbType.Int);
+                QryVtaCFD.Parameters["@CorteD"].Value = CorteD;
+                QryVtaCFD.Parameters.Add("@CorteT", SqlDbType.Int);
+                QryVtaCFD.Parameters["@CorteT"].Value = CorteT;
+                QryVtaCFD.Parameters.Add("@Venta", SqlDbType.Int);
+                QryVtaCFD.Parameters["@Venta"].Value = Venta;
 
-                QryFactGREd.Parameters.Add("@CFDSerie", SqlDbType.VarChar).Value = SerieC;
-                QryFactGREd.Parameters.Add("@CFDFactura", SqlDbType.Int).Value = FolioC;
-                QryFactGREd.Parameters.Add("@NombreCFD", SqlDbType.VarChar).Value = NombreArchivoPdf + ".pdf";
-                QryFactGREd.Parameters.Add("@UUIDCancelado", SqlDbType.Bit).Value = UUIDCancelado;
-                QryFactGREd.Parameters.Add("@CFDSelloDigital", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDSelloDigital"].Value = SelloDigital;
+                QryVtaCFD.Parameters.Add("@CFDSerie", SqlDbType.VarChar).Value = SerieC;
+                QryVtaCFD.Parameters.Add("@CFDFactura", SqlDbType.Int).Value = FolioC;
+                QryVtaCFD.Parameters.Add("@NombreCFD", SqlDbType.VarChar).Value = NombreArchivoPdf + ".pdf";
+                QryVtaCFD.Parameters.Add("@UUIDCancelado", SqlDbType.Bit).Value = UUIDCancelado;
+                QryVtaCFD.Parameters.Add("@CFDSelloDigital", SqlDbType.VarChar);
+                QryVtaCFD.Parameters["@CFDSelloDigital"].Value = SelloDigital;
 
-                QryFactGREd.Parameters.Add("@CFDXml", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDXml"].Value = Xml;
-                QryFactGREd.Parameters.Add("@CFDCadenaOriginal", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCadenaOriginal"].Value = CadenaOriginal;
+                QryVtaCFD.Parameters.Add("@CFDXml", SqlDbType.VarChar);
+                QryVtaCFD.Parameters["@CFDXml"].Value = Xml;
+                QryVtaCFD.Parameters.Add("@CFDCadenaOriginal", SqlDbType.VarChar);
+                QryVtaCFD.Parameters["@CFDCadenaOriginal"].Value = CadenaOriginal;
 
-                QryFactGREd.Parameters.Add("@CFDCertificado", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCertificado"].Value = Certificado;
-                QryFactGREd.Parameters.Add("@Capturo", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@Capturo"].Value = Capturo;
+                QryVtaCFD.Parameters.Add("@CFDCertificado", SqlDbType.VarChar);
+                QryVtaCFD.Parameters["@CFDCertificado"].Value = Certificado;
+                QryVtaCFD.Parameters.Add("@Capturo", SqlDbType.VarChar);
+                QryVtaCFD.Parameters["@Capturo"].Value = Capturo;
 
-                QryFactGREd.Parameters.Add("@Fecha", SqlDbType.DateTime);
-                QryFactGREd.Parameters["@Fecha"].Value = FechaEmision;
+                QryVtaCFD.Parameters.Add("@Fecha", SqlDbType.DateTime);
+                QryVtaCFD.Parameters["@Fecha"].Value = FechaEmision;
 
-                QryFactGREd.Parameters.Add("@Hora", SqlDbType.DateTime);
-                QryFactGREd.Parameters["@Hora"].Value = FechaEmision;
-                QryFactGREd.Parameters.Add("@FacturaTotal", SqlDbType.Decimal);
-                QryFactGREd.Parameters["@FacturaTotal"].Value = Total;
+                QryVtaCFD.Parameters.Add("@Hora", SqlDbType.DateTime);
+                QryVtaCFD.Parameters["@Hora"].Value = FechaEmision;
+                QryVtaCFD.Parameters.Add("@FacturaTotal", SqlDbType.Decimal);
+                QryVtaCFD.Parameters["@FacturaTotal"].Value = Total;
 
-                QryFactGREd.Parameters.Add("@FacturaIva", SqlDbType.Decimal).Value = FacturaIva;
+                QryVtaCFD.Parameters.Add("@FacturaIva", SqlDbType.Decimal).Value = FacturaIva;
 
-                QryFactGREd.Parameters.Add("@TimbradoFolioFiscal", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@TimbradoFolioFiscal"].Value = UUID;
-                QryFactGREd.Parameters.Add("@TimbradoFechaHora", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@TimbradoFechaHora"].Value = FechaTimbrado;
+                QryVtaCFD.Parameters.Add("@TimbradoFolioFiscal", SqlDbType.VarChar);
+                QryVtaCFD.Parameters["@TimbradoFolioFiscal"].Value = UUID;
+                QryVtaCFD.Parameters.Add("@TimbradoFechaHora", SqlDbType.VarChar);
+                QryVtaCFD.Parameters["@TimbradoFechaHora"].Value = FechaTimbrado;
 
-                QryFactGREd.Parameters.Add("@CFDCertificadoSAT", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCertificadoSAT"].Value = NoCertificadoSAT;
-                QryFactGREd.Parameters.Add("@CFDSelloDigitalSAT", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDSelloDigitalSAT"].Value = SelloSAT;
-                QryFactGREd.Parameters.Add("@TimbradoCodigoQR", SqlDbType.Image, CodigoQR.Length).Value = CodigoQR;
+                QryVtaCFD.Parameters.Add("@CFDCertificadoSAT", SqlDbType.VarChar);
+                QryVtaCFD.Parameters["@CFDCertificadoSAT"].Value = NoCertificadoSAT;
+                QryVtaCFD.Parameters.Add("@CFDSelloDigitalSAT", SqlDbType.VarChar);
+                QryVtaCFD.Parameters["@CFDSelloDigitalSAT"].Value = SelloSAT;
+                QryVtaCFD.Parameters.Add("@TimbradoCodigoQR", SqlDbType.Image, CodigoQR.Length).Value = CodigoQR;
 
-                QryFactGREd.Parameters.Add("@FacturaIEPS", SqlDbType.Decimal).Value = FacturaIEPS;
-                QryFactGREd.Parameters.Add("@FacturaSubTotal", SqlDbType.Decimal).Value = FacturaSubTotal;
-                QryFactGREd.Parameters.Add("@TotalLetra", SqlDbType.VarChar).Value = TotalLetra;
+                QryVtaCFD.Parameters.Add("@FacturaIEPS", SqlDbType.Decimal).Value = FacturaIEPS;
+                QryVtaCFD.Parameters.Add("@FacturaSubTotal", SqlDbType.Decimal).Value = FacturaSubTotal;
+                QryVtaCFD.Parameters.Add("@TotalLetra", SqlDbType.VarChar).Value = TotalLetra;
 
-                QryFactGREd.ExecuteNonQuery();
+                QryVtaCFD.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -188,7 +188,7 @@ namespace ZalreDex.dbSAV
         }
 
 
-        public void InsertaCfdi3(string Factura, string SerieC, string FolioC, string SelloDigital, string Xml, string CadenaOriginal,
+        public void InsertaFactC1CFD(string Factura, string SerieC, string FolioC, string SelloDigital, string Xml, string CadenaOriginal,
                                 string Certificado, string Capturo, DateTime FechaEmision, Decimal Total, Decimal FacturaIva, string UUID,
                                 string FechaTimbrado, string NoCertificadoSAT, string SelloSAT, string RFC, string Anio, string Mes, string Dia,
                                 string NombreArchivoPdf, byte[] CodigoQR, int UUIDCancelado, decimal FacturaIEPS, decimal FacturaSubTotal,
@@ -198,7 +198,7 @@ namespace ZalreDex.dbSAV
             try
             {
                 FolioC.ToString().PadLeft(6, Convert.ToChar("0"));
-                SqlCommand QryFactGREd = new SqlCommand("Insert Into SAVFactC1CFD (NumFac, SerieCFD, FacturaCFD, NombreCFD, CFDCancelado, CFDSelloDigital," +
+                SqlCommand QryFactC1CFD = new SqlCommand("Insert Into SAVFactC1CFD (NumFac, SerieCFD, FacturaCFD, NombreCFD, CFDCancelado, CFDSelloDigital," +
                         "CFDXML,CFDCadenaOriginal,CFDCertificado, AprobacionNumero,AprobacionAge, Capturo,FechaAlta,FechaAltaHora,FacturaTotal, FacturaIva, " +
                         "TimbradoFolioFiscal, TimbradoFechaHora, CFDCertificadoSAT, CFDSelloDigitalSAT, TimbradoCodigoQR,CFDIVersion," +
                         "  FacturaIEPS, FacturaSubTotal, TotalLetra)Values(@NumFac, @CFDSerie,  @CFDFactura,  @NombreCFD,  @UUIDCancelado, @CFDSelloDigital,  @CFDXml,  " +
@@ -206,50 +206,50 @@ namespace ZalreDex.dbSAV
                         "@CFDCertificadoSAT, @CFDSelloDigitalSAT, @TimbradoCodigoQR,33,@FacturaIEPS, @FacturaSubTotal,@TotalLetra)", Coneccion);
 
 
-                QryFactGREd.Parameters.Add("@NumFac", SqlDbType.Int);
-                QryFactGREd.Parameters["@NumFac"].Value = Factura;
+                QryFactC1CFD.Parameters.Add("@NumFac", SqlDbType.Int);
+                QryFactC1CFD.Parameters["@NumFac"].Value = Factura;
 
-                QryFactGREd.Parameters.Add("@CFDSerie", SqlDbType.VarChar).Value = SerieC;
-                QryFactGREd.Parameters.Add("@CFDFactura", SqlDbType.Int).Value = FolioC;
-                QryFactGREd.Parameters.Add("@NombreCFD", SqlDbType.VarChar).Value = NombreArchivoPdf + ".pdf";
-                QryFactGREd.Parameters.Add("@UUIDCancelado", SqlDbType.Bit).Value = UUIDCancelado;
-                QryFactGREd.Parameters.Add("@CFDSelloDigital", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDSelloDigital"].Value = SelloDigital;
+                QryFactC1CFD.Parameters.Add("@CFDSerie", SqlDbType.VarChar).Value = SerieC;
+                QryFactC1CFD.Parameters.Add("@CFDFactura", SqlDbType.Int).Value = FolioC;
+                QryFactC1CFD.Parameters.Add("@NombreCFD", SqlDbType.VarChar).Value = NombreArchivoPdf + ".pdf";
+                QryFactC1CFD.Parameters.Add("@UUIDCancelado", SqlDbType.Bit).Value = UUIDCancelado;
+                QryFactC1CFD.Parameters.Add("@CFDSelloDigital", SqlDbType.VarChar);
+                QryFactC1CFD.Parameters["@CFDSelloDigital"].Value = SelloDigital;
 
-                QryFactGREd.Parameters.Add("@CFDXml", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDXml"].Value = Xml;
+                QryFactC1CFD.Parameters.Add("@CFDXml", SqlDbType.VarChar);
+                QryFactC1CFD.Parameters["@CFDXml"].Value = Xml;
 
-                QryFactGREd.Parameters.Add("@CFDCadenaOriginal", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCadenaOriginal"].Value = CadenaOriginal;
-                QryFactGREd.Parameters.Add("@CFDCertificado", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCertificado"].Value = Certificado;
-                QryFactGREd.Parameters.Add("@Capturo", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@Capturo"].Value = Capturo;
-                QryFactGREd.Parameters.Add("@Fecha", SqlDbType.DateTime);
-                QryFactGREd.Parameters["@Fecha"].Value = FechaEmision;
-                QryFactGREd.Parameters.Add("@Hora", SqlDbType.DateTime);
-                QryFactGREd.Parameters["@Hora"].Value = FechaEmision;
-                QryFactGREd.Parameters.Add("@FacturaTotal", SqlDbType.Decimal);
-                QryFactGREd.Parameters["@FacturaTotal"].Value = Total;
+                QryFactC1CFD.Parameters.Add("@CFDCadenaOriginal", SqlDbType.VarChar);
+                QryFactC1CFD.Parameters["@CFDCadenaOriginal"].Value = CadenaOriginal;
+                QryFactC1CFD.Parameters.Add("@CFDCertificado", SqlDbType.VarChar);
+                QryFactC1CFD.Parameters["@CFDCertificado"].Value = Certificado;
+                QryFactC1CFD.Parameters.Add("@Capturo", SqlDbType.VarChar);
+                QryFactC1CFD.Parameters["@Capturo"].Value = Capturo;
+                QryFactC1CFD.Parameters.Add("@Fecha", SqlDbType.DateTime);
+                QryFactC1CFD.Parameters["@Fecha"].Value = FechaEmision;
+                QryFactC1CFD.Parameters.Add("@Hora", SqlDbType.DateTime);
+                QryFactC1CFD.Parameters["@Hora"].Value = FechaEmision;
+                QryFactC1CFD.Parameters.Add("@FacturaTotal", SqlDbType.Decimal);
+                QryFactC1CFD.Parameters["@FacturaTotal"].Value = Total;
 
-                QryFactGREd.Parameters.Add("@FacturaIva", SqlDbType.Decimal).Value = FacturaIva;
+                QryFactC1CFD.Parameters.Add("@FacturaIva", SqlDbType.Decimal).Value = FacturaIva;
 
-                QryFactGREd.Parameters.Add("@TimbradoFolioFiscal", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@TimbradoFolioFiscal"].Value = UUID;
-                QryFactGREd.Parameters.Add("@TimbradoFechaHora", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@TimbradoFechaHora"].Value = FechaTimbrado;
+                QryFactC1CFD.Parameters.Add("@TimbradoFolioFiscal", SqlDbType.VarChar);
+                QryFactC1CFD.Parameters["@TimbradoFolioFiscal"].Value = UUID;
+                QryFactC1CFD.Parameters.Add("@TimbradoFechaHora", SqlDbType.VarChar);
+                QryFactC1CFD.Parameters["@TimbradoFechaHora"].Value = FechaTimbrado;
 
-                QryFactGREd.Parameters.Add("@CFDCertificadoSAT", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCertificadoSAT"].Value = NoCertificadoSAT;
-                QryFactGREd.Parameters.Add("@CFDSelloDigitalSAT", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDSelloDigitalSAT"].Value = SelloSAT;
-                QryFactGREd.Parameters.Add("@TimbradoCodigoQR", SqlDbType.Image, CodigoQR.Length).Value = CodigoQR;
+                QryFactC1CFD.Parameters.Add("@CFDCertificadoSAT", SqlDbType.VarChar);
+                QryFactC1CFD.Parameters["@CFDCertificadoSAT"].Value = NoCertificadoSAT;
+                QryFactC1CFD.Parameters.Add("@CFDSelloDigitalSAT", SqlDbType.VarChar);
+                QryFactC1CFD.Parameters["@CFDSelloDigitalSAT"].Value = SelloSAT;
+                QryFactC1CFD.Parameters.Add("@TimbradoCodigoQR", SqlDbType.Image, CodigoQR.Length).Value = CodigoQR;
 
-                QryFactGREd.Parameters.Add("@FacturaIEPS", SqlDbType.Decimal).Value = FacturaIEPS;
-                QryFactGREd.Parameters.Add("@FacturaSubTotal", SqlDbType.Decimal).Value = FacturaSubTotal;
-                QryFactGREd.Parameters.Add("@TotalLetra", SqlDbType.VarChar).Value = TotalLetra;
+                QryFactC1CFD.Parameters.Add("@FacturaIEPS", SqlDbType.Decimal).Value = FacturaIEPS;
+                QryFactC1CFD.Parameters.Add("@FacturaSubTotal", SqlDbType.Decimal).Value = FacturaSubTotal;
+                QryFactC1CFD.Parameters.Add("@TotalLetra", SqlDbType.VarChar).Value = TotalLetra;
 
-                QryFactGREd.ExecuteNonQuery();
+                QryFactC1CFD.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -258,7 +258,7 @@ namespace ZalreDex.dbSAV
         }
 
 
-        public void InsertaCfdi4(string Serie, string NCredito, string SerieC, string FolioC, string SelloDigital, string Xml, string CadenaOriginal,
+        public void InsertaNCredCFD(string Serie, string NCredito, string SerieC, string FolioC, string SelloDigital, string Xml, string CadenaOriginal,
                             string Certificado, string Capturo, DateTime FechaEmision, Decimal Total, Decimal NCreditoIva, string UUID,
                             string FechaTimbrado, string NoCertificadoSAT, string SelloSAT, string RFC, string Anio, string Mes, string Dia,
                             string NombreArchivoPdf, byte[] CodigoQR, int UUIDCancelado, decimal RetencionIva, decimal RetencionISR, decimal NCreditoIEPS,
@@ -268,57 +268,57 @@ namespace ZalreDex.dbSAV
             try
             {
                 FolioC.ToString().PadLeft(6, Convert.ToChar("0"));
-                SqlCommand QryFactGREd = new SqlCommand("Insert Into SAVNCredCFD (Serie, NCredito, SerieCFD, NCreditoCFD, NombreCFD, CFDCancelado, CFDSelloDigital,"
+                SqlCommand QryNCredCFD = new SqlCommand("Insert Into SAVNCredCFD (Serie, NCredito, SerieCFD, NCreditoCFD, NombreCFD, CFDCancelado, CFDSelloDigital,"
                 + "CFDXML,CFDCadenaOriginal,CFDCertificado, AprobacionNumero,AprobacionAge, Capturo,FechaAlta,FechaAltaHora,NCreditoTotal,NCreditoIva, "
                 + "TimbradoFolioFiscal, TimbradoFechaHora, CFDCertificadoSAT, CFDSelloDigitalSAT, TimbradoCodigoQR,CFDIVersion, NCreditoIvaRetencion,"
                 + "NCreditoISRRetencion,NCreditoIEPS,NCreditoSubtotal)Values(@Serie, @NCredito, @CFDSerie,  @CFDNCredito,  @NombreCFD,  "
                 + "@UUIDCancelado, @CFDSelloDigital,  @CFDXml,  @CFDCadenaOriginal,  @CFDCertificado, 0, 0, @Capturo, @Fecha,@Hora,@NCreditoTotal,@NCreditoIva, "
                 + "@TimbradoFolioFiscal, @TimbradoFechaHora, @CFDCertificadoSAT, @CFDSelloDigitalSAT, @TimbradoCodigoQR,33, @RetencionIva,@RetencionISR,@NCreditoIEPS,@NCreditoSubtotal)", Coneccion);
-                QryFactGREd.Parameters.Add("@Serie", SqlDbType.VarChar).Value = Serie;
-                QryFactGREd.Parameters.Add("@NCredito", SqlDbType.Int).Value = NCredito;
+                QryNCredCFD.Parameters.Add("@Serie", SqlDbType.VarChar).Value = Serie;
+                QryNCredCFD.Parameters.Add("@NCredito", SqlDbType.Int).Value = NCredito;
 
-                QryFactGREd.Parameters.Add("@CFDSerie", SqlDbType.VarChar).Value = SerieC;
-                QryFactGREd.Parameters.Add("@CFDNCredito", SqlDbType.Int).Value = FolioC;
-                QryFactGREd.Parameters.Add("@NombreCFD", SqlDbType.VarChar).Value = NombreArchivoPdf + ".pdf";
-                QryFactGREd.Parameters.Add("@UUIDCancelado", SqlDbType.Bit).Value = UUIDCancelado;
-                QryFactGREd.Parameters.Add("@CFDSelloDigital", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDSelloDigital"].Value = SelloDigital;
+                QryNCredCFD.Parameters.Add("@CFDSerie", SqlDbType.VarChar).Value = SerieC;
+                QryNCredCFD.Parameters.Add("@CFDNCredito", SqlDbType.Int).Value = FolioC;
+                QryNCredCFD.Parameters.Add("@NombreCFD", SqlDbType.VarChar).Value = NombreArchivoPdf + ".pdf";
+                QryNCredCFD.Parameters.Add("@UUIDCancelado", SqlDbType.Bit).Value = UUIDCancelado;
+                QryNCredCFD.Parameters.Add("@CFDSelloDigital", SqlDbType.VarChar);
+                QryNCredCFD.Parameters["@CFDSelloDigital"].Value = SelloDigital;
 
-                QryFactGREd.Parameters.Add("@CFDXml", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDXml"].Value = Xml;
+                QryNCredCFD.Parameters.Add("@CFDXml", SqlDbType.VarChar);
+                QryNCredCFD.Parameters["@CFDXml"].Value = Xml;
 
-                QryFactGREd.Parameters.Add("@CFDCadenaOriginal", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCadenaOriginal"].Value = CadenaOriginal;
-                QryFactGREd.Parameters.Add("@CFDCertificado", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCertificado"].Value = Certificado;
-                QryFactGREd.Parameters.Add("@Capturo", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@Capturo"].Value = Capturo;
-                QryFactGREd.Parameters.Add("@Fecha", SqlDbType.DateTime);
-                QryFactGREd.Parameters["@Fecha"].Value = FechaEmision;
-                QryFactGREd.Parameters.Add("@Hora", SqlDbType.DateTime);
-                QryFactGREd.Parameters["@Hora"].Value = FechaEmision;
-                QryFactGREd.Parameters.Add("@NCreditoTotal", SqlDbType.Decimal);
-                QryFactGREd.Parameters["@NCreditoTotal"].Value = Total;
+                QryNCredCFD.Parameters.Add("@CFDCadenaOriginal", SqlDbType.VarChar);
+                QryNCredCFD.Parameters["@CFDCadenaOriginal"].Value = CadenaOriginal;
+                QryNCredCFD.Parameters.Add("@CFDCertificado", SqlDbType.VarChar);
+                QryNCredCFD.Parameters["@CFDCertificado"].Value = Certificado;
+                QryNCredCFD.Parameters.Add("@Capturo", SqlDbType.VarChar);
+                QryNCredCFD.Parameters["@Capturo"].Value = Capturo;
+                QryNCredCFD.Parameters.Add("@Fecha", SqlDbType.DateTime);
+                QryNCredCFD.Parameters["@Fecha"].Value = FechaEmision;
+                QryNCredCFD.Parameters.Add("@Hora", SqlDbType.DateTime);
+                QryNCredCFD.Parameters["@Hora"].Value = FechaEmision;
+                QryNCredCFD.Parameters.Add("@NCreditoTotal", SqlDbType.Decimal);
+                QryNCredCFD.Parameters["@NCreditoTotal"].Value = Total;
 
-                QryFactGREd.Parameters.Add("@NCreditoIva", SqlDbType.Decimal).Value = NCreditoIva;
+                QryNCredCFD.Parameters.Add("@NCreditoIva", SqlDbType.Decimal).Value = NCreditoIva;
 
-                QryFactGREd.Parameters.Add("@TimbradoFolioFiscal", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@TimbradoFolioFiscal"].Value = UUID;
-                QryFactGREd.Parameters.Add("@TimbradoFechaHora", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@TimbradoFechaHora"].Value = FechaTimbrado;
+                QryNCredCFD.Parameters.Add("@TimbradoFolioFiscal", SqlDbType.VarChar);
+                QryNCredCFD.Parameters["@TimbradoFolioFiscal"].Value = UUID;
+                QryNCredCFD.Parameters.Add("@TimbradoFechaHora", SqlDbType.VarChar);
+                QryNCredCFD.Parameters["@TimbradoFechaHora"].Value = FechaTimbrado;
 
-                QryFactGREd.Parameters.Add("@CFDCertificadoSAT", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCertificadoSAT"].Value = NoCertificadoSAT;
-                QryFactGREd.Parameters.Add("@CFDSelloDigitalSAT", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDSelloDigitalSAT"].Value = SelloSAT;
-                QryFactGREd.Parameters.Add("@TimbradoCodigoQR", SqlDbType.Image, CodigoQR.Length).Value = CodigoQR;
+                QryNCredCFD.Parameters.Add("@CFDCertificadoSAT", SqlDbType.VarChar);
+                QryNCredCFD.Parameters["@CFDCertificadoSAT"].Value = NoCertificadoSAT;
+                QryNCredCFD.Parameters.Add("@CFDSelloDigitalSAT", SqlDbType.VarChar);
+                QryNCredCFD.Parameters["@CFDSelloDigitalSAT"].Value = SelloSAT;
+                QryNCredCFD.Parameters.Add("@TimbradoCodigoQR", SqlDbType.Image, CodigoQR.Length).Value = CodigoQR;
 
-                QryFactGREd.Parameters.Add("@RetencionIva", SqlDbType.Decimal).Value = RetencionIva;
-                QryFactGREd.Parameters.Add("@RetencionISR", SqlDbType.Decimal).Value = RetencionISR;
-                QryFactGREd.Parameters.Add("@NCreditoIEPS", SqlDbType.Decimal).Value = NCreditoIEPS;
-                QryFactGREd.Parameters.Add("@NCreditoSubtotal", SqlDbType.Decimal).Value = NCreditoSubtotal;
+                QryNCredCFD.Parameters.Add("@RetencionIva", SqlDbType.Decimal).Value = RetencionIva;
+                QryNCredCFD.Parameters.Add("@RetencionISR", SqlDbType.Decimal).Value = RetencionISR;
+                QryNCredCFD.Parameters.Add("@NCreditoIEPS", SqlDbType.Decimal).Value = NCreditoIEPS;
+                QryNCredCFD.Parameters.Add("@NCreditoSubtotal", SqlDbType.Decimal).Value = NCreditoSubtotal;
 
-                QryFactGREd.ExecuteNonQuery();
+                QryNCredCFD.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -327,7 +327,7 @@ namespace ZalreDex.dbSAV
         }
 
 
-        public void InsertaCfdi5(string Sucursal, string Caja, string CorteD, string CorteT, string Devolucion, string SerieC,
+        public void InsertaDevCFD(string Sucursal, string Caja, string CorteD, string CorteT, string Devolucion, string SerieC,
                                string FolioC, string SelloDigital, string Xml, string CadenaOriginal, string Certificado, string Capturo,
                                DateTime FechaEmision, Decimal Total, Decimal NCreditoIva, string UUID, string FechaTimbrado, string NoCertificadoSAT,
                                string SelloSAT, string RFC, string Anio, string Mes, string Dia, string NombreArchivoPdf, byte[] CodigoQR,
@@ -339,66 +339,66 @@ namespace ZalreDex.dbSAV
             {
                 String sFolioC = FolioC.ToString();
                 sFolioC = sFolioC.PadLeft(6, Convert.ToChar("0"));
-                SqlCommand QryFactGREd = new SqlCommand("Insert Into SAVDevCFD (Sucursal, Caja, CorteD, CorteT, Devolucion, SerieCFD, NCreditoCFD, NombreCFD,"
+                SqlCommand QryDevCFD = new SqlCommand("Insert Into SAVDevCFD (Sucursal, Caja, CorteD, CorteT, Devolucion, SerieCFD, NCreditoCFD, NombreCFD,"
                 + " CFDCancelado, CFDSelloDigital,CFDXML,CFDCadenaOriginal,CFDCertificado, AprobacionNumero,AprobacionAge, Capturo,FechaAlta,FechaAltaHora,"
                 + "NCreditoTotal, NCreditoIva, TimbradoFolioFiscal, TimbradoFechaHora, CFDCertificadoSAT, CFDSelloDigitalSAT, TimbradoCodigoQR,CFDIVersion,"
                 + " NCreditoIEPS,NCreditoSubtotal)Values(@Sucursal, @Caja, @CorteD, @CorteT, @Devolucion, @CFDSerie,  @CFDFactura,  @NombreCFD,"
                 + "  @UUIDCancelado, @CFDSelloDigital,  @CFDXml,  @CFDCadenaOriginal,  @CFDCertificado, 0, 0, @Capturo, @Fecha,@Hora,@NCreditoTotal,@NCreditoIva, "
                 + "@TimbradoFolioFiscal, @TimbradoFechaHora, @CFDCertificadoSAT, @CFDSelloDigitalSAT, @TimbradoCodigoQR,33,@NCreditoIEPS,@NCreditoSubtotal)", Coneccion);
-                QryFactGREd.Parameters.Add("@Sucursal", SqlDbType.Int);
-                QryFactGREd.Parameters["@Sucursal"].Value = Sucursal;
-                QryFactGREd.Parameters.Add("@Caja", SqlDbType.Int);
-                QryFactGREd.Parameters["@Caja"].Value = Caja;
-                QryFactGREd.Parameters.Add("@CorteD", SqlDbType.Int);
-                QryFactGREd.Parameters["@CorteD"].Value = CorteD;
-                QryFactGREd.Parameters.Add("@CorteT", SqlDbType.Int);
-                QryFactGREd.Parameters["@CorteT"].Value = CorteT;
-                QryFactGREd.Parameters.Add("@Devolucion", SqlDbType.Int);
-                QryFactGREd.Parameters["@Devolucion"].Value = Devolucion;
+                QryDevCFD.Parameters.Add("@Sucursal", SqlDbType.Int);
+                QryDevCFD.Parameters["@Sucursal"].Value = Sucursal;
+                QryDevCFD.Parameters.Add("@Caja", SqlDbType.Int);
+                QryDevCFD.Parameters["@Caja"].Value = Caja;
+                QryDevCFD.Parameters.Add("@CorteD", SqlDbType.Int);
+                QryDevCFD.Parameters["@CorteD"].Value = CorteD;
+                QryDevCFD.Parameters.Add("@CorteT", SqlDbType.Int);
+                QryDevCFD.Parameters["@CorteT"].Value = CorteT;
+                QryDevCFD.Parameters.Add("@Devolucion", SqlDbType.Int);
+                QryDevCFD.Parameters["@Devolucion"].Value = Devolucion;
 
-                QryFactGREd.Parameters.Add("@CFDSerie", SqlDbType.VarChar).Value = SerieC;
-                QryFactGREd.Parameters.Add("@CFDFactura", SqlDbType.VarChar).Value = sFolioC;
-                QryFactGREd.Parameters.Add("@NombreCFD", SqlDbType.VarChar).Value = NombreArchivoPdf + ".pdf";
-                QryFactGREd.Parameters.Add("@UUIDCancelado", SqlDbType.Bit).Value = UUIDCancelado;
+                QryDevCFD.Parameters.Add("@CFDSerie", SqlDbType.VarChar).Value = SerieC;
+                QryDevCFD.Parameters.Add("@CFDFactura", SqlDbType.VarChar).Value = sFolioC;
+                QryDevCFD.Parameters.Add("@NombreCFD", SqlDbType.VarChar).Value = NombreArchivoPdf + ".pdf";
+                QryDevCFD.Parameters.Add("@UUIDCancelado", SqlDbType.Bit).Value = UUIDCancelado;
 
-                QryFactGREd.Parameters.Add("@CFDSelloDigital", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDSelloDigital"].Value = SelloDigital;
+                QryDevCFD.Parameters.Add("@CFDSelloDigital", SqlDbType.VarChar);
+                QryDevCFD.Parameters["@CFDSelloDigital"].Value = SelloDigital;
 
-                QryFactGREd.Parameters.Add("@CFDXml", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDXml"].Value = Xml;
+                QryDevCFD.Parameters.Add("@CFDXml", SqlDbType.VarChar);
+                QryDevCFD.Parameters["@CFDXml"].Value = Xml;
 
-                QryFactGREd.Parameters.Add("@CFDCadenaOriginal", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCadenaOriginal"].Value = CadenaOriginal;
-                QryFactGREd.Parameters.Add("@CFDCertificado", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCertificado"].Value = Certificado;
-                QryFactGREd.Parameters.Add("@Capturo", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@Capturo"].Value = Capturo;
-                QryFactGREd.Parameters.Add("@Fecha", SqlDbType.DateTime);
-                QryFactGREd.Parameters["@Fecha"].Value = FechaEmision;
+                QryDevCFD.Parameters.Add("@CFDCadenaOriginal", SqlDbType.VarChar);
+                QryDevCFD.Parameters["@CFDCadenaOriginal"].Value = CadenaOriginal;
+                QryDevCFD.Parameters.Add("@CFDCertificado", SqlDbType.VarChar);
+                QryDevCFD.Parameters["@CFDCertificado"].Value = Certificado;
+                QryDevCFD.Parameters.Add("@Capturo", SqlDbType.VarChar);
+                QryDevCFD.Parameters["@Capturo"].Value = Capturo;
+                QryDevCFD.Parameters.Add("@Fecha", SqlDbType.DateTime);
+                QryDevCFD.Parameters["@Fecha"].Value = FechaEmision;
 
-                QryFactGREd.Parameters.Add("@Hora", SqlDbType.DateTime);
-                QryFactGREd.Parameters["@Hora"].Value = FechaEmision;
+                QryDevCFD.Parameters.Add("@Hora", SqlDbType.DateTime);
+                QryDevCFD.Parameters["@Hora"].Value = FechaEmision;
 
-                QryFactGREd.Parameters.Add("@NCreditoTotal", SqlDbType.Decimal);
-                QryFactGREd.Parameters["@NCreditoTotal"].Value = Total;
-                QryFactGREd.Parameters.Add("@NCreditoIva", SqlDbType.Decimal);
-                QryFactGREd.Parameters["@NCreditoIva"].Value = NCreditoIva;
+                QryDevCFD.Parameters.Add("@NCreditoTotal", SqlDbType.Decimal);
+                QryDevCFD.Parameters["@NCreditoTotal"].Value = Total;
+                QryDevCFD.Parameters.Add("@NCreditoIva", SqlDbType.Decimal);
+                QryDevCFD.Parameters["@NCreditoIva"].Value = NCreditoIva;
 
-                QryFactGREd.Parameters.Add("@TimbradoFolioFiscal", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@TimbradoFolioFiscal"].Value = UUID;
-                QryFactGREd.Parameters.Add("@TimbradoFechaHora", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@TimbradoFechaHora"].Value = FechaTimbrado;
+                QryDevCFD.Parameters.Add("@TimbradoFolioFiscal", SqlDbType.VarChar);
+                QryDevCFD.Parameters["@TimbradoFolioFiscal"].Value = UUID;
+                QryDevCFD.Parameters.Add("@TimbradoFechaHora", SqlDbType.VarChar);
+                QryDevCFD.Parameters["@TimbradoFechaHora"].Value = FechaTimbrado;
 
-                QryFactGREd.Parameters.Add("@CFDCertificadoSAT", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDCertificadoSAT"].Value = NoCertificadoSAT;
-                QryFactGREd.Parameters.Add("@CFDSelloDigitalSAT", SqlDbType.VarChar);
-                QryFactGREd.Parameters["@CFDSelloDigitalSAT"].Value = SelloSAT;
-                QryFactGREd.Parameters.Add("@TimbradoCodigoQR", SqlDbType.Image, CodigoQR.Length).Value = CodigoQR;
+                QryDevCFD.Parameters.Add("@CFDCertificadoSAT", SqlDbType.VarChar);
+                QryDevCFD.Parameters["@CFDCertificadoSAT"].Value = NoCertificadoSAT;
+                QryDevCFD.Parameters.Add("@CFDSelloDigitalSAT", SqlDbType.VarChar);
+                QryDevCFD.Parameters["@CFDSelloDigitalSAT"].Value = SelloSAT;
+                QryDevCFD.Parameters.Add("@TimbradoCodigoQR", SqlDbType.Image, CodigoQR.Length).Value = CodigoQR;
 
-                QryFactGREd.Parameters.Add("@NCreditoIEPS", SqlDbType.Decimal).Value = NCreditoIEPS;
-                QryFactGREd.Parameters.Add("@NCreditoSubtotal", SqlDbType.Decimal).Value = NCreditoSubtotal;
+                QryDevCFD.Parameters.Add("@NCreditoIEPS", SqlDbType.Decimal).Value = NCreditoIEPS;
+                QryDevCFD.Parameters.Add("@NCreditoSubtotal", SqlDbType.Decimal).Value = NCreditoSubtotal;
 
-                QryFactGREd.ExecuteNonQuery();
+                QryDevCFD.ExecuteNonQuery();
             }
             catch (Exception e)
             {

@@ -41,9 +41,9 @@ namespace ZalreDex.dbSAV
         
         public Scisa.eFact.SDK3.CFDI.LeyendasFiscales LeeLeyendas(string Serie, string Factura, System.Data.SqlClient.SqlConnection Coneccion)
         {
-            Scisa.eFact.SDK3.CFDI.LeyendasFiscalesLeyenda DetFactCxCD = new Scisa.eFact.SDK3.CFDI.LeyendasFiscalesLeyenda();
-            Scisa.eFact.SDK3.CFDI.LeyendasFiscales DetFactCxC = new Scisa.eFact.SDK3.CFDI.LeyendasFiscales();
-            DetFactCxC.Leyenda = new System.Collections.Generic.List<Scisa.eFact.SDK3.CFDI.LeyendasFiscalesLeyenda>();
+            Scisa.eFact.SDK3.CFDI.LeyendasFiscalesLeyenda Leyenda = new Scisa.eFact.SDK3.CFDI.LeyendasFiscalesLeyenda();
+            Scisa.eFact.SDK3.CFDI.LeyendasFiscales Leyendas = new Scisa.eFact.SDK3.CFDI.LeyendasFiscales();
+            Leyendas.Leyenda = new System.Collections.Generic.List<Scisa.eFact.SDK3.CFDI.LeyendasFiscalesLeyenda>();
 
             try
             {
@@ -63,23 +63,23 @@ namespace ZalreDex.dbSAV
                 {
                     while (rs.Read())
                     {
-                        DetFactCxCD = new Scisa.eFact.SDK3.CFDI.LeyendasFiscalesLeyenda();
-                        DetFactCxCD.disposicionFiscal = rs["DisposicionFiscal"].ToString();
-                        DetFactCxCD.norma = rs["Norma"].ToString();
-                        DetFactCxCD.textoLeyenda = rs["TextoLeyenda"].ToString();
+                        Leyenda = new Scisa.eFact.SDK3.CFDI.LeyendasFiscalesLeyenda();
+                        Leyenda.disposicionFiscal = rs["DisposicionFiscal"].ToString();
+                        Leyenda.norma = rs["Norma"].ToString();
+                        Leyenda.textoLeyenda = rs["TextoLeyenda"].ToString();
 
-                        DetFactCxC.Leyenda.Add(DetFactCxCD);
+                        Leyendas.Leyenda.Add(Leyenda);
                     }
                 }
 
                 rs.Close();
 
-                return DetFactCxC;
+                return Leyendas;
             }
             catch (System.Exception ex)
             {
                 Error = "Error: " + ex.Message;
-                return DetFactCxC;
+                return Leyendas;
             }
         }
         #endregion

@@ -13,7 +13,7 @@ namespace ZalreDex.dbSAV
 
         #endregion 
 
-        public bool LeeUUIDRelacionado1(string Serie, string NotaCredito, SqlConnection Coneccion)
+        public bool ExisteUUIDRelacionado(string Serie, string NotaCredito, SqlConnection Coneccion)
         {
             try
             {

@@ -44,7 +44,7 @@ namespace ZalreDex.dbSAV
 
         string LeeModeloProducto(string Producto, SqlConnection Coneccion)
         {
-            string Rarchivo = "";
+            string Retorno = "";
 
             try
             {
@@ -55,14 +55,14 @@ namespace ZalreDex.dbSAV
                 if (DataSetConsulta.HasRows == true)
                 {
                     DataSetConsulta.Read();
-                    Rarchivo = DataSetConsulta["Modelo"].ToString();
+                    Retorno = DataSetConsulta["Modelo"].ToString();
                     DataSetConsulta.Close();
-                    return Rarchivo;
+                    return Retorno;
                 }
                 else
                 {
                     DataSetConsulta.Close();
-                    return Rarchivo;
+                    return Retorno;
                 }
             }
 
