@@ -46,12 +46,12 @@ namespace ZalreDex
 
             string cCliente = "";
             string ccFolioFactura = "";
-            string Cia = "";
-            string Suc = "";
-            string SIAT = "";
-            string cCA = "";
-            string cVTA = "";
-            string cDEV = "";
+            string cSucursal = "";
+            string cCaja = "";
+            string cCorteD = "";
+            string cCorteT = "";
+            string cVenta = "";
+            string cDevolucion = "";
             string cvcFechaFactura = "";
             string cvcFechaMes = "";
             string cvcFechaDia = "";
@@ -778,14 +778,14 @@ namespace ZalreDex
                     case 2: //Lee los datos generales de Venta
                         try
                         {
-                            string[] Linea = TipFac.Split('-'); //<año>-<cPais>-<cSucursal>-<cCaja>-<cTipo>-<cLargo>
-                            Cia = Linea[0].ToString();
-                            Suc = Linea[1].ToString();
-                            SIAT = Linea[2].ToString();
-                            cCA = Linea[3].ToString();
-                            cVTA = Linea[4].ToString();
+                            string[] Linea = TipFac.Split('-'); //<sucursal>-<caja>-<corteD>-<corteT>-<venta>
+                            cSucursal = Linea[0].ToString();
+                            cCaja = Linea[1].ToString();
+                            cCorteD = Linea[2].ToString();
+                            cCorteT = Linea[3].ToString();
+                            cVenta = Linea[4].ToString();
 
-                            mSAVVtaC.LeeVtaC(Cia, Suc, SIAT, cCA, cVTA, MiConeccion, MiConeccion2);
+                            mSAVVtaC.LeeVtaC(cSucursal, cCaja, cCorteD, cCorteT, cVenta, MiConeccion, MiConeccion2);
                             if (mSAVVtaC.Error == "")
                             {
                                 IEPSDesgloce = mSAVCliente.LeeIEPSDesgloseCliente(mSAVVtaC.Cliente, MiConeccion);
@@ -839,11 +839,11 @@ namespace ZalreDex
                                 if (lExisteClienteCodigoModelo)
                                     wr.WriteStr(Base + ".CodigoModelo: 1. Cliente: " + cCliente, MiRuta);
 
-                                mComprobante.Conceptos = mSAVVtaD.LeeConceptos(Cia, Suc, SIAT, cCA, cVTA, lExisteClienteCodigoModelo, MiConeccion, MiConeccion2);
+                                mComprobante.Conceptos = mSAVVtaD.LeeConceptos(cSucursal, cCaja, cCorteD, cCorteT, cVenta, lExisteClienteCodigoModelo, MiConeccion, MiConeccion2);
 
                                 lIVAP08 = mSAVVtaD.ExisteIvaCero;
 
-                                mComprobante.Impuestos.Traslados = mSAVVtaD.LeeImpuestos(Cia, Suc, SIAT, cCA, cVTA, mSAVVtaD.PorcIEPS01, mSAVVtaD.PorcIEPS02, mSAVVtaD.PorcIEPS03, mSAVVtaD.PorcIEPS04, mSAVVtaD.PorcIEPS05, mSAVVtaD.SubTotalIva16, mSAVVtaD.SubTotalIEPS01, mSAVVtaD.SubTotalIEPS02, mSAVVtaD.SubTotalIEPS03, mSAVVtaD.SubTotalIEPS04, mSAVVtaD.SubTotalIEPS05, lIVAP08, mSAVVtaD.SubTotalIva8, MiConeccion);
+                                mComprobante.Impuestos.Traslados = mSAVVtaD.LeeImpuestos(cSucursal, cCaja, cCorteD, cCorteT, cVenta, mSAVVtaD.PorcIEPS01, mSAVVtaD.PorcIEPS02, mSAVVtaD.PorcIEPS03, mSAVVtaD.PorcIEPS04, mSAVVtaD.PorcIEPS05, mSAVVtaD.SubTotalIva16, mSAVVtaD.SubTotalIEPS01, mSAVVtaD.SubTotalIEPS02, mSAVVtaD.SubTotalIEPS03, mSAVVtaD.SubTotalIEPS04, mSAVVtaD.SubTotalIEPS05, lIVAP08, mSAVVtaD.SubTotalIva8, MiConeccion);
 
                                 //--Datos para el ajuste de centavos
                                 dNFTotImpTras = mSAVVtaD.TotalSubtotal;
@@ -1166,14 +1166,14 @@ namespace ZalreDex
 
                         try
                         {
-                            string[] Linea = TipDev.Split('-'); //<año>-<cPais>-<cSucursal>-<cCaja>-<cTipo>-<cLargo>
-                            Cia = Linea[0].ToString();
-                            Suc = Linea[1].ToString();
-                            SIAT = Linea[2].ToString();
-                            cCA = Linea[3].ToString();
-                            cDEV = Linea[4].ToString();
+                            string[] Linea = TipDev.Split('-'); //<sucursal>-<caja>-<corteD>-<corteT>-<devolucion>
+                            cSucursal = Linea[0].ToString();
+                            cCaja = Linea[1].ToString();
+                            cCorteD = Linea[2].ToString();
+                            cCorteT = Linea[3].ToString();
+                            cDevolucion = Linea[4].ToString();
 
-                            mSAVDevC.LeeDevC(Cia, Suc, SIAT, cCA, cDEV, MiConeccion, MiConeccion2);
+                            mSAVDevC.LeeDevC(cSucursal, cCaja, cCorteD, cCorteT, cDevolucion, MiConeccion, MiConeccion2);
                             if (mSAVDevC.Error == "")
                             {
                                 mComprobante.TipoDeComprobante = "E";
@@ -1217,11 +1217,11 @@ namespace ZalreDex
                                 if (lExisteClienteCodigoModelo)
                                     wr.WriteStr(Base + ".CodigoModelo: 1. Cliente: " + cCliente, MiRuta);
 
-                                mComprobante.Conceptos = mSAVDevD.LeeConceptos(Cia, Suc, SIAT, cCA, cDEV, lExisteClienteCodigoModelo, MiConeccion, MiConeccion2);
+                                mComprobante.Conceptos = mSAVDevD.LeeConceptos(cSucursal, cCaja, cCorteD, cCorteT, cDevolucion, lExisteClienteCodigoModelo, MiConeccion, MiConeccion2);
 
                                 lIVAP08 = mSAVDevD.ExisteIvaCero;
 
-                                mComprobante.Impuestos.Traslados = mSAVDevD.LeeImpuestos(Cia, Suc, SIAT, cCA, cDEV, mSAVDevD.PorcIEPS01, mSAVDevD.PorcIEPS02, mSAVDevD.PorcIEPS03, mSAVDevD.PorcIEPS04, mSAVDevD.PorcIEPS05, mSAVDevD.SubTotalIva16, mSAVDevD.SubTotalIEPS01, mSAVDevD.SubTotalIEPS02, mSAVDevD.SubTotalIEPS03, mSAVDevD.SubTotalIEPS04, mSAVDevD.SubTotalIEPS05, lIVAP08, mSAVDevD.SubTotalIva8, MiConeccion);
+                                mComprobante.Impuestos.Traslados = mSAVDevD.LeeImpuestos(cSucursal, cCaja, cCorteD, cCorteT, cDevolucion, mSAVDevD.PorcIEPS01, mSAVDevD.PorcIEPS02, mSAVDevD.PorcIEPS03, mSAVDevD.PorcIEPS04, mSAVDevD.PorcIEPS05, mSAVDevD.SubTotalIva16, mSAVDevD.SubTotalIEPS01, mSAVDevD.SubTotalIEPS02, mSAVDevD.SubTotalIEPS03, mSAVDevD.SubTotalIEPS04, mSAVDevD.SubTotalIEPS05, lIVAP08, mSAVDevD.SubTotalIva8, MiConeccion);
 
                                 //--Datos para el ajuste de centavos
                                 dNFTotImpTras = mSAVDevD.TotalSubtotal;
@@ -1569,7 +1569,7 @@ namespace ZalreDex
                         mSAVFactCFD.LeeFactCFD(Serie, TipFac, MiConeccion);
                         break;
                     case 2:
-                        mSAVFactCFD.LeeVtaCFD(Cia, Suc, SIAT, cCA, cVTA, MiConeccion);
+                        mSAVFactCFD.LeeVtaCFD(cSucursal, cCaja, cCorteD, cCorteT, cVenta, MiConeccion);
                         break;
                     case 3:
                         mSAVFactCFD.LeeFactC1CFD(TipFac, MiConeccion);
@@ -1578,7 +1578,7 @@ namespace ZalreDex
                         mSAVFactCFD.LeeNCredCFD(Serie, TipNC, MiConeccion);
                         break;
                     case 5:
-                        mSAVFactCFD.LeeDevCFD(Cia, Suc, SIAT, cCA, cDEV, MiConeccion);
+                        mSAVFactCFD.LeeDevCFD(cSucursal, cCaja, cCorteD, cCorteT, cDevolucion, MiConeccion);
                         break;
                 }
 
@@ -1665,7 +1665,7 @@ namespace ZalreDex
                                 mSAVFactD.ReemplazaDescripcion(Serie, TipFac, DirectorioFactElectronica + cNombreArchivo + "Temp.xml", MiConeccion, MiConeccion2);
                                 break;
                             case 2:
-                                mSAVVtaD.ReemplazaDescripcion(Cia, Suc, SIAT, cCA, cVTA, DirectorioFactElectronica + cNombreArchivo + "Temp.xml", MiConeccion);
+                                mSAVVtaD.ReemplazaDescripcion(cSucursal, cCaja, cCorteD, cCorteT, cVenta, DirectorioFactElectronica + cNombreArchivo + "Temp.xml", MiConeccion);
                                 break;
                             case 3:
                                 mSAVFactC1.ReemplazaDescripcion(TipFac, DirectorioFactElectronica + cNombreArchivo + "Temp.xml", MiConeccion);
@@ -1674,7 +1674,7 @@ namespace ZalreDex
                                 mSAVNCredDet.ReemplazaDescripcion(Serie, TipNC, DirectorioFactElectronica + cNombreArchivo + "Temp.xml", MiConeccion);
                                 break;
                             case 5:
-                                mSAVDevD.ReemplazaDescripcion(Cia, Suc, SIAT, cCA, cDEV, DirectorioFactElectronica + cNombreArchivo + "Temp.xml", MiConeccion);
+                                mSAVDevD.ReemplazaDescripcion(cSucursal, cCaja, cCorteD, cCorteT, cDevolucion, DirectorioFactElectronica + cNombreArchivo + "Temp.xml", MiConeccion);
                                 break;
                         }
 
@@ -1741,14 +1741,14 @@ namespace ZalreDex
 
                                 break;
                             case 2:
-                                mSAVFactCFD.InsertaVtaCFD(Cia, Suc, SIAT, cCA, cVTA, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
+                                mSAVFactCFD.InsertaVtaCFD(cSucursal, cCaja, cCorteD, cCorteT, cVenta, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                     mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                     cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
                                     UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                     cTotalLetra, MiConeccion);
                                 if (mSAVFactCFD.Error != "")
                                     wr.WriteStr(Base + ".Error al insertar información en SAVVtaC." + mSAVFactCFD.Error, MiRuta);
-                                mSAVVtaC.ActualizaVtaC(Cia, Suc, SIAT, cCA, cVTA, ccSerieFac, iFolio.ToString(), VersionCFDI, MiConeccion);
+                                mSAVVtaC.ActualizaVtaC(cSucursal, cCaja, cCorteD, cCorteT, cVenta, ccSerieFac, iFolio.ToString(), VersionCFDI, MiConeccion);
                                 if (mSAVVtaC.Error != "")
                                     wr.WriteStr(Base + ".Error al actualizar la Factura." + mSAVVtaC.Error, MiRuta);
                                 break;
@@ -1780,7 +1780,7 @@ namespace ZalreDex
 
                                 break;
                             case 5:
-                                mSAVFactCFD.InsertaDevCFD(Cia, Suc, SIAT, cCA, cDEV, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
+                                mSAVFactCFD.InsertaDevCFD(cSucursal, cCaja, cCorteD, cCorteT, cDevolucion, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                     mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                     cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
                                     UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
@@ -1788,7 +1788,7 @@ namespace ZalreDex
                                 if (mSAVFactCFD.Error != "")
                                     wr.WriteStr(Base + ".Error al insertar información en SAVDevCFD." + mSAVFactCFD.Error, MiRuta);
 
-                                mSAVDevC.ActualizaDevC(Cia, Suc, SIAT, cCA, cDEV, ccSerieFac, iFolio.ToString(), VersionCFDI, MiConeccion);
+                                mSAVDevC.ActualizaDevC(cSucursal, cCaja, cCorteD, cCorteT, cDevolucion, ccSerieFac, iFolio.ToString(), VersionCFDI, MiConeccion);
                                 if (mSAVDevC.Error != "")
                                     wr.WriteStr(Base + ".Error al actualizar la Devolución." + mSAVDevC.Error, MiRuta);
                                 break;
@@ -1866,14 +1866,14 @@ namespace ZalreDex
                                             wr.WriteStr(Base + ".Error al actualizar la Factura repetido." + mSAVFactC.Error, MiRuta);
                                         break;
                                     case 2:
-                                        mSAVFactCFD.InsertaVtaCFD(Cia, Suc, SIAT, cCA, cVTA, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
+                                        mSAVFactCFD.InsertaVtaCFD(cSucursal, cCaja, cCorteD, cCorteT, cVenta, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                             cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
                                             UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                             cTotalLetra, MiConeccion);
                                         if (mSAVFactCFD.Error != "")
                                             wr.WriteStr(Base + ".Error al insertar información en repetido SAVVtaCFD." + mSAVFactCFD.Error, MiRuta);
-                                        mSAVVtaC.ActualizaVtaC(Cia, Suc, SIAT, cCA, cVTA, ccSerieFac, iFolio.ToString(), VersionCFDI, MiConeccion);
+                                        mSAVVtaC.ActualizaVtaC(cSucursal, cCaja, cCorteD, cCorteT, cVenta, ccSerieFac, iFolio.ToString(), VersionCFDI, MiConeccion);
                                         if (mSAVVtaC.Error != "")
                                             wr.WriteStr(Base + ".Error al actualizar la Factura repetido." + mSAVVtaC.Error, MiRuta);
                                         break;
@@ -1903,14 +1903,14 @@ namespace ZalreDex
                                             wr.WriteStr(Base + ".Error al actualizar la Nota de Crédito repetido." + mSAVNCred.Error, MiRuta);
                                         break;
                                     case 5:
-                                        mSAVFactCFD.InsertaDevCFD(Cia, Suc, SIAT, cCA, cDEV, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
+                                        mSAVFactCFD.InsertaDevCFD(cSucursal, cCaja, cCorteD, cCorteT, cDevolucion, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
                                             cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
                                             UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                             MiConeccion);
                                         if (mSAVFactCFD.Error != "")
                                             wr.WriteStr(Base + ".Error al insertar información en repetido SAVDevCFD." + mSAVFactCFD.Error, MiRuta);
-                                        mSAVDevC.ActualizaDevC(Cia, Suc, SIAT, cCA, cDEV, ccSerieFac, iFolio.ToString(), VersionCFDI, MiConeccion);
+                                        mSAVDevC.ActualizaDevC(cSucursal, cCaja, cCorteD, cCorteT, cDevolucion, ccSerieFac, iFolio.ToString(), VersionCFDI, MiConeccion);
                                         if (mSAVDevC.Error != "")
                                             wr.WriteStr(Base + ".Error al actualizar la Devolución repetido." + mSAVDevC.Error, MiRuta);
                                         break;
