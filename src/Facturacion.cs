@@ -105,7 +105,7 @@ namespace ZalreDex
             string cBaseProcesa = "BDSAV7-1";
 
             DateTime FecToGen;
-            byte[] byte_imgRobot = null;
+            byte[] byte_imgCodigo = null;
             Image imgCodigo;
 
             int ExtraSt = 0;
@@ -1710,7 +1710,7 @@ namespace ZalreDex
                         }
 
                         imgCodigo = especialespdf.GeneraCBBJPEGv3(mEmisor.Rfc, mReceptor.Rfc, (double)mComprobante.Total, cUUID, Path.Combine(DirectorioFactElectronica, cUUID + ".jpg"), cSello.Substring(cSello.Length - 8, 8));
-                        byte_imgRobot = especialespdf.imageToByteArrayjpeg(imgCodigo);
+                        byte_imgCodigo = especialespdf.imageToByteArrayjpeg(imgCodigo);
 
                         if (p == 4)
                         {
@@ -1730,7 +1730,7 @@ namespace ZalreDex
                             case 1:
                                 mSAVFactCFD.InsertaFactCFD(Serie, TipFac, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                     mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
-                                    cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
+                                    cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgCodigo, 0,
                                     UUIDIvaRetenido, UUIDISRRetenido, UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                     cTotalLetra, MiConeccion);
                                 if (mSAVFactCFD.Error != "")
@@ -1743,7 +1743,7 @@ namespace ZalreDex
                             case 2:
                                 mSAVFactCFD.InsertaVtaCFD(cSucursal, cCaja, cCorteD, cCorteT, cVenta, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                     mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
-                                    cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
+                                    cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgCodigo, 0,
                                     UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                     cTotalLetra, MiConeccion);
                                 if (mSAVFactCFD.Error != "")
@@ -1755,7 +1755,7 @@ namespace ZalreDex
                             case 3:
                                 mSAVFactCFD.InsertaFactC1CFD(TipFac, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                     mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
-                                    cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
+                                    cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgCodigo, 0,
                                     UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                     cTotalLetra, MiConeccion);
                                 if (mSAVFactCFD.Error != "")
@@ -1768,7 +1768,7 @@ namespace ZalreDex
                             case 4:
                                 mSAVFactCFD.InsertaNCredCFD(Serie, TipNC, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                     mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
-                                    cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
+                                    cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgCodigo, 0,
                                     dFirmasDoctoImpRet, dFirmasDoctoImpVol, UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                     MiConeccion);
                                 if (mSAVFactCFD.Error != "")
@@ -1782,7 +1782,7 @@ namespace ZalreDex
                             case 5:
                                 mSAVFactCFD.InsertaDevCFD(cSucursal, cCaja, cCorteD, cCorteT, cDevolucion, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                     mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
-                                    cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
+                                    cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgCodigo, 0,
                                     UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                     MiConeccion);
                                 if (mSAVFactCFD.Error != "")
@@ -1836,7 +1836,7 @@ namespace ZalreDex
                                 if (cvcFechaDia.Length == 1) cvcFechaDia = "0" + cvcFechaDia;
 
                                 imgCodigo = especialespdf.GeneraCBBJPEGv3(mEmisor.Rfc, mReceptor.Rfc, (double)mComprobante.Total, cUUID, Path.Combine(DirectorioFactElectronica, cUUID + ".jpg"), cSello.Substring(cSello.Length - 8, 8));
-                                byte_imgRobot = especialespdf.imageToByteArrayjpeg(imgCodigo);
+                                byte_imgCodigo = especialespdf.imageToByteArrayjpeg(imgCodigo);
 
                                 if (p == 4)
                                 {
@@ -1856,7 +1856,7 @@ namespace ZalreDex
                                     case 1:
                                         mSAVFactCFD.InsertaFactCFD(Serie, TipFac, dXml.Serie, dXml.Factura, cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
-                                            cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
+                                            cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgCodigo, 0,
                                             dFirmasDoctoImpRet, dFirmasDoctoImpVol, UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                             cTotalLetra, MiConeccion);
                                         if (mSAVFactCFD.Error != "")
@@ -1868,7 +1868,7 @@ namespace ZalreDex
                                     case 2:
                                         mSAVFactCFD.InsertaVtaCFD(cSucursal, cCaja, cCorteD, cCorteT, cVenta, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
-                                            cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
+                                            cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgCodigo, 0,
                                             UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                             cTotalLetra, MiConeccion);
                                         if (mSAVFactCFD.Error != "")
@@ -1880,7 +1880,7 @@ namespace ZalreDex
                                     case 3:
                                         mSAVFactCFD.InsertaFactC1CFD(TipFac, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
-                                            cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
+                                            cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgCodigo, 0,
                                             UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                             cTotalLetra, MiConeccion);
                                         if (mSAVFactCFD.Error != "")
@@ -1892,7 +1892,7 @@ namespace ZalreDex
                                     case 4:
                                         mSAVFactCFD.InsertaNCredCFD(Serie, TipNC, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
-                                            cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
+                                            cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgCodigo, 0,
                                             dFirmasDoctoImpRet, dFirmasDoctoImpVol, UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                             MiConeccion);
                                         if (mSAVFactCFD.Error != "")
@@ -1905,7 +1905,7 @@ namespace ZalreDex
                                     case 5:
                                         mSAVFactCFD.InsertaDevCFD(cSucursal, cCaja, cCorteD, cCorteT, cDevolucion, ccSerieFac, iFolio.ToString(), cSello, cXml, cCadenaOriginal, cNoCertificado, cCapturo,
                                             mComprobante.Fecha, mComprobante.Total, UUIDIvaTrasladado, cUUID, cFechaTimbrado, cNoCertificadoSAT, cSelloSAT, cExtra,
-                                            cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgRobot, 0,
+                                            cvcFechaFactura, cvcFechaMes, cvcFechaDia, cNombreArchivo, byte_imgCodigo, 0,
                                             UUIDIEPSTrasladado, (mComprobante.SubTotal - mComprobante.Descuento),
                                             MiConeccion);
                                         if (mSAVFactCFD.Error != "")
