@@ -212,7 +212,6 @@ namespace ZalreDex
                 System.Collections.Generic.List<FacturasCompensacion> xListaFacturas = new System.Collections.Generic.List<FacturasCompensacion>();
 
 
-                ControlVersion ObjVersionNuevo = new ControlVersion();
                 MyGlobales.LeeVersionBD(Coneccion);
                 MiStr.WriteStr("CM:" + xCobroMultiple + ".VersionAPI:" + ControlVersion.VersionFecha + " DBVersionFecha:" + Globales.VersionBD + ", CFDI 3.3", xArchivoLog);
 

@@ -16,8 +16,6 @@ namespace ZalreDex
         {
             StrWrite Str = new StrWrite();
             String Ruta = Globales.RVale;
-            bool TestMode = ControlVersion.TestMode;
-            string CFDIVersion = Globales.CFDIVersion;
             Globales globales = new Globales();
             Error = "";
 

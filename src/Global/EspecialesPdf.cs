@@ -35,7 +35,6 @@ namespace ZalreDex.Global
             string Regalos,string Cliente,string FolioDocumento,string Descuento,string OrdCompra,string TipoCliente,string ClasificacionCliente)
         {
             StrWrite str = new StrWrite();
-            string logArchivo = "CFDILog.txt";
             System.IO.StreamReader file = new StreamReader(NombreXsl);
             System.IO.StreamWriter tempFile = new StreamWriter("Temp" + NombreXsl);
             try {

@@ -339,7 +339,6 @@ namespace ZalreDex.dbSAV
             {
                 ErrorR = "";
 
-                string NS = "";
                 string ReemplazaCadena = "";
                 string ReemplazaC = "";
                 Globales Glob = new Globales();
@@ -353,7 +352,6 @@ namespace ZalreDex.dbSAV
                 {
                     Row.Read();
 
-                    NS = "";
                     ReemplazaCadena = "";
                     ReemplazaCadena = Row["Concepto"].ToString();
                     ReemplazaC = espaciosblanco.QuitaEspaciosBlanco(ReemplazaCadena);

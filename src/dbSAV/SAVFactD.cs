@@ -357,11 +357,11 @@ namespace ZalreDex.dbSAV
                                     ImporteSpecified = true
                                 });
 
-                                if ((decimal)SqlReader["PorcIva"] == (decimal)16)
+                                if ((decimal)SqlReader["PorcIva"] == 16)
                                 {
                                     SubTotalIva16 = SubTotalIva16 + IVAR;
                                 }
-                                if ((decimal)SqlReader["PorcIva"] == (decimal)8)
+                                if ((decimal)SqlReader["PorcIva"] == 8)
                                 {
                                     SubTotalIva8 = SubTotalIva8 + IVAR;
                                 }
@@ -476,7 +476,7 @@ namespace ZalreDex.dbSAV
                     Impuestos = new ComprobanteImpuestosTraslado();
                     Impuestos.Importe = Math.Round(SubTotalIEPS01, 2, MidpointRounding.AwayFromZero);
                     Impuestos.Impuesto = "003";
-                    Impuestos.TasaOCuota = ((decimal)(PorcIEPS01 / 100)).ToString().Replace(",", ".").PadRight(8, '0');
+                    Impuestos.TasaOCuota = (PorcIEPS01 / 100).ToString().Replace(",", ".").PadRight(8, '0');
                     Impuestos.TipoFactor = "Tasa";
 
                     TotalImpuestoTrasladado = TotalImpuestoTrasladado + Impuestos.Importe;
@@ -490,7 +490,7 @@ namespace ZalreDex.dbSAV
                     Impuestos = new ComprobanteImpuestosTraslado();
                     Impuestos.Importe = Math.Round(SubTotalIEPS02, 2, MidpointRounding.AwayFromZero);
                     Impuestos.Impuesto = "003";
-                    Impuestos.TasaOCuota = ((decimal)(PorcIEPS02 / 100)).ToString().Replace(",", ".").PadRight(8, '0');
+                    Impuestos.TasaOCuota = (PorcIEPS02 / 100).ToString().Replace(",", ".").PadRight(8, '0');
                     Impuestos.TipoFactor = "Tasa";
 
                     TotalImpuestoTrasladado = TotalImpuestoTrasladado + Impuestos.Importe;
@@ -504,7 +504,7 @@ namespace ZalreDex.dbSAV
                     Impuestos = new ComprobanteImpuestosTraslado();
                     Impuestos.Importe = Math.Round(SubTotalIEPS03, 2, MidpointRounding.AwayFromZero);
                     Impuestos.Impuesto = "003";
-                    Impuestos.TasaOCuota = ((decimal)(PorcIEPS03 / 100)).ToString().Replace(",", ".").PadRight(8, '0');
+                    Impuestos.TasaOCuota = (PorcIEPS03 / 100).ToString().Replace(",", ".").PadRight(8, '0');
                     Impuestos.TipoFactor = "Tasa";
 
                     TotalImpuestoTrasladado = TotalImpuestoTrasladado + Impuestos.Importe;
@@ -518,7 +518,7 @@ namespace ZalreDex.dbSAV
                     Impuestos = new ComprobanteImpuestosTraslado();
                     Impuestos.Importe = Math.Round(SubTotalIEPS04, 2, MidpointRounding.AwayFromZero);
                     Impuestos.Impuesto = "003";
-                    Impuestos.TasaOCuota = ((decimal)(PorcIEPS04 / 100)).ToString().Replace(",", ".").PadRight(8, '0');
+                    Impuestos.TasaOCuota = (PorcIEPS04 / 100).ToString().Replace(",", ".").PadRight(8, '0');
                     Impuestos.TipoFactor = "Tasa";
 
                     TotalImpuestoTrasladado = TotalImpuestoTrasladado + Impuestos.Importe;
@@ -532,7 +532,7 @@ namespace ZalreDex.dbSAV
                     Impuestos = new ComprobanteImpuestosTraslado();
                     Impuestos.Importe = Math.Round(SubTotalIEPS05, 2, MidpointRounding.AwayFromZero);
                     Impuestos.Impuesto = "003";
-                    Impuestos.TasaOCuota = ((decimal)(PorcIEPS05 / 100)).ToString().Replace(",", ".").PadRight(8, '0');
+                    Impuestos.TasaOCuota = (PorcIEPS05 / 100).ToString().Replace(",", ".").PadRight(8, '0');
                     Impuestos.TipoFactor = "Tasa";
 
                     TotalImpuestoTrasladado = TotalImpuestoTrasladado + Impuestos.Importe;
@@ -615,7 +615,7 @@ namespace ZalreDex.dbSAV
                 if (SqlReader.HasRows)
                 {
                     SqlReader.Read();
-                    if ((decimal)SqlReader["IvaRetencion"] > (decimal)0)
+                    if ((decimal)SqlReader["IvaRetencion"] > 0)
                     {
                         Impuestos = new ComprobanteImpuestosRetencion();
                         Impuestos.Importe = Math.Round((decimal)SqlReader["IvaRetencion"], 2, MidpointRounding.AwayFromZero);
@@ -628,7 +628,7 @@ namespace ZalreDex.dbSAV
                         TotalIvaRetencion = Impuestos.Importe;
                     }
 
-                    if ((decimal)SqlReader["ISRRetencion"] > (decimal)0)
+                    if ((decimal)SqlReader["ISRRetencion"] > 0)
                     {
                         Impuestos = new ComprobanteImpuestosRetencion();
                         Impuestos.Importe = Math.Round((decimal)SqlReader["ISRRetencion"], 2, MidpointRounding.AwayFromZero);
@@ -730,7 +730,7 @@ namespace ZalreDex.dbSAV
 
         public decimal LeeTasaMillar(string Serie, string Factura, SqlConnection Coneccion)
         {
-            TasaMillar = (decimal)0.00;
+            TasaMillar = 0;
 
             try
             {

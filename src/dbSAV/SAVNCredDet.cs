@@ -234,10 +234,8 @@ namespace ZalreDex.dbSAV
                         }                        
                         Com.Descripcion = espaciosblanco.QuitaEspaciosBlanco(Rs["Nombre"].ToString());
                         Com.ValorUnitario = Decimal.Round((decimal)Rs["Precio"], 4, MidpointRounding.AwayFromZero);
-                        decimal prueba = ((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"]);
                         Com.Importe = Decimal.Round((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"], 2, MidpointRounding.AwayFromZero);
-                        decimal prueba1 = ((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"]) - ((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"] * ((decimal)1 - ((decimal)Rs["PorcDesc"] / 100)));
-                        Com.Descuento = Decimal.Round(((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"]) - ((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"] * ((decimal)1 - ((decimal)Rs["PorcDesc"] / 100)) * ((decimal)1 - ((decimal)Rs["PorcDesc2"] / 100))),2,MidpointRounding.AwayFromZero);
+                        Com.Descuento = Decimal.Round(((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"]) - ((decimal)Rs["Cantidad"] * (decimal)Rs["Precio"] * (1 - ((decimal)Rs["PorcDesc"] / 100)) * (1 - ((decimal)Rs["PorcDesc2"] / 100))),2,MidpointRounding.AwayFromZero);
                         if (Com.Descuento > 0)
                         {
                             Com.DescuentoSpecified = true;
