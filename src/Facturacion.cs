@@ -533,7 +533,7 @@ namespace ZalreDex
                     return false;
                 }
 
-                mComprobante.Version = "3.3";
+                mComprobante.Version = Globales.CFDIVersion;
                 mComprobante.Serie = ccSerieFac;
                 mComprobante.Folio = iFolio.ToString();
                 #endregion

@@ -367,7 +367,7 @@ namespace ZalreDex
 
 
 
-                MiComprobante.Version = "3.3";
+                MiComprobante.Version = Globales.CFDIVersion;
 
                 MiComprobante.Serie = xSerieCobroM;
                 MiComprobante.Folio = xFolioInterno.ToString();

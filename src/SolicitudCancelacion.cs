@@ -306,7 +306,7 @@ namespace ZalreDex
                     return (false);
                 }
 
-                cfd.Version = "3.3";
+                cfd.Version = Globales.CFDIVersion;
                 cfd.Serie = SerieC; cfd.Folio = FolioFacturaC.ToString();
                 if (ExisteFolio)
                 {
