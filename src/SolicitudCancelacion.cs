@@ -137,7 +137,6 @@ namespace ZalreDex
                 Licencia l = new Licencia();
                 CertificadoSelloDigital csd = new CertificadoSelloDigital();
                 Scisa.eFact.SDK3.eFact eFact = new Scisa.eFact.SDK3.eFact();
-                Scisa.eFact.SDK.eFact eFactv24 = new Scisa.eFact.SDK.eFact();
                 Scisa.eFact.SDK3.CFDI.Comprobante cfd = new Scisa.eFact.SDK3.CFDI.Comprobante();
                 Scisa.eFact.SDK3.CFDI.ComprobanteEmisor emisor = new Scisa.eFact.SDK3.CFDI.ComprobanteEmisor();
                 

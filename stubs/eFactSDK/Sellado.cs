@@ -80,13 +80,6 @@ namespace Scisa.eFact.SDK.Comun
     }
 }
 
-namespace Scisa.eFact.SDK
-{
-    public class eFact
-    {
-    }
-}
-
 namespace Scisa.eFact.SDK3
 {
     public class CancelcionServiceResponse
