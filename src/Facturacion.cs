@@ -708,12 +708,12 @@ namespace ZalreDex
                                     }
                                     else
                                     {
-                                        wr.WriteStr("Error.savfacce.LeeFacturaCE." + mSAVFactC.Error, MiRuta);
+                                        wr.WriteStr("Error.savfacce.LeeFacturaCE." + mSAVFactCCE.Error, MiRuta);
                                         MiConeccion.Close();
                                         MiConeccion.Dispose();
                                         MiConeccion2.Close();
                                         MiConeccion2.Dispose();
-                                        Error = mSAVFactC.Error; return false;
+                                        Error = mSAVFactCCE.Error; return false;
                                     }
                                 }
                                 catch (Exception ex)
@@ -1269,7 +1269,9 @@ namespace ZalreDex
                         wr.WriteStr(Base + ".No se capturó un Tipo Válido", MiRuta);
                         MiConeccion.Close();
                         MiConeccion.Dispose();
-                        break;
+                        MiConeccion2.Close();
+                        MiConeccion2.Dispose();
+                        Error = "No se capturó un Tipo Válido"; return false;
                 }
                 #endregion
 

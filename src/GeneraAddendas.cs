@@ -764,7 +764,7 @@ namespace ZalreDex
                 NodoAddenda += "</requestForPayment>\r\n";
                 NodoAddenda += "</cfdi:Addenda>\r\n";
                 String[] strArr = System.IO.File.ReadAllLines(RutaDocumentoXml + NombreDocumentoXml);
-                Int32 I = 0; // Va a contener la posicion donde se va a insertar la addenda
+                Int32 I = strArr.Length - 1; // Va a contener la posicion donde se va a insertar la addenda
                 if (System.IO.File.ReadAllText(RutaDocumentoXml + NombreDocumentoXml).Contains("</cfdi:Complemento>"))                
                     { I = System.IO.File.ReadAllLines(RutaDocumentoXml + NombreDocumentoXml).Count() - 1; }
                 List<string> list = new List<string>();

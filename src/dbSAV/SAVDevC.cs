@@ -63,8 +63,9 @@ namespace ZalreDex.dbSAV
                 DtsCombo.Close();
                 return Retorno;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Error = "Error." + ex.Message;
                 return "";
             }
         }
@@ -72,9 +73,9 @@ namespace ZalreDex.dbSAV
         #region "Lee Datos de la Devolución"
         public void LeeDevC(string Sucursal, string Caja, string CorteD, string CorteT, string Devolucion, SqlConnection Coneccion, SqlConnection Coneccion1)
         {
+            SqlDataReader DtsVenta = null;
             try
             {
-                SqlDataReader DtsVenta = null;
                 SqlCommand CdgVenta = new SqlCommand("Select *,CONVERT(VARCHAR(10),Fecha,111)+' '+CONVERT(CHAR(8), Hora, 108)+'.000' As FechaC From SAVDevC "
                                                    + " Where Sucursal = @Sucursal "
                                                    + "   And Caja = @Caja "
@@ -131,6 +132,7 @@ namespace ZalreDex.dbSAV
             }
             catch (Exception ex)
             {
+                if (DtsVenta != null) DtsVenta.Close();
                 Error = "Error." + ex.Message;
             }
         }

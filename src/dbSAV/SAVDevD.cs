@@ -132,9 +132,10 @@ namespace ZalreDex.dbSAV
             decimal B;
             A = 0;
             B = 0;
+            SqlDataReader DtsVentaD = null;
+            SqlDataReader DtsVenta = null;
             try
             {
-                SqlDataReader DtsVentaD = null;
                 // Obtiene Porc-IEPS
                 SqlCommand CdgVentaD = new SqlCommand("Select distinct IepsPorc  "
                                                    + " From SAVDevD "
@@ -179,7 +180,6 @@ namespace ZalreDex.dbSAV
                     }
                 }
                 DtsVentaD.Close();
-                SqlDataReader DtsVenta = null;
                 SqlCommand CdgVenta = new SqlCommand("Select "
                                                    + " ((Cantidad*Precio*(1-PorcDesc/100)*(1+IepsPorc/100)*(PorcIva/100))) AS IVA, "
                                                    + " ((Cantidad*Precio*(1-PorcDesc/100)*(IepsPorc/100))) As IEPS, "
@@ -330,6 +330,8 @@ namespace ZalreDex.dbSAV
             }
             catch (Exception ex)
             {
+                if (DtsVenta != null) DtsVenta.Close();
+                if (DtsVentaD != null) DtsVentaD.Close();
                 ErrorC = "Error." + ex.Message;
                 return Partidas;
             }
@@ -488,7 +490,7 @@ namespace ZalreDex.dbSAV
                 }
                 else
                 {
-                    ErrorC = "Error.Datos de la Devolución SAVDevD-Conceptos vacios";
+                    ErrorR = "Error.Datos de la Devolución SAVDevD-Conceptos vacios";
                 }
                 DtsVentaD.Close();
             }

@@ -77,17 +77,18 @@ namespace ZalreDex.dbSAV
                 Row.Close();
                 return ClaveSat;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Error = "Error." + ex.Message;
                 return "";
             }
         }
 
         public void LeeFactura(string Serie, string Factura, SqlConnection Coneccion, SqlConnection Coneccion1)
         {
+            SqlDataReader Row = null;
             try
             {
-                SqlDataReader Row = null;
                 SqlCommand Comando = new SqlCommand("Select Count(*) As NumRows From SAVFactC  Where Serie = @Serie   And NumFac = @NumFac", Coneccion);
                 Comando.Parameters.Add("@Serie", SqlDbType.VarChar).Value = Serie ?? "";
                 Comando.Parameters.Add("@NumFac", SqlDbType.VarChar).Value = Factura ?? "";
@@ -162,6 +163,7 @@ namespace ZalreDex.dbSAV
             }
             catch (Exception Exp)
             {
+                if (Row != null) Row.Close();
                 Error = "Error." + Exp.Message;
             }
         }

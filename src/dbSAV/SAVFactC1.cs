@@ -137,18 +137,19 @@ namespace ZalreDex.dbSAV
                 Row.Close();
                 return ClaveSat;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Error = "Error." + ex.Message;
                 return "";
             }
         }
 
         public void LeeFactC1(string Factura, SqlConnection Coneccion, SqlConnection Coneccion1)
         {
+            SqlDataReader Row = null;
             try
             {
                 string FechaStr="";
-                SqlDataReader Row = null;
                 SqlCommand Comando = new SqlCommand("Select CONVERT(VARCHAR(10),Fecha,111)+' '+CONVERT(CHAR(8), FechaAltaHora, 108)+'.000' As FechaC,* From SAVFactC1  Where NumFac = @NumFac", Coneccion);
                 Comando.Parameters.Add("@NumFac", SqlDbType.VarChar).Value = Factura ?? "";
                 Row = Comando.ExecuteReader();
@@ -190,7 +191,7 @@ namespace ZalreDex.dbSAV
                         SubTotal1 = (100 * (decimal)Row["Iva"] / 16) - IEPS;
 
                         IVA = Math.Round((decimal)Row["Iva"], 2, MidpointRounding.AwayFromZero);
-                        PorcIva1 = 16;
+                        PorcIva = PorcIva1 = 16;
                         SubTotal2 = (decimal)Row["SubTotal"] - SubTotal1;
                     }
                     else
@@ -268,7 +269,7 @@ namespace ZalreDex.dbSAV
 
                     //Obtenemos los impuestos de la factura
                     ComprobanteImpuestosTraslado Imp = new ComprobanteImpuestosTraslado();
-                    List<ComprobanteImpuestosTraslado> Impuestos = new List<ComprobanteImpuestosTraslado>();
+                    List<ComprobanteImpuestosTraslado> Impuestos = ListImpuestos;
                     if (PorcIva > 0)
                     {
                         Imp = new ComprobanteImpuestosTraslado();
@@ -298,6 +299,7 @@ namespace ZalreDex.dbSAV
             }
             catch (Exception Exp)
             {
+                if (Row != null) Row.Close();
                 Error = "Error." + Exp.Message;
                 return;
             }
@@ -364,7 +366,7 @@ namespace ZalreDex.dbSAV
                 }
                 else
                 {
-                    Error = "Error.No se encontró la Factura: " + Factura;
+                    ErrorR = "Error.No se encontró la Factura: " + Factura;
                 }
                 Row.Close();
                 return;

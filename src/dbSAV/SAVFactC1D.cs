@@ -103,9 +103,9 @@ namespace ZalreDex.dbSAV
             ComprobanteConcepto Nodo = new ComprobanteConcepto();
             List<ComprobanteConcepto> Conceptos = new List<ComprobanteConcepto>();
             StrWrite Str = new StrWrite();
+            SqlDataReader dr = null;
             try
             {
-                SqlDataReader dr = null;
                 var cmd = new SqlCommand("Select ((Precio + (Precio*IepsPorc/100)) * PorcIva/100) As IVA, Precio*(IepsPorc/100) As IEPS, SubTotalIEPS01*(PorcIeps01/100) As IEPS01, SubTotalIEPS02*(PorcIeps02/100) As IEPS02, SubTotalIEPS03*(PorcIeps03/100) As IEPS03, SubTotalIEPS04*(PorcIeps04/100) As IEPS04, SubTotalIEPS05*(PorcIeps05/100) As IEPS05, * From SAVFactC1D  Where NumFac = @Factura ", Coneccion);
                 cmd.Parameters.AddWithValue("@Factura", Factura ?? "");
                 dr = cmd.ExecuteReader();
@@ -219,6 +219,7 @@ namespace ZalreDex.dbSAV
             }
             catch (Exception ex)
             {
+                if (dr != null) dr.Close();
                 ErrorC = "Error." + ex.Message;
                 return (Conceptos);
             }

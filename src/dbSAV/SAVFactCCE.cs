@@ -31,9 +31,9 @@ namespace ZalreDex.dbSAV
 
         public void LeeFacturaCE(string Serie, string Factura, SqlConnection Coneccion)
         {
+            SqlDataReader dr = null;
             try
             {
-                SqlDataReader dr = null;
 
                 var cmd = new SqlCommand("Select * From SAVFactCCE  Where Serie = @Serie   And NumFac = @Factura", Coneccion);
                 cmd.Parameters.AddWithValue("@Serie", Serie ?? "");
@@ -72,6 +72,7 @@ namespace ZalreDex.dbSAV
             }
             catch (Exception ex)
             {
+                if (dr != null) dr.Close();
                 Error = "Error."+ex.Message;
             }
         }

@@ -153,6 +153,7 @@ namespace ZalreDex.dbSAV
             SAVFactDPedimento savfactdped = new SAVFactDPedimento();
             List<ComprobanteConcepto> ListConceptos = new List<ComprobanteConcepto>();
 
+            SqlDataReader SqlReader = null;
             try
             {
                 ErrorC = "";
@@ -166,7 +167,6 @@ namespace ZalreDex.dbSAV
                     OrdenPartidas = "Order by Serie,NumFac,Orden,Producto,Talla";
                 }
 
-                SqlDataReader SqlReader = null;
                 SqlCommand command = new SqlCommand("Select distinct IepsPorc " +
                                                     " From SAVFactD " +
                                                     " Where Serie = @Serie " +
@@ -454,6 +454,7 @@ namespace ZalreDex.dbSAV
             }
             catch (Exception ex)
             {
+                if (SqlReader != null) SqlReader.Close();
                 ErrorC = "Error.ErrorLog:" + ErrorLog + ",E:" + ex.Message;
                 return ListConceptos;
             }
@@ -716,7 +717,7 @@ namespace ZalreDex.dbSAV
                 }
                 else
                 {
-                    ErrorC = "Error.Datos de la Factura SAVFactD-Conceptos vacios";
+                    ErrorR = "Error.Datos de la Factura SAVFactD-Conceptos vacios";
                 }
                 SqlReader.Close();
             }

@@ -92,11 +92,11 @@ namespace ZalreDex.dbSAV {
                 SqlReader.Close();
                 return ClaveSAT;
             }
-            catch (Exception) { return ""; }
+            catch (Exception ex) { Error = "Error." + ex.Message; return ""; }
         }
         public void LeeNCred(string Serie, string NotaCredito, SqlConnection Coneccion, SqlConnection Coneccion1) {
+            SqlDataReader SqlReader = null;
             try {
-                SqlDataReader SqlReader = null;
                 SqlCommand Comando = null;
 
                 Comando = new SqlCommand("Select *,CONVERT(VARCHAR(10),Fecha,111)+' '+CONVERT(CHAR(8), FechaAltaHora, 108)+'.000' As FechaC " + 
@@ -162,7 +162,7 @@ namespace ZalreDex.dbSAV {
                 }
                 SqlReader.Close();
             }
-            catch (Exception ex) { Error = "Error." + ex.Message; }
+            catch (Exception ex) { Error = "Error." + ex.Message; if (SqlReader != null) SqlReader.Close(); }
         }
 
         public void ActualizaNCred(string Serie, string NotaCredito, string SerieC, string FolioC,string CFDIVersion, string UUID,SqlConnection Coneccion) {

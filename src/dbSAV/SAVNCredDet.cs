@@ -608,7 +608,7 @@ namespace ZalreDex.dbSAV
                 }
                 else
                 {
-                    ErrorC = "Error." + "Datos de la Nota de Crédito SAVNCredDet-Conceptos vacios";
+                    ErrorR = "Error." + "Datos de la Nota de Crédito SAVNCredDet-Conceptos vacios";
                 }
                 Rs.Close();                
             }

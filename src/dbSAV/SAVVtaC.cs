@@ -99,16 +99,17 @@ namespace ZalreDex.dbSAV
             }
             catch (Exception ex)
             {
+                Error = "Error." + ex.Message;
                 return "";
             }
         }
 
         public void LeeVtaC(string Sucursal, string Caja, string CorteD, string CorteT, string Venta, SqlConnection Coneccion, SqlConnection Coneccion1)
         {
+            SqlDataReader vSQLReader = null;
             try
             {
                 string Fecha = "";
-                SqlDataReader vSQLReader = null;
                 SqlCommand cmdSelect = new SqlCommand("Select CONVERT(VARCHAR(10),FacturadoFecha,111)+' '+CONVERT(CHAR(8), FacturadoFechaHora, 108)+'.000' As FechaC, * From SAVVtaC " +
                     " Where Sucursal = @Sucursal" +
                     "   And Caja = @Caja" +
@@ -160,6 +161,7 @@ namespace ZalreDex.dbSAV
             }
             catch (Exception ex)
             {
+                if (vSQLReader != null) vSQLReader.Close();
                 this.Error = "Error."+ex.Message;
             }
         }

@@ -137,9 +137,9 @@ namespace ZalreDex.dbSAV
             decimal CantidadD;
             CantidadD = 0;
 
+            SqlDataReader DataSetConsulta = null;
             try
             {
-                SqlDataReader DataSetConsulta = null;
                 SqlCommand oleConsulta = new SqlCommand("Select distinct IepsPorc " +
                                                                         " From SAVVtaD " +
                                                                         " Where Sucursal = @Sucursal " +
@@ -321,6 +321,7 @@ namespace ZalreDex.dbSAV
             }
             catch (System.Exception e)
             {
+                if (DataSetConsulta != null) DataSetConsulta.Close();
                 ErrorC = "Error." + e.Message;
                 return Listado;
             }
@@ -478,7 +479,7 @@ namespace ZalreDex.dbSAV
                 }
                 else
                 {
-                    ErrorC = "Error.Datos de la Factura SAVVtaD-Conceptos vacios";
+                    ErrorR = "Error.Datos de la Factura SAVVtaD-Conceptos vacios";
                 }
                 DataSetConsulta.Close();
             }
