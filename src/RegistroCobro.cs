@@ -222,6 +222,10 @@ namespace ZalreDex
                     MiStr.WriteStr("CM:" + xCobroMultiple + "." + MyParametro.Error, xArchivoLog); 
                     Coneccion.Close();
                     Coneccion.Dispose();
+                    ConeccionDatos.Close();
+                    ConeccionDatos.Dispose();
+                    ConeccionTr.Close();
+                    ConeccionTr.Dispose();
                     Error = MyParametro.Error;
                     return false;
                 }
@@ -285,6 +289,10 @@ namespace ZalreDex
                         MiStr.WriteStr("CM:" + xCobroMultiple + "." + MySerie.Error, xArchivoLog);
                         Coneccion.Close();
                         Coneccion.Dispose();
+                        ConeccionDatos.Close();
+                        ConeccionDatos.Dispose();
+                        ConeccionTr.Close();
+                        ConeccionTr.Dispose();
                         Error = MySerie.Error;
                         return false;
                     }
@@ -296,6 +304,10 @@ namespace ZalreDex
                     MiStr.WriteStr("CM:" + xCobroMultiple + "." + xError.Message, xArchivoLog);
                     Coneccion.Close();
                     Coneccion.Dispose();
+                    ConeccionDatos.Close();
+                    ConeccionDatos.Dispose();
+                    ConeccionTr.Close();
+                    ConeccionTr.Dispose();
                     Error = xError.Message;
                     return false;
                 }
@@ -341,6 +353,10 @@ namespace ZalreDex
 
                             Coneccion.Close();
                             Coneccion.Dispose();
+                            ConeccionDatos.Close();
+                            ConeccionDatos.Dispose();
+                            ConeccionTr.Close();
+                            ConeccionTr.Dispose();
                             Error = "Error al Leer el Certificado." + xError.Message;
                             return false;
                         }
@@ -350,6 +366,10 @@ namespace ZalreDex
                         MiStr.WriteStr("CM:" + xCobroMultiple + ".No existen los datos del Certificado para generar El Sello Digital", xArchivoLog);
                         Coneccion.Close();
                         Coneccion.Dispose();
+                        ConeccionDatos.Close();
+                        ConeccionDatos.Dispose();
+                        ConeccionTr.Close();
+                        ConeccionTr.Dispose();
                         Error = "CobroMultiple:" + xCobroMultiple + ".No existen los datos del Certificado para generar El Sello Digital";
                         return false;
                     }
@@ -361,6 +381,10 @@ namespace ZalreDex
                     MiStr.WriteStr(MyGlobales.Error, xArchivoLog);
                     Coneccion.Close();
                     Coneccion.Dispose();
+                    ConeccionDatos.Close();
+                    ConeccionDatos.Dispose();
+                    ConeccionTr.Close();
+                    ConeccionTr.Dispose();
                     Error = "CobroMultiple:" + xCobroMultiple + ".Error. Error al Leer Los Folios.";
                     return false;
                 }
@@ -437,6 +461,10 @@ namespace ZalreDex
                         MiStr.WriteStr("CM:" + xCobroMultiple + ".savfactcobm.LeeCobroM." + MyCobroM.Error, xArchivoLog);
                         Coneccion.Close();
                         Coneccion.Dispose();
+                        ConeccionDatos.Close();
+                        ConeccionDatos.Dispose();
+                        ConeccionTr.Close();
+                        ConeccionTr.Dispose();
                         Error = MyCobroM.Error;
                         return false;
                     }
@@ -447,6 +475,10 @@ namespace ZalreDex
                     MiStr.WriteStr("CM:" + xCobroMultiple + ".savfactcobm.LeeCobroM." + xError.Message, xArchivoLog);
                     Coneccion.Close();
                     Coneccion.Dispose();
+                    ConeccionDatos.Close();
+                    ConeccionDatos.Dispose();
+                    ConeccionTr.Close();
+                    ConeccionTr.Dispose();
                     Error = xError.Message;
                     return false;
                 }
@@ -503,6 +535,10 @@ namespace ZalreDex
                     MiStr.WriteStr("CM:" + xCobroMultiple + ".savcliente.LeeCliente:" + MyCliente.Error, xArchivoLog);
                     Coneccion.Close();
                     Coneccion.Dispose();
+                    ConeccionDatos.Close();
+                    ConeccionDatos.Dispose();
+                    ConeccionTr.Close();
+                    ConeccionTr.Dispose();
                     Error = MyCliente.Error;
                     return false;
                 }
@@ -726,6 +762,12 @@ namespace ZalreDex
                                 Error = xError.Message;
                                 
                                 MiStr.WriteStr("CM:" + xCobroMultiple + ".Ciclo Cobros Relacionados." + Error, xArchivoLog);
+                                Coneccion.Close();
+                                Coneccion.Dispose();
+                                ConeccionDatos.Close();
+                                ConeccionDatos.Dispose();
+                                ConeccionTr.Close();
+                                ConeccionTr.Dispose();
 
                                 return false;
                                 
@@ -741,6 +783,12 @@ namespace ZalreDex
 
                         PRCobroM.Close();
                         Error = "Error. No existen Cobros relacionados en el Cobro Múltiple." + xCobroMultiple;
+                        Coneccion.Close();
+                        Coneccion.Dispose();
+                        ConeccionDatos.Close();
+                        ConeccionDatos.Dispose();
+                        ConeccionTr.Close();
+                        ConeccionTr.Dispose();
 
                         return false;
                     }
@@ -759,6 +807,12 @@ namespace ZalreDex
                     Error = xError.Message;
 
                     MiStr.WriteStr("CM:" + xCobroMultiple + ".Cobros Relacionados." + Error, xArchivoLog);
+                    Coneccion.Close();
+                    Coneccion.Dispose();
+                    ConeccionDatos.Close();
+                    ConeccionDatos.Dispose();
+                    ConeccionTr.Close();
+                    ConeccionTr.Dispose();
                     return false;
                 }
                 
@@ -981,6 +1035,8 @@ namespace ZalreDex
                             Coneccion.Dispose();
                             ConeccionDatos.Close();
                             ConeccionDatos.Dispose();
+                            ConeccionTr.Close();
+                            ConeccionTr.Dispose();
                             
                             return Error == "";
                         }
@@ -991,6 +1047,8 @@ namespace ZalreDex
                             Coneccion.Dispose();
                             ConeccionDatos.Close();
                             ConeccionDatos.Dispose();
+                            ConeccionTr.Close();
+                            ConeccionTr.Dispose();
 
                             return false;
                         }
@@ -1002,6 +1060,8 @@ namespace ZalreDex
                         Coneccion.Dispose();
                         ConeccionDatos.Close();
                         ConeccionDatos.Dispose();
+                        ConeccionTr.Close();
+                        ConeccionTr.Dispose();
                         Error = "Error:" + xError.ToString();
                         return false;
                     }
@@ -1034,6 +1094,8 @@ namespace ZalreDex
 
                 ConeccionDatos.Close();
                 ConeccionDatos.Dispose();
+                ConeccionTr.Close();
+                ConeccionTr.Dispose();
 
                 return Error == "";
 

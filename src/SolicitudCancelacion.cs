@@ -170,6 +170,7 @@ namespace ZalreDex
                 {
                     Str.WriteStr("Solicitud Cancelación. Tipo:" + Tipo.ToString() + ".Error al Leer la serie." + globales.Error, R);
                     connection.Close(); connection.Dispose();
+                    connectionP.Close(); connectionP.Dispose();
                     return(false);
                 }
                 Str.WriteStr("Solicitud Cancelación. Tipo:" + Tipo.ToString() + ". Base:" + Base + " .TipoComprobante:" + 
@@ -287,6 +288,7 @@ namespace ZalreDex
                         {
                             Str.WriteStr("Solicitud Cancelación. Tipo:" + Tipo.ToString() + ".Error al Leer el Certificado." + ex.Message, R);
                             connection.Close(); connection.Dispose();
+                            connectionP.Close(); connectionP.Dispose();
                             Environment.Exit(1);
                         }
                     }
@@ -294,6 +296,7 @@ namespace ZalreDex
                     {
                         Str.WriteStr("Solicitud Cancelación. Tipo:" + Tipo.ToString() + ".No existen los datos del Certificado para generar El Sello Digital", R);
                         connection.Close(); connection.Dispose();
+                        connectionP.Close(); connectionP.Dispose();
                         Environment.Exit(1);
                     }
                 }
@@ -302,6 +305,7 @@ namespace ZalreDex
                     Str.WriteStr("Solicitud Cancelación. Tipo:" + Tipo.ToString() + ".Error. Error al Leer Los Folios.", R);
                     Str.WriteStr("Solicitud Cancelación. Tipo:" + Tipo.ToString() + "." + globales.Error, R);
                     connection.Close(); connection.Dispose();
+                    connectionP.Close(); connectionP.Dispose();
                     return (false);
                 }
 
@@ -372,16 +376,21 @@ namespace ZalreDex
                                 {
                                     Str.WriteStr("Solicitud Cancelación. Tipo:" + Tipo.ToString() + ".Error al actualizar CFD: " + fc.Error, R);
                                 }
+                                connection.Close(); connection.Dispose();
+                                connectionP.Close(); connectionP.Dispose();
                                 return (true);
                             }
                         }
                         Str.WriteStr("Solicitud Cancelación. Tipo:" + Tipo.ToString() + ".La respuesta fue nula o no cancelable, verificar...", R);
+                        connection.Close(); connection.Dispose();
+                        connectionP.Close(); connectionP.Dispose();
                         return(false);
                     }
                     catch (Exception ex)
                     {
                         Str.WriteStr("Solicitud Cancelación. Tipo:" + Tipo.ToString() + ".Error al solicitar la cancelación del Cfdi." + ex.Message, R);
                         connection.Close(); connection.Dispose();
+                        connectionP.Close(); connectionP.Dispose();
                         return (false);
                     }
                     
@@ -389,6 +398,8 @@ namespace ZalreDex
                 else
                 {
                     Str.WriteStr("Solicitud Cancelación. Tipo:" + Tipo.ToString() + ".No existe el Folio del Documento a cancelar", R);
+                    connection.Close(); connection.Dispose();
+                    connectionP.Close(); connectionP.Dispose();
                     return(false);
                 } 
             }

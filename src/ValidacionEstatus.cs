@@ -208,6 +208,8 @@ namespace ZalreDex
                     Str.WriteStr("Valida CFDI. Tipo:" + Tipo.ToString() + ".Error al Leer la serie." + globales.Error, R);
                     Cnn.Close();
                     Cnn.Dispose();
+                    Cnn1.Close();
+                    Cnn1.Dispose();
                     return false;
                 }
 
@@ -336,6 +338,8 @@ namespace ZalreDex
                     Str.WriteStr("Valida CFDI. Tipo:" + Tipo.ToString() + "." + globales.Error, R);
                     Cnn.Close();
                     Cnn.Dispose();
+                    Cnn1.Close();
+                    Cnn1.Dispose();
                     return false;
                 }
 
@@ -345,11 +349,19 @@ namespace ZalreDex
 
                     //Consulta de Estatus SAT
                     Str.WriteStr("Valida CFDI. Tipo:" + Tipo.ToString() + ".Estatus SAT: " + eFact.ConsultaQRSAT(licencia, CFDComprobante, (System.Net.WebProxy)null), R);
+                    Cnn.Close();
+                    Cnn.Dispose();
+                    Cnn1.Close();
+                    Cnn1.Dispose();
                     return true;
                     
                 }
                 else
                 {
+                    Cnn.Close();
+                    Cnn.Dispose();
+                    Cnn1.Close();
+                    Cnn1.Dispose();
                     return false;
                 }
             }

@@ -39,7 +39,8 @@ namespace ZalreDex.Global
             {
 
                 //Se lee el Contenido.
-                EnvioFTP = File.ReadAllLines(Globales.ArchivoEnvioFTP)[0];
+                string[] Lineas = File.ReadAllLines(Globales.ArchivoEnvioFTP);
+                EnvioFTP = Lineas.Length > 0 ? Lineas[0] : "";
                 if (EnvioFTP == "")
                 {
                     EnvioFTP = "FTP";
@@ -54,9 +55,9 @@ namespace ZalreDex.Global
 
         public void EnvioArchivoFTP(string Archivo,string NombreArchivo,string Y,string M,int Tipo, SqlConnection Coneccion)
         {
+            SqlDataReader MyReader2 = null;
             try
             {
-                SqlDataReader MyReader2 = null;
                 SqlCommand MyComand2 = new SqlCommand("Select FTPHost,FTPUsername,FTPPassword,FTPDirectorioEnviados,FTPDirectorioEnviados,DirectorioFacElectronicaAgeMes From SAVParam ", Coneccion);
                 MyReader2 = MyComand2.ExecuteReader();
                 MyReader2.Read();
@@ -122,7 +123,7 @@ namespace ZalreDex.Global
                     }
                     catch (WebException ex)
                     {
-                        string status = ((FtpWebResponse)ex.Response).StatusDescription;
+                        string status = ex.Response != null ? ((FtpWebResponse)ex.Response).StatusDescription : "";
                         Error = ".Error, archivo:" + Archivo + ".xml::" + ex.Message + "::Estatus:" + status;
                     }
                 }
@@ -133,6 +134,7 @@ namespace ZalreDex.Global
             }
             catch(Exception ex)
             {
+                if (MyReader2 != null) MyReader2.Close();
                 Error = Error + ".Error: " + ex.Message;
             }
         }

@@ -56,8 +56,9 @@ namespace ZalreDex.dbSAV
                 rs.Close();
                 return ClaveMoneda;
             }
-            catch (System.Exception )
+            catch (System.Exception ex)
             {
+                Error = "Error." + ex.Message;
                 return "";
             }
         }
@@ -114,9 +115,9 @@ namespace ZalreDex.dbSAV
         {
             string Year = "";
 
+            System.Data.SqlClient.SqlDataReader rs = null;
             try
             {
-                System.Data.SqlClient.SqlDataReader rs = null;
                 System.Data.SqlClient.SqlCommand cmd0 = null;
 
                 cmd0 = new System.Data.SqlClient.SqlCommand("Select *," +
@@ -165,6 +166,7 @@ namespace ZalreDex.dbSAV
             }
             catch (System.Exception EX)
             {
+                if (rs != null) rs.Close();
                 Error = "Error." + EX.Message;
             }
         }

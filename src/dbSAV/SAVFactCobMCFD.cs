@@ -119,6 +119,7 @@ namespace ZalreDex.dbSAV
         
         public void LeeCobro(string serie, string CobroMultiple, System.Data.SqlClient.SqlConnection Coneccion)
         {
+            Error = "";
             try
             {
                 System.Data.SqlClient.SqlDataReader rs = null;

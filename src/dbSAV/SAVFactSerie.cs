@@ -200,8 +200,8 @@ namespace ZalreDex.dbSAV {
 
         public void LeeSerieRegistroCobroFolio(string Serie,string Folio,SqlConnection Coneccion) {
             Error = "";
+            SqlDataReader SqlReader = null;
             try {
-                SqlDataReader SqlReader = null;
                 SqlCommand Comando = null;
 
                 Comando = new SqlCommand("Select * From SAVFactSerie " +
@@ -233,7 +233,7 @@ namespace ZalreDex.dbSAV {
                 }
                 SqlReader.Close();
             }
-            catch (Exception ex) { Error = "Error.LeeSeries." + ex.Message + "." + ErrorC; }
+            catch (Exception ex) { Error = "Error.LeeSeries." + ex.Message + "." + ErrorC; if (SqlReader != null) SqlReader.Close(); }
         }
         public bool ValidaRFCReceptor(string RFC, SqlConnection Coneccion) {
             SqlDataReader SqlReader = null;
