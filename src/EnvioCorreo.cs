@@ -312,6 +312,8 @@ namespace ZalreDex
                     Str.WriteStr("Attachment01: " + Attachment01, R);
                     Str.WriteStr("", R);
                     TempEmails.ActualizaTempEmail(Folio, true, ex.Message, MiConeccion);
+                    MiConeccion.Close();
+                    MiConeccion.Dispose();
                     return false;
                 }
 
@@ -327,6 +329,8 @@ namespace ZalreDex
                 {
                     Str.WriteStr("Folio Correo:" + Folio + ".Error al actualizar las tablas." + ex.Message, R);
                 }
+                MiConeccion.Close();
+                MiConeccion.Dispose();
                 return true;
             }
                 catch(Exception ex)

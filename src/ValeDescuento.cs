@@ -121,6 +121,10 @@ namespace ZalreDex
                     else
                     {
                         Str.WriteStr(TD + "," + VALE + ".Error al leer los parámetros del WebService." + WS.Error, Ruta);
+                        Cnn.Close();
+                        Cnn.Dispose();
+                        Cnn1.Close();
+                        Cnn1.Dispose();
                         this.Error = "Error al leer los parámetros del WebService." + WS.Error;
                         return false;
                     }
@@ -128,6 +132,10 @@ namespace ZalreDex
                 catch (Exception Exc)
                 {
                     Str.WriteStr(TD + "," + VALE + ".Error al leer los parámetros del WebService." + Exc.Message, Ruta);
+                    Cnn.Close();
+                    Cnn.Dispose();
+                    Cnn1.Close();
+                    Cnn1.Dispose();
                     this.Error = "Error al leer los parámetros del WebService." + Exc.Message;
                     return false;
                 }
@@ -352,6 +360,10 @@ namespace ZalreDex
                         break;
                 }
                 Str.WriteStr(TD + "," + VALE + ".Proceso finalizado", Ruta);
+                Cnn.Close();
+                Cnn.Dispose();
+                Cnn1.Close();
+                Cnn1.Dispose();
                 return true;
             }
             catch (Exception e)

@@ -192,7 +192,7 @@ namespace ZalreDex
                             {
                                 if (!SAVRecC.RecepcionValida(Serie, NumRec, Total, RFCEmisor, con))
                                 {
-                                    Str.WriteStr("El archivo xml no corresponde con la Recepción. Rec. Total : " + SAVRecC.TotalRecepcion.ToString() + ", RFC: " + SAVRecC.RFCRecepcion, R);
+                                    Str.WriteStr("El archivo xml no corresponde con la Recepción. Rec. Total : " + SAVRecC.TotalRecepcion.ToString() + ", RFC: " + SAVRecC.RFCRecepcion + "." + SAVRecC.Error, R);
                                     con.Close();
                                     con.Dispose();
                                     return false;
@@ -225,7 +225,7 @@ namespace ZalreDex
 
                                 if (!SAVRecC.RecepcionValidaTolerancia(Serie, NumRec, Total, RFCEmisor, Tolerancia, con))
                                 {
-                                    Str.WriteStr("El archivo xml no corresponde con la Recepción-Tolerancia. Rec. Total : " + SAVRecC.TotalRecepcion.ToString() + ", Tolerancia: " + Tolerancia.ToString(), R);
+                                    Str.WriteStr("El archivo xml no corresponde con la Recepción-Tolerancia. Rec. Total : " + SAVRecC.TotalRecepcion.ToString() + ", Tolerancia: " + Tolerancia.ToString() + "." + SAVRecC.Error, R);
                                     con.Close();
                                     con.Dispose();
                                     return false;
@@ -332,7 +332,7 @@ namespace ZalreDex
                             {
                                 if (!SAVNCredP.NCreditoValida(Serie, NCredito, Total, RFCEmisor, con))
                                 {
-                                    Str.WriteStr("El archivo xml no corresponde con la Nota de Cédito. Total : " + SAVNCredP.TotalNCredito.ToString() + ", RFC: " + SAVNCredP.RFCNCredito, R);
+                                    Str.WriteStr("El archivo xml no corresponde con la Nota de Cédito. Total : " + SAVNCredP.TotalNCredito.ToString() + ", RFC: " + SAVNCredP.RFCNCredito + "." + SAVNCredP.Error, R);
                                     con.Close();
                                     con.Dispose();
                                     Environment.Exit(1);
@@ -366,8 +366,9 @@ namespace ZalreDex
                                         Str.WriteStr(" Error: " + SAVNCredP.Error, R);
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
+                                    Str.WriteStr(ex.Message, R);
                                     SAVNCredP.ActualizaNCredP(Serie, NCredito, Valida, Estado, UUID, con);
                                     return false;
                                 }
@@ -474,7 +475,7 @@ namespace ZalreDex
                             {
                                 if (!SAVCheqPM.MovChequeraValida(Prov, Banco, Chequera, CCH, Total, RFCEmisor, con))
                                 {
-                                    Str.WriteStr("UserId: " + UserId + ".El archivo xml no corresponde con el Movimiento de Chequera. Total : " + SAVCheqPM.Total.ToString() + ", RFC: " + SAVCheqPM.RFC, R);
+                                    Str.WriteStr("UserId: " + UserId + ".El archivo xml no corresponde con el Movimiento de Chequera. Total : " + SAVCheqPM.Total.ToString() + ", RFC: " + SAVCheqPM.RFC + "." + SAVCheqPM.Error, R);
                                     Str.WriteStr("UserId: " + UserId + ".Sql:" + SAVCheqPM.Sql, R);
                                     con.Close();
                                     con.Dispose();
@@ -529,6 +530,8 @@ namespace ZalreDex
                     default:
                         return false;
                 }
+                con.Close();
+                con.Dispose();
                 return true;
             }
             catch (Exception ex)

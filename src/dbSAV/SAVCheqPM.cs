@@ -70,6 +70,7 @@ namespace ZalreDex.dbSAV
             }
             catch (Exception Ex)
             {
+                Error = "Error." + Ex.Message;
                 return false;
             }
         }

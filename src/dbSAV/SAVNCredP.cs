@@ -81,8 +81,9 @@ namespace ZalreDex.dbSAV
                     return false;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Error = "Error." + ex.Message;
                 return false;
             }
         }

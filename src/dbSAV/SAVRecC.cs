@@ -71,6 +71,7 @@ namespace ZalreDex.dbSAV
             }
             catch(Exception Ex)
             {
+                Error = "Error." + Ex.Message;
                 return false;
             }
         }
@@ -99,6 +100,7 @@ namespace ZalreDex.dbSAV
             }
             catch (Exception Ex)
             {
+                Error = "Error." + Ex.Message;
                 return false;
             }
         }
