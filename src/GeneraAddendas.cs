@@ -765,8 +765,6 @@ namespace ZalreDex
                 NodoAddenda += "</cfdi:Addenda>\r\n";
                 String[] strArr = System.IO.File.ReadAllLines(RutaDocumentoXml + NombreDocumentoXml);
                 Int32 I = strArr.Length - 1; // Va a contener la posicion donde se va a insertar la addenda
-                if (System.IO.File.ReadAllText(RutaDocumentoXml + NombreDocumentoXml).Contains("</cfdi:Complemento>"))                
-                    { I = System.IO.File.ReadAllLines(RutaDocumentoXml + NombreDocumentoXml).Count() - 1; }
                 List<string> list = new List<string>();
                 list.AddRange(strArr);
                 list.Insert(I, NodoAddenda);  // Inserta la cadena de la addenda
